@@ -1,0 +1,9 @@
+namespace Quarevel.Imaging
+{
+    /// <summary>
+    /// Marks a control that displays a photo.
+    /// </summary>
+    public interface IDisplayableImage
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Quarevel.Misc
+{
+    public enum SettingsChangedType
+    {
+        Normal,
+        PreviousSettings
+    }
+}
