@@ -8,7 +8,7 @@ using ZaltaNix;
 /// One window that holds the library's controls, one tab for each group of them. The photo file
 /// names given on the command line feed the photo controls.
 /// </summary>
-static class Program
+static partial class Program
 {
     [STAThread]
     static void Main(string[] args)
@@ -50,6 +50,8 @@ static class Program
         HelpLabel help = new HelpLabel { Size = new Size(300, 40), BorderStyle = BorderStyle.FixedSingle };
         basics.Controls.Add(help);
         help.SetHelpHandlers(basics, tips);
+
+        // Each group of controls adds its page here (see the other files of this folder).
 
         Application.Run(form);
     }
