@@ -1,0 +1,150 @@
+using System;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using Quarevel.Misc;
+using Xunit;
+using ZaltaNix;
+
+public class BasicControlsTests
+{
+    [Fact]
+    public void NumberBoxKeepsOnlyAllowedIntegers()
+    {
+        NumberBox box = new NumberBox { MinValue = -10, MaxValue = 50 };
+        // The empty text of a new box doesn't parse.
+        Assert.Equal(0, box.Value);
+        int changes = 0;
+        box.NumberChanged += delegate { changes++; };
+
+        box.Text = "42";
+        Assert.Equal(42, box.Value);
+        Assert.Equal(1, changes);
+
+        box.Text = "51";
+        Assert.Equal("42", box.Text);
+        box.Text = "abc";
+        Assert.Equal("42", box.Text);
+        // A negative value needs AllowNegative as well as MinValue.
+        box.Text = "-5";
+        Assert.Equal("42", box.Text);
+        box.AllowNegative = true;
+        box.Text = "-5";
+        Assert.Equal(-5, box.Value);
+        // Each rejection puts back the last accepted text, which raises NumberChanged again.
+        Assert.Equal(5, changes);
+    }
+
+    [Fact]
+    public void DisablableTextBoxSwitchesBetweenBoxAndLabel()
+    {
+        DisablableTextBox box = new DisablableTextBox();
+        box.Text = "value";
+        box.Font = new Font(FontFamily.GenericSansSerif, 11f);
+        box.IsEnabled = true;
+        TextBox inner = null;
+        Label label = null;
+        foreach (Control c in box.Controls)
+        {
+            if (c is TextBox) inner = (TextBox)c;
+            if (c is Label) label = (Label)c;
+        }
+        Assert.True(inner.Visible);
+        Assert.False(label.Visible);
+        Assert.Equal(QuarevelConstants.ColorForeLight, inner.ForeColor);
+        Assert.Equal("value", label.Text);
+        Assert.Equal(11f, label.Font.Size);
+
+        box.IsEnabled = false;
+        Assert.False(inner.Visible);
+        Assert.True(label.Visible);
+        Assert.Equal(QuarevelConstants.ColorForeLight2, label.ForeColor);
+        Assert.Equal("value", box.Text);
+    }
+
+    [Fact]
+    public void ScaleAwarePanelRaisesControlScaledOnlyWhenBothAxesChange()
+    {
+        ScaleAwarePanel panel = new ScaleAwarePanel { Size = new Size(200, 100) };
+        ControlScaledEventArgs scaled = null;
+        panel.ControlScaled += (sender, e) => scaled = e;
+
+        panel.Size = new Size(300, 100);
+        Assert.Null(scaled);
+
+        panel.Size = new Size(450, 150);
+        Assert.Equal(1.5f, scaled.XScale);
+        Assert.Equal(1.5f, scaled.YScale);
+    }
+
+    [Fact]
+    public void HelpLabelShowsTheHoveredToolTipInAFontThatFits()
+    {
+        using (Form form = new Form())
+        {
+            Button button = new Button();
+            form.Controls.Add(button);
+            HelpLabel help = new HelpLabel { Size = new Size(120, 20), Font = new Font(FontFamily.GenericSansSerif, 12f) };
+            form.Controls.Add(help);
+            ToolTip tips = new ToolTip();
+            string text = "A long help text that can't fit on one line of this label at twelve points";
+            tips.SetToolTip(button, text);
+            help.SetHelpHandlers(form, tips);
+
+            MethodInfo hover = typeof(Control).GetMethod("OnMouseHover", BindingFlags.NonPublic | BindingFlags.Instance);
+            hover.Invoke(button, new object[] { EventArgs.Empty });
+            Assert.Equal(text, help.Text);
+            Assert.True(help.Font.Size < 12f);
+
+            MethodInfo leave = typeof(Control).GetMethod("OnMouseLeave", BindingFlags.NonPublic | BindingFlags.Instance);
+            leave.Invoke(button, new object[] { EventArgs.Empty });
+            Assert.Equal("", help.Text);
+        }
+    }
+
+    [Fact]
+    public void SaveSettingsControlStoresThePreferenceAtOnce()
+    {
+        bool saved = RegistryAccess.SaveSettingsWithImage;
+        try
+        {
+            SaveSettingsControl control = new SaveSettingsControl();
+            CheckBox box = (CheckBox)control.Controls[0];
+            Assert.Equal("Save the settings with the image", box.Text);
+            box.Checked = !saved;
+            Assert.Equal(!saved, RegistryAccess.SaveSettingsWithImage);
+            Assert.Equal(!saved, ((CheckBox)new SaveSettingsControl().Controls[0]).Checked);
+        }
+        finally
+        {
+            RegistryAccess.SaveSettingsWithImage = saved;
+        }
+    }
+
+    [Theory]
+    [InlineData(1.45f, "+1.50")]
+    [InlineData(-0.3f, "-0.33")]
+    [InlineData(0f, "0.00")]
+    [InlineData(2.1f, "+2.00")]
+    [InlineData(-1.7f, "-1.67")]
+    [InlineData(0.9f, "+1.00")]
+    public void EVFieldRoundsToThirdsAndHalves(float value, string text)
+    {
+        Assert.Equal(text, new EVField(value).ToString());
+    }
+
+    [Fact]
+    public void FramedPictureBoxDrawsItsImage()
+    {
+        Bitmap image = new Bitmap(100, 100);
+        using (Graphics g = Graphics.FromImage(image))
+            g.Clear(Color.Red);
+        FramedPictureBox box = new FramedPictureBox { Image = image };
+        Assert.Equal(new Size(100, 100), box.Size);
+        using (Bitmap shown = new Bitmap(100, 100))
+        {
+            box.DrawToBitmap(shown, new Rectangle(0, 0, 100, 100));
+            Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(50, 50).ToArgb());
+        }
+    }
+}
