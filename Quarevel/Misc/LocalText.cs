@@ -43,9 +43,10 @@ namespace Quarevel.Misc
         public static string TextMergeLoadsPhotoBelow { get { return "Merging loads the photos checked below."; } }
         public static string TextMergeRequiresAtLeast2Photos { get { return "Merging requires at least 2 photos."; } }
         public static string TextMsgDeletePreset { get { return "Delete the preset \"{0}\"?"; } }
-        public static string TextMsgErrDeletePreset { get { return "The preset could not be deleted: "; } }
+        public static string TextMsgErrDeletePreset { get { return "The preset \"{0}\" could not be deleted."; } }
         public static string TextMsgErrDeletePresetFolderDoesntExist { get { return "The presets folder does not exist."; } }
         public static string TextMsgErrLoad { get { return "The photos could not be loaded: "; } }
+        public static string TextMsgErrNotAPreset { get { return "The file \"{0}\" can't be read as a preset."; } }
         public static string TextMsgErrorFusionPreset { get { return "This preset is for Exposure Fusion and can't be used here."; } }
         public static string TextNumberWords { get { return "no:one:two:three:four:five:six:seven:eight:nine"; } }
         public static string TextPresetThumbnailsCompressorDeep { get { return "Deep"; } }
