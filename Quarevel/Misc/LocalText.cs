@@ -18,10 +18,10 @@ namespace Quarevel.Misc
         public static string TextAllPresets { get { return "All presets"; } }
         public static string TextBatchPreviousSessionItem { get { return "Preset of the previous session"; } }
         public static string TextBatchSelectOnePresetItem { get { return "Select one preset"; } }
-        public static string TextBuiltinPresetNamesAdjust { get { return "Natural:Strong:Subtle:Monochrome"; } }
-        public static string TextBuiltinPresetNamesContrastOptimizer { get { return "Contrast Optimizer Natural:Contrast Optimizer Vibrant:Contrast Optimizer Enhanced:Contrast Optimizer Monochrome"; } }
-        public static string TextBuiltinPresetNamesDetailsEnhancer { get { return "Details Enhancer Natural:Painterly:Enhanced:Deep:Surreal:Grunge:Creative:Soft"; } }
-        public static string TextBuiltinPresetNamesToneBalancer { get { return "Tone Balancer Interior:Tone Balancer Realistic:Tone Balancer Vibrant"; } }
+        public static string TextBuiltinPresetNamesAdjust { get { return "Monochrome:Monochrome 2:Monochrome 3:Monochrome Natural"; } }
+        public static string TextBuiltinPresetNamesContrastOptimizer { get { return "Contrast Optimizer Natural:Contrast Optimizer Vibrant:Contrast Optimizer Enhanced:Contrast Optimizer Interior:Contrast Optimizer Monochrome"; } }
+        public static string TextBuiltinPresetNamesDetailsEnhancer { get { return "Natural:Painterly:Enhanced:Smooth:Grunge:Black and White"; } }
+        public static string TextBuiltinPresetNamesToneBalancer { get { return "Tone Balancer Realistic:Tone Balancer Interior:Tone Balancer Vibrant:Tone Balancer Monochrome"; } }
         public static string TextBuiltinPresetNamesToneCompressor { get { return "Tone Compressor Deep:Tone Compressor Monochrome"; } }
         public static string TextBuiltinPresetsArchitecture { get { return "Architecture"; } }
         public static string TextBuiltinPresetsArtistic { get { return "Artistic"; } }
