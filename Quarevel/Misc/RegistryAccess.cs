@@ -93,13 +93,14 @@ namespace Quarevel.Misc
 
         /// <summary>
         /// The user's presets, with one level of sub-folders as categories; created when missing.
+        /// It ends with a separator, as PresetControl.CheckFileMenuItem takes the file name after it.
         /// </summary>
         public static string XmpSettingsPath
         {
             get
             {
                 string path = GetString("XmpSettingsPath",
-                    Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Quarevel", "Presets"));
+                    Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Quarevel", "Presets") + Path.DirectorySeparatorChar);
                 Directory.CreateDirectory(path);
                 return path;
             }
