@@ -18,10 +18,10 @@ namespace Quarevel.Misc
         public static string TextAllPresets { get { return "All presets"; } }
         public static string TextBatchPreviousSessionItem { get { return "Preset of the previous session"; } }
         public static string TextBatchSelectOnePresetItem { get { return "Select one preset"; } }
-        public static string TextBuiltinPresetNamesAdjust { get { return "Natural:Strong:Subtle:Monochrome"; } }
-        public static string TextBuiltinPresetNamesContrastOptimizer { get { return "Contrast Optimizer Natural:Contrast Optimizer Vibrant:Contrast Optimizer Enhanced:Contrast Optimizer Monochrome"; } }
-        public static string TextBuiltinPresetNamesDetailsEnhancer { get { return "Details Enhancer Natural:Painterly:Enhanced:Deep:Surreal:Grunge:Creative:Soft"; } }
-        public static string TextBuiltinPresetNamesToneBalancer { get { return "Tone Balancer Interior:Tone Balancer Realistic:Tone Balancer Vibrant"; } }
+        public static string TextBuiltinPresetNamesAdjust { get { return "Monochrome:Monochrome 2:Monochrome 3:Monochrome Natural"; } }
+        public static string TextBuiltinPresetNamesContrastOptimizer { get { return "Contrast Optimizer Natural:Contrast Optimizer Vibrant:Contrast Optimizer Enhanced:Contrast Optimizer Interior:Contrast Optimizer Monochrome"; } }
+        public static string TextBuiltinPresetNamesDetailsEnhancer { get { return "Natural:Painterly:Enhanced:Smooth:Grunge:Black and White"; } }
+        public static string TextBuiltinPresetNamesToneBalancer { get { return "Tone Balancer Realistic:Tone Balancer Interior:Tone Balancer Vibrant:Tone Balancer Monochrome"; } }
         public static string TextBuiltinPresetNamesToneCompressor { get { return "Tone Compressor Deep:Tone Compressor Monochrome"; } }
         public static string TextBuiltinPresetsArchitecture { get { return "Architecture"; } }
         public static string TextBuiltinPresetsArtistic { get { return "Artistic"; } }
@@ -43,9 +43,10 @@ namespace Quarevel.Misc
         public static string TextMergeLoadsPhotoBelow { get { return "Merging loads the photos checked below."; } }
         public static string TextMergeRequiresAtLeast2Photos { get { return "Merging requires at least 2 photos."; } }
         public static string TextMsgDeletePreset { get { return "Delete the preset \"{0}\"?"; } }
-        public static string TextMsgErrDeletePreset { get { return "The preset could not be deleted: "; } }
+        public static string TextMsgErrDeletePreset { get { return "The preset \"{0}\" could not be deleted."; } }
         public static string TextMsgErrDeletePresetFolderDoesntExist { get { return "The presets folder does not exist."; } }
         public static string TextMsgErrLoad { get { return "The photos could not be loaded: "; } }
+        public static string TextMsgErrNotAPreset { get { return "The file \"{0}\" can't be read as a preset."; } }
         public static string TextMsgErrorFusionPreset { get { return "This preset is for Exposure Fusion and can't be used here."; } }
         public static string TextNumberWords { get { return "no:one:two:three:four:five:six:seven:eight:nine"; } }
         public static string TextPresetThumbnailsCompressorDeep { get { return "Deep"; } }
