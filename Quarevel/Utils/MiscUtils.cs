@@ -22,12 +22,21 @@ namespace Quarevel.Utils
         }
 
         /// <summary>
-        /// The EV step of a spacing entry: "1/3" gives 0.333, "2" gives 2, "+1.5 EV" gives 1.5.
+        /// The EV step of a spacing entry: "1/3" gives 0.333, "2" gives 2, "+1.5 EV" gives 1.5,
+        /// "1 1/3 EV" gives 1.333.
         /// </summary>
         public static float DetermineValueEV(string text)
         {
             string value = text.Replace("EV", "").Trim();
             int slash = value.IndexOf('/');
+            int space = value.LastIndexOf(' ');
+            if (space > 0 && slash > space)
+            {
+                // A whole number before the fraction carries the sign: "-1 1/2" gives -1.5.
+                float whole = float.Parse(value.Substring(0, space), CultureInfo.InvariantCulture);
+                float part = DetermineValueEV(value.Substring(space + 1));
+                return value.StartsWith("-") ? whole - part : whole + part;
+            }
             if (slash > 0)
                 return float.Parse(value.Substring(0, slash), CultureInfo.InvariantCulture)
                     / float.Parse(value.Substring(slash + 1), CultureInfo.InvariantCulture);
