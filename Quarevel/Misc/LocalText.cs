@@ -34,7 +34,7 @@ namespace Quarevel.Misc
         public static string TextBuiltinPresetsShortList { get { return "Short list"; } }
         public static string TextBuiltinPresetsToneBalancer { get { return "Tone Balancer"; } }
         public static string TextBuiltinPresetsToneCompressor { get { return "Tone Compressor"; } }
-        public static string TextEntryEVFormMissingMetadata { get { return "The exposure information is missing from {0} photos. Choose the exposure values below."; } }
+        public static string TextEntryEVFormMissingMetadata { get { return "The exposure information is missing from the photos. Choose the exposure values below."; } }
         public static string TextEntryEVFormMissingMetadataAbreviationOfSecond { get { return "s"; } }
         public static string TextEntryEVFormMissingMetadataEstimationInfo { get { return "If the exposures differ, the values were estimated from the photos."; } }
         public static string TextExportDefaultProgram { get { return "Default viewer"; } }

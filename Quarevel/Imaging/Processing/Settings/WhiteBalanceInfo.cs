@@ -3,26 +3,19 @@ using System.Globalization;
 namespace Quarevel.Imaging.Processing.Settings
 {
     /// <summary>
-    /// The white balance of one photo of a bracketed set: the one applied to the exposure itself,
-    /// the one applied to the adjusted (merged) result, and whether the row shows that it was set
-    /// on the result.
+    /// The white balance of one photo (exposure) of a bracketed set, known by its EV: the one
+    /// applied to the exposure itself, the one applied to the adjusted (merged) result, and
+    /// whether the row shows that it was set on the result.
     /// </summary>
     public class WhiteBalanceInfo
     {
-        private string fileName;
         private float ev;
 
-        public WhiteBalanceInfo(string fileName, float ev)
+        public WhiteBalanceInfo(float ev)
         {
-            this.fileName = fileName;
             this.ev = ev;
             WhiteBalance = EWhiteBalance.Automatic;
             AdjustedWhiteBalance = EWhiteBalance.Automatic;
-        }
-
-        public string FileName
-        {
-            get { return fileName; }
         }
 
         /// <summary>
@@ -51,13 +44,12 @@ namespace Quarevel.Imaging.Processing.Settings
         public bool IsMarked { get; set; }
 
         /// <summary>
-        /// The cells of the photo's row: "name (EV)", the white balance of the exposure (with " *"
-        /// when the row is marked) and its temperature (empty unless it is a temperature).
+        /// The cells of the photo's row: its EV ("+1.33 EV"), the white balance of the exposure
+        /// (with " *" when the row is marked) and its temperature (empty unless it is one).
         /// </summary>
         public object[] GetAsDataRow()
         {
-            string photo = string.Format("{0} ({1} EV)", System.IO.Path.GetFileName(fileName),
-                ev.ToString("+0.##;-0.##;0", CultureInfo.CurrentCulture));
+            string photo = ev.ToString("+0.##;-0.##;0", CultureInfo.CurrentCulture) + " EV";
             string whiteBalance = WhiteBalanceHelper.GetText(WhiteBalance) + (IsMarked ? " *" : "");
             string temperature = WhiteBalance == EWhiteBalance.Temperature ? Temperature.ToString() : "";
             return new object[] { photo, whiteBalance, temperature };

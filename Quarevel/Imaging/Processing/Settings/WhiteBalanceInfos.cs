@@ -4,7 +4,8 @@ namespace Quarevel.Imaging.Processing.Settings
 {
     /// <summary>
     /// The white balances of the photos of a bracketed set, one entry per photo in the order they
-    /// were added; the white balance panel shows one row per entry.
+    /// were added (the caller's order of the photos); the white balance panel shows one row per
+    /// entry.
     /// </summary>
     public class WhiteBalanceInfos
     {
@@ -21,11 +22,11 @@ namespace Quarevel.Imaging.Processing.Settings
         }
 
         /// <summary>
-        /// Adds the entry of a photo, with automatic white balance.
+        /// Adds the entry of the photo whose exposure value is ev, with automatic white balance.
         /// </summary>
-        public WhiteBalanceInfo Add(string fileName, float ev)
+        public WhiteBalanceInfo Add(float ev)
         {
-            WhiteBalanceInfo info = new WhiteBalanceInfo(fileName, ev);
+            WhiteBalanceInfo info = new WhiteBalanceInfo(ev);
             infos.Add(info);
             return info;
         }
