@@ -1,0 +1,112 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.Resources;
+using System.Windows.Forms;
+using Quarevel.Imaging.Processing.Settings;
+using Quarevel.Utils;
+using Xunit;
+using ZaltaNix;
+
+public class WhiteBalanceTests
+{
+    [Fact]
+    public void ApplyWhiteBalanceSetsExposuresResultOrBoth()
+    {
+        WhiteBalanceInfos infos = new WhiteBalanceInfos();
+        infos.Add(-2f);
+        infos.Add(1.3333f);
+
+        // "Exposures and result": both are set and the rows marked.
+        infos.ApplyWhiteBalance(EWhiteBalance.Temperature, 5200, true, true, true);
+        Assert.Equal(new object[] { "+1.33 EV", "Temperature *", "5200" }, infos[1].GetAsDataRow());
+        Assert.Equal(5200, infos[0].AdjustedTemperature);
+
+        // "Exposures only": the result keeps its temperature, the mark stays.
+        infos.ApplyWhiteBalance(EWhiteBalance.Neutral, -1, true, false, false);
+        Assert.Equal(new object[] { "-2 EV", "Neutral *", "" }, infos[0].GetAsDataRow());
+        Assert.Equal(0, infos[0].Temperature);
+        Assert.Equal(EWhiteBalance.Temperature, infos[0].AdjustedWhiteBalance);
+
+        // "Result only": the exposures keep theirs.
+        infos.ApplyWhiteBalance(EWhiteBalance.Automatic, 0, false, true, true);
+        Assert.Equal(EWhiteBalance.Automatic, infos[1].AdjustedWhiteBalance);
+        Assert.Equal(0, infos[1].AdjustedTemperature);
+        Assert.Equal(EWhiteBalance.Neutral, infos[1].WhiteBalance);
+
+        // The panel casts a choice to int as its temperature: none may show as one.
+        Assert.Equal(WhiteBalanceHelper.WhiteBalanceTexts.Length, WhiteBalanceHelper.WhiteBalanceValues.Length);
+        Assert.All(WhiteBalanceHelper.WhiteBalanceValues, wb => Assert.True((int)wb <= 0));
+    }
+
+    [Fact]
+    public void SpacingEntriesAreIncreasingEVSteps()
+    {
+        ResourceManager resources = new ResourceManager("ZaltaNix.PhotosListView", typeof(DataGridViewEVFieldColumn).Assembly);
+        Assert.Equal(1f / 3f, MiscUtils.DetermineValueEV(resources.GetString("cbxSpacing.Items1")), 3);
+        Assert.Equal(-1.5f, MiscUtils.DetermineValueEV("-1 1/2 EV"), 3);
+        float last = 0;
+        for (int i = 1; i <= 16; i++)
+        {
+            float step = MiscUtils.DetermineValueEV(resources.GetString("cbxSpacing.Items" + i));
+            Assert.True(step > last, resources.GetString("cbxSpacing.Items" + i));
+            last = step;
+        }
+    }
+
+    [Fact]
+    public void GridColumnsShowThumbnailsAndEditEVs()
+    {
+        DataTable table = new DataTable();
+        table.Columns.Add("Image", typeof(Bitmap));
+        table.Columns.Add("EV", typeof(EVField));
+        Bitmap thumbnail = new Bitmap(60, 40);
+        using (Graphics g = Graphics.FromImage(thumbnail))
+            g.Clear(Color.Red);
+        table.Rows.Add(thumbnail, new EVField(1.45f));
+        table.Rows.Add(DBNull.Value, new EVField(-0.3f));
+
+        DataGridViewPreviewImageColumn images = new DataGridViewPreviewImageColumn(50, 10) { CenterVertically = true, DataPropertyName = "Image", Width = 100 };
+        DataGridViewEVFieldColumn evs = new DataGridViewEVFieldColumn { DataPropertyName = "EV" };
+        DataGridView grid = new DataGridView { Dock = DockStyle.Fill, AutoGenerateColumns = false, RowHeadersVisible = false, AllowUserToAddRows = false };
+        grid.Columns.Add(images);
+        grid.Columns.Add(evs);
+        grid.DataSource = table;
+        using (Form form = new Form())
+        {
+            form.Controls.Add(grid);
+            form.Show();
+            Application.DoEvents();
+            grid.Rows[0].Height = grid.Rows[1].Height = images.MinimumHeight;
+            grid.ClearSelection();
+
+            // The 60x40 thumbnail is scaled to 75x50 and centred in the 100x60 cell.
+            Rectangle cell = grid.GetCellDisplayRectangle(0, 0, false);
+            using (Bitmap shot = new Bitmap(grid.Width, grid.Height))
+            {
+                grid.DrawToBitmap(shot, new Rectangle(Point.Empty, grid.Size));
+                Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(cell.Left + 14, cell.Top + 7).ToArgb());
+                Assert.NotEqual(Color.Red.ToArgb(), shot.GetPixel(cell.Left + 10, cell.Top + 3).ToArgb());
+            }
+
+            Assert.Equal("+1.50", grid.Rows[0].Cells[1].FormattedValue);
+            Assert.Equal("-0.33", grid.Rows[1].Cells[1].FormattedValue);
+
+            grid.CurrentCell = grid.Rows[0].Cells[1];
+            grid.BeginEdit(true);
+            grid.EditingControl.Text = "-1 1/3";
+            Assert.True(grid.EndEdit());
+            Assert.Equal(-4f / 3f, ((EVField)table.Rows[0][1]).GetValue(), 3);
+
+            // Text that is not an EV is refused and the value stays.
+            string error = null;
+            grid.DataError += delegate(object sender, DataGridViewDataErrorEventArgs e) { error = e.Exception.Message; };
+            grid.CurrentCell = grid.Rows[1].Cells[1];
+            grid.BeginEdit(true);
+            grid.EditingControl.Text = "abc";
+            Assert.False(grid.EndEdit());
+            Assert.Equal("\"abc\" is not an exposure value.", error);
+            Assert.Equal(-0.3f, ((EVField)table.Rows[1][1]).GetValue());
+        }
+    }
+}
