@@ -46,13 +46,6 @@ namespace ZaltaNix
             get { return gap; }
         }
 
-        public override object Clone()
-        {
-            DataGridViewPreviewImageColumn column = (DataGridViewPreviewImageColumn)base.Clone();
-            column.CenterVertically = CenterVertically;
-            return column;
-        }
-
         private class DataGridViewPreviewImageCell : DataGridViewImageCell
         {
             /// <summary>
