@@ -1,0 +1,62 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Quarevel.Misc
+{
+    /// <summary>
+    /// A block of unmanaged memory (a photo's samples, a converted display bitmap). It is freed
+    /// by Dispose, or by the finalizer when it was never disposed.
+    /// </summary>
+    public class PBuffer : IDisposable
+    {
+        private IntPtr block;
+        private IntPtr address;
+        private long length;
+
+        /// <summary>
+        /// Wraps a block allocated with Marshal.AllocHGlobal; address lies inside it (it may be
+        /// aligned past its start) and length bytes from there are usable.
+        /// </summary>
+        internal PBuffer(IntPtr block, IntPtr address, long length)
+        {
+            this.block = block;
+            this.address = address;
+            this.length = length;
+            if (length > 0)
+                GC.AddMemoryPressure(length);
+        }
+
+        ~PBuffer()
+        {
+            Free();
+        }
+
+        public IntPtr Address
+        {
+            get { return address; }
+        }
+
+        public long Length
+        {
+            get { return length; }
+        }
+
+        public void Dispose()
+        {
+            Free();
+            GC.SuppressFinalize(this);
+        }
+
+        private void Free()
+        {
+            if (block != IntPtr.Zero)
+            {
+                Marshal.FreeHGlobal(block);
+                if (length > 0)
+                    GC.RemoveMemoryPressure(length);
+                block = address = IntPtr.Zero;
+                length = 0;
+            }
+        }
+    }
+}
