@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 
 namespace ZaltaNix
 {
@@ -31,6 +32,25 @@ namespace ZaltaNix
         public static float DpiRatioY
         {
             get { return Dpi.Height / 96f; }
+        }
+
+        [DllImport("Msvfw32.dll")]
+        private static extern IntPtr DrawDibOpen();
+
+        private static IntPtr drawDibHandle = IntPtr.Zero;
+
+        /// <summary>
+        /// The DrawDib handle that DrawDibDraw draws through, opened on first use and kept for
+        /// the process.
+        /// </summary>
+        public static IntPtr DrawDIBHandle
+        {
+            get
+            {
+                if (drawDibHandle == IntPtr.Zero)
+                    drawDibHandle = DrawDibOpen();
+                return drawDibHandle;
+            }
         }
     }
 }
