@@ -1,0 +1,295 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using Quarevel.Imaging;
+using Quarevel.Imaging.Processing;
+using Quarevel.Imaging.Utils;
+using Quarevel.Misc;
+using Quarevel.Misc.Exceptions;
+using Quarevel.Utils;
+using Xunit;
+
+public class PhotoLoadingTests : IDisposable
+{
+    private readonly string folder = Path.Combine(Path.GetTempPath(), "PhotoLoadingTests-" + Guid.NewGuid().ToString("N"));
+
+    public PhotoLoadingTests()
+    {
+        Directory.CreateDirectory(folder);
+    }
+
+    public void Dispose()
+    {
+        Directory.Delete(folder, true);
+    }
+
+    /// <summary>
+    /// A JPEG of one grey level, with an EXIF block (exposure time 1/timeDenominator, f/8, ISO
+    /// 100, orientation) in big- or little-endian order, as cameras write either.
+    /// </summary>
+    private string Jpeg(string name, int width, int height, int grey, int timeDenominator, int orientation, bool bigEndian)
+    {
+        byte[] jpeg;
+        using (Bitmap bitmap = Picture(width, height, (x, y) => Color.FromArgb(grey, grey, grey)))
+        using (MemoryStream stream = new MemoryStream())
+        {
+            bitmap.Save(stream, ImageFormat.Jpeg);
+            jpeg = stream.ToArray();
+        }
+
+        List<byte> tiff = new List<byte>(bigEndian ? new byte[] { 0x4D, 0x4D, 0, 42 } : new byte[] { 0x49, 0x49, 42, 0 });
+        Action<int, int> put = (value, bytes) =>
+        {
+            for (int i = 0; i < bytes; i++)
+                tiff.Add((byte)(value >> (8 * (bigEndian ? bytes - 1 - i : i))));
+        };
+        Action<int, int, int> entry = (tag, type, value) =>
+        {
+            put(tag, 2); put(type, 2); put(1, 4);
+            if (type == 3) { put(value, 2); put(0, 2); } else put(value, 4);
+        };
+        const int exifIfd = 8 + 2 + 2 * 12 + 4, data = exifIfd + 2 + 3 * 12 + 4;
+        put(8, 4);
+        put(2, 2); entry(0x0112, 3, orientation); entry(0x8769, 4, exifIfd); put(0, 4);
+        put(3, 2); entry(0x829A, 5, data); entry(0x829D, 5, data + 8); entry(0x8827, 3, 100); put(0, 4);
+        put(1, 4); put(timeDenominator, 4); put(8, 4); put(1, 4);
+
+        List<byte> file = new List<byte> { 0xFF, 0xD8, 0xFF, 0xE1, (byte)((tiff.Count + 8) >> 8), (byte)(tiff.Count + 8) };
+        file.AddRange(new byte[] { 0x45, 0x78, 0x69, 0x66, 0, 0 });
+        file.AddRange(tiff);
+        for (int i = 2; i < jpeg.Length; i++)
+            file.Add(jpeg[i]);
+        string path = Path.Combine(folder, name);
+        File.WriteAllBytes(path, file.ToArray());
+        return path;
+    }
+
+    private static Bitmap Picture(int width, int height, Func<int, int, Color> color)
+    {
+        Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+        for (int y = 0; y < height; y++)
+            for (int x = 0; x < width; x++)
+                bitmap.SetPixel(x, y, color(x, y));
+        return bitmap;
+    }
+
+    /// <summary>
+    /// A lossless BMP photo whose pixel (x, y) is red 10x, green 10y, blue 7, read back.
+    /// </summary>
+    private PhotoImage GradientPhoto(int width, int height)
+    {
+        string path = Path.Combine(folder, "gradient.bmp");
+        using (Bitmap bitmap = Picture(width, height, (x, y) => Color.FromArgb(10 * x, 10 * y, 7)))
+            bitmap.Save(path, ImageFormat.Bmp);
+        ImageLoader loader = new ImageLoader();
+        loader.LoadInputPhotos(new[] { path });
+        return loader.OutputPhoto;
+    }
+
+    private static int[] ExposureSlots(PhotoImage photo)
+    {
+        int[] slots = new int[6];
+        Array.Copy(photo.ExifBuffer, slots, 6);
+        return slots;
+    }
+
+    private static unsafe Color DibPixel(PBuffer dib, int rowStride, int row, int column)
+    {
+        byte* p = (byte*)dib.Address.ToPointer() + row * rowStride + column * 3;
+        return Color.FromArgb(p[2], p[1], p[0]);
+    }
+
+    [Fact]
+    public void LoaderTurnsJpegsIntoPhotosWithSizesSamplesAndExif()
+    {
+        string[] files =
+        {
+            Jpeg("dark.jpg", 40, 30, 60, 500, 1, false),
+            Jpeg("middle.jpg", 40, 30, 120, 125, 6, true),
+            Jpeg("bright.jpg", 40, 30, 200, 30, 1, false)
+        };
+        ImageLoader loader = new ImageLoader();
+        loader.LoadInputPhotos(files);
+        loader.isThumbnail = true;
+        loader.CheckIntegrity();
+
+        PhotoImage[] photos = loader.OutputPhotos;
+        Assert.Equal(3, photos.Length);
+        Assert.Same(photos[0], loader.OutputPhoto);
+        Assert.Equal(new Size(40, 30), photos[1].Size);
+        Assert.Equal(120, photos[1].RowStride);
+        Assert.True(photos[1].HasBuffer && photos[1].IsLdr && !photos[1].IsRaw && photos[1].IsHorizontal);
+        using (Bitmap bitmap = photos[1].GetAsBitmap())
+            Assert.InRange(bitmap.GetPixel(20, 15).G, 117, 123);
+        using (Bitmap upright = photos[1].GetAsBitmap(true))
+            Assert.Equal(new Size(30, 40), upright.Size);
+
+        // 1/125 s at f/8 and ISO 100: log2(64 * 125) = 12.966 EV.
+        Assert.Equal(new[] { 1, 125, 8, 1, 12966, 100 }, ExposureSlots(photos[1]));
+        Assert.Equal(6, photos[1].Flip);
+        Assert.Equal(500, photos[0].ExifBuffer[1]);
+        Assert.Equal(EExposureInfo.InfoFine, loader.ExifMissing());
+    }
+
+    [Fact]
+    public void MissingUnreadableAndRawFilesAreRefused()
+    {
+        string text = Path.Combine(folder, "notes.jpg");
+        File.WriteAllText(text, "not a picture");
+        string raw = Path.Combine(folder, "photo.nef");
+        File.WriteAllText(raw, "raw");
+
+        foreach (string file in new[] { Path.Combine(folder, "missing.jpg"), text, raw })
+        {
+            ImageLoader loader = new ImageLoader();
+            CantOpenImageException ex = Assert.Throws<CantOpenImageException>(
+                () => loader.LoadInputPhotos(new[] { Jpeg("fine.jpg", 8, 8, 100, 60, 1, false), file }));
+            Assert.Equal(file, ex.FileName);
+            Assert.Empty(loader.OutputPhotos);
+        }
+    }
+
+    [Fact]
+    public void SetsThatCantBeMergedAreTold()
+    {
+        ImageLoader mixed = new ImageLoader();
+        mixed.LoadInputPhotos(new[] { Jpeg("a.jpg", 40, 30, 100, 60, 1, false), Jpeg("b.jpg", 30, 40, 100, 250, 1, false) });
+        Assert.Throws<InvalidOperationException>(() => mixed.CheckIntegrity());
+
+        ImageLoader same = new ImageLoader();
+        same.LoadInputPhotos(new[] { Jpeg("c.jpg", 8, 8, 100, 60, 1, false), Jpeg("d.jpg", 8, 8, 150, 60, 1, true) });
+        Assert.Equal(EExposureInfo.InfoSameExposures, same.ExifMissing());
+
+        string plain = Path.Combine(folder, "plain.png");
+        using (Bitmap bitmap = Picture(8, 8, (x, y) => Color.Gray))
+            bitmap.Save(plain, ImageFormat.Png);
+        ImageLoader noExif = new ImageLoader();
+        noExif.LoadInputPhotos(new[] { Jpeg("e.jpg", 8, 8, 100, 60, 1, false), plain });
+        Assert.Equal(EExposureInfo.InfoMissingAndCantEstimate, noExif.ExifMissing());
+        Assert.Equal(new int[6], ExposureSlots(noExif.OutputPhotos[1]));
+    }
+
+    [Fact]
+    public void WholeDibIsBottomUpWithPaddedRowsAndExposureInStops()
+    {
+        PhotoImage photo = GradientPhoto(5, 3);
+        int rowStride = QuarevelLib.CalcRowStride(photo.Width, photo.SamplesPerPixel);
+        Assert.Equal(16, rowStride);
+
+        using (PBuffer dib = MemoryManager.AllocOptimal(rowStride * photo.Height, true))
+        {
+            InteropPM.createDibDrawableBitmap(photo.Width, photo.Height, photo.RowStride, rowStride, 3, 8,
+                photo.PixelAverage * 1f, PreCalculated.Instance.ScalingRatios, null, photo.IccProfile, photo.ProfileLen, "",
+                photo.ImageBuffer, dib);
+            // The DIB's first row is the photo's last (y = 2).
+            Assert.Equal(Color.FromArgb(40, 20, 7), DibPixel(dib, rowStride, 0, 4));
+            Assert.Equal(Color.FromArgb(10, 0, 7), DibPixel(dib, rowStride, 2, 1));
+
+            // Half the level shows the photo a stop brighter: twice the light of sRGB 40 is 58.
+            InteropPM.createDibDrawableBitmap(photo.Width, photo.Height, photo.RowStride, rowStride, 3, 8,
+                photo.PixelAverage * 0.5f, PreCalculated.Instance.ScalingRatios, null, null, 0, "", photo.ImageBuffer, dib);
+            Assert.Equal(58, DibPixel(dib, rowStride, 0, 4).R);
+        }
+    }
+
+    [Fact]
+    public void ScaledDibShowsThePhotoAtFactorAndOriginAndKeepsItWhenMoved()
+    {
+        PhotoImage photo = GradientPhoto(6, 5);
+        const int drawWidth = 8, drawHeight = 6, stride = 24;
+        Action<PBuffer, int, int, int, int> copy = (buffer, fromX, fromY, toX, toY) =>
+            InteropPM.CopyScaledBitmapFromBufferOptimized(drawWidth, drawHeight, photo.Width, photo.Height, stride,
+                photo.RowStride, 3, 8, fromX, fromY, toX, toY, 2f, photo.PixelAverage,
+                buffer, photo.ImageBuffer, PreCalculated.Instance.ScalingRatios, null, null, 0, "");
+
+        using (PBuffer moved = MemoryManager.AllocOptimal(stride * drawHeight, true))
+        using (PBuffer whole = MemoryManager.AllocOptimal(stride * drawHeight, true))
+        {
+            copy(whole, 3, 2, 3, 2);
+            // At factor 2 from origin (3, 2), DIB pixel (c, r) is photo pixel ((3 + c) / 2, (2 + r) / 2).
+            Assert.Equal(Color.FromArgb(10, 10, 7), DibPixel(whole, stride, 0, 0));
+            Assert.Equal(Color.FromArgb(20, 10, 7), DibPixel(whole, stride, 1, 1));
+            Assert.Equal(Color.FromArgb(50, 30, 7), DibPixel(whole, stride, 5, 7));
+            // Past the photo's bottom edge (row (6 + 4) / 2 = 5) it is black.
+            copy(whole, 3, 6, 3, 6);
+            Assert.Equal(Color.FromArgb(40, 40, 7), DibPixel(whole, stride, 3, 5));
+            Assert.Equal(Color.FromArgb(0, 0, 0), DibPixel(whole, stride, 4, 0));
+
+            // Moving keeps what stays in view and converts the rest, in either direction.
+            copy(moved, 0, 0, 0, 0);
+            int[][] moves = { new[] { 0, 0, 3, 0 }, new[] { 3, 0, 3, 4 }, new[] { 3, 4, 1, 1 } };
+            foreach (int[] move in moves)
+            {
+                copy(moved, move[0], move[1], move[2], move[3]);
+                copy(whole, move[2], move[3], move[2], move[3]);
+                for (int r = 0; r < drawHeight; r++)
+                    for (int c = 0; c < drawWidth; c++)
+                        Assert.Equal(DibPixel(whole, stride, r, c), DibPixel(moved, stride, r, c));
+            }
+        }
+    }
+
+    [Fact]
+    public void ThumbnailMediansGuessTheBracketFromDarkestToBrightest()
+    {
+        // Linear light 0.05, 0.2 and 0.1: sRGB 63, 124 and 89.
+        ImageLoader loader = new ImageLoader();
+        loader.LoadInputPhotos(new[]
+        {
+            Jpeg("minus.jpg", 16, 16, 63, 500, 1, false),
+            Jpeg("plus.jpg", 16, 16, 124, 125, 1, false),
+            Jpeg("zero.jpg", 16, 16, 89, 250, 1, false)
+        });
+        PhotoImage[] photos = loader.OutputPhotos;
+
+        int[] medians = new int[photos.Length];
+        for (int t = 0; t < photos.Length; t++)
+        {
+            PhotoImage thumb = new PhotoImage(photos[t]);
+            thumb.Resize(thumb.GetPreviewSize(8, 4));
+            Assert.Equal(new Size(4, 4), thumb.Size);
+            using (Bitmap bitmap = thumb.GetAsBitmap())
+            {
+                BitmapData data = bitmap.LockBits(new Rectangle(Point.Empty, bitmap.Size), ImageLockMode.ReadOnly, bitmap.PixelFormat);
+                using (PBuffer buffer = MemoryManager.AllocMem(data.Stride * data.Height, true))
+                {
+                    MiscUtils.memcpy(buffer.Address, data.Scan0, new UIntPtr((ulong)buffer.Length));
+                    int[] median = new int[1];
+                    InteropPM.ImageMedian(1, bitmap.Width, bitmap.Height, data.Stride, 3, 8, buffer, median);
+                    medians[t] = median[0];
+                }
+                bitmap.UnlockBits(data);
+            }
+        }
+
+        float[] evs = new float[photos.Length];
+        InteropWrapper.GuessEV(true, photos.Length, 0f, medians, evs);
+        Assert.Equal(new[] { 0, 2, 1 }, medians);
+        Assert.Equal(new[] { 1f, 0f, -1f }, evs);
+    }
+
+    [Fact]
+    public void CropTurnAndSharedReferencesKeepTheSamplesRight()
+    {
+        PhotoImage photo = GradientPhoto(5, 3);
+
+        PhotoImage turned = new PhotoImage(photo);
+        turned.ImageBuffer = InteropWrapper.GetRotatedLdr(turned, 90);
+        turned.Size = new Size(turned.Height, turned.Width);
+        using (Bitmap bitmap = turned.GetAsBitmap())
+            Assert.Equal(Color.FromArgb(10, 20, 7), bitmap.GetPixel(0, 1));
+
+        PhotoImage reference = photo.GetNewRef();
+        PBuffer cropped = InteropWrapper.GetCroppedImage(photo, new Rectangle(3, 1, 2, 2));
+        photo.Width = photo.Height = 2;
+        photo.ImageBuffer = cropped;
+        photo.Dispose();
+        Assert.Same(cropped, reference.ImageBuffer);
+        using (Bitmap bitmap = reference.GetAsBitmap())
+            Assert.Equal(Color.FromArgb(40, 20, 7), bitmap.GetPixel(1, 1));
+        reference.Dispose();
+        Assert.False(reference.HasBuffer);
+    }
+}
