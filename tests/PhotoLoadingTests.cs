@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Windows.Forms;
 using Quarevel.Imaging;
 using Quarevel.Imaging.Processing;
 using Quarevel.Imaging.Utils;
@@ -10,6 +11,7 @@ using Quarevel.Misc;
 using Quarevel.Misc.Exceptions;
 using Quarevel.Utils;
 using Xunit;
+using ZaltaNix;
 
 public class PhotoLoadingTests : IDisposable
 {
@@ -291,5 +293,51 @@ public class PhotoLoadingTests : IDisposable
             Assert.Equal(Color.FromArgb(40, 20, 7), bitmap.GetPixel(1, 1));
         reference.Dispose();
         Assert.False(reference.HasBuffer);
+    }
+
+    [Fact]
+    public void PreviewControlShowsAJpegAndReportsItsPropertiesButNotAnUnreadableFile()
+    {
+        using (Form form = new Form())
+        {
+            ImagePreviewControl preview = new ImagePreviewControl();
+            preview.BackColor = Color.FromArgb(0, 0, 80);
+            form.Controls.Add(preview);
+            form.Show();
+            List<ImageInfo> reported = new List<ImageInfo>();
+            preview.ImagePropertiesChanged += reported.Add;
+
+            preview.LoadImage(Jpeg("preview.jpg", 40, 30, 200, 125, 1, false));
+            for (int i = 0; i < 200 && reported.Count == 0; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.Single(reported);
+            Assert.Equal(new Size(40, 30), reported[0].Size);
+            Assert.Equal(0.008f, reported[0].ExposureTime, 5);
+            Assert.Equal(100, reported[0].Iso);
+            using (Bitmap shown = new Bitmap(preview.Width, preview.Height))
+            {
+                preview.DrawToBitmap(shown, new Rectangle(Point.Empty, shown.Size));
+                Assert.InRange(shown.GetPixel(20, 15).G, 195, 205);
+                Assert.Equal(80, shown.GetPixel(60, 60).B);
+            }
+
+            string text = Path.Combine(folder, "broken.jpg");
+            File.WriteAllText(text, "not a picture");
+            preview.LoadImage(text);
+            for (int i = 0; i < 50; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.Single(reported);
+            using (Bitmap shown = new Bitmap(preview.Width, preview.Height))
+            {
+                preview.DrawToBitmap(shown, new Rectangle(Point.Empty, shown.Size));
+                Assert.Equal(Color.FromArgb(0, 0, 80), shown.GetPixel(20, 15));
+            }
+        }
     }
 }

@@ -32,6 +32,25 @@ namespace ZaltaNix
         
         public void LoadImage(string fileName)
         {
+            // The preview is read on the previewer's own thread and handed to ImageLoaded, which
+            // brings it to the UI thread. A previewer still busy with an earlier file is dropped.
+            if (imagePreviewer != null)
+                imagePreviewer.Dispose();
+
+            loadingDone = false;
+            validImage = false;
+            Refresh();
+
+            imagePreviewer = new Previewer(fileName, new Size(Width, Height));
+            imagePreviewer.PreviewReady += delegate(Bitmap preview, ImageInfo info)
+            {
+                ImageLoaded(preview);
+                if (preview != null)
+                    preview.Dispose();
+                if (info != null)
+                    Invoke(new ImagePropertyHandler(FireImagePropertiesChanged), new object[] { info });
+            };
+            imagePreviewer.Start();
         }
 
         private delegate void ImageLoadedHandler(Bitmap preview);

@@ -58,8 +58,17 @@ namespace Quarevel.Imaging
             }
 
             PreviewReadyHandler handler = PreviewReady;
-            if (!disposed && handler != null)
-                handler(preview, info);
+            try
+            {
+                if (!disposed && handler != null)
+                    handler(preview, info);
+            }
+            catch (Exception ex)
+            {
+                // An exception left on this thread would end the program; a handler whose control
+                // went away meanwhile is the usual cause.
+                MiscUtils.TraceMsg("Preview of {0} not taken: {1}", fileName, ex.Message);
+            }
         }
 
         public void Dispose()
