@@ -11,8 +11,8 @@ namespace Quarevel.Imaging
     /// Samples are stored as Windows bitmaps store them: rows from the top, each pixel's colour
     /// samples in the order blue, green, red (then alpha, which is not shown); one sample is grey.
     /// Samples of 8 and 16 bits are display values; 32-bit samples are floats of linear light.
-    /// The DIB rows hold blue, green, red bytes. A colour profile is applied only towards a named
-    /// display profile; the screens here have none (an empty name), so samples pass unconverted.
+    /// The DIB rows hold blue, green, red bytes. Colour profiles are not applied: the screens here
+    /// tell no profile (an empty display profile name), so the samples are shown as they are.
     /// </summary>
     public static class InteropPM
     {
