@@ -1,0 +1,11 @@
+namespace ZaltaNix
+{
+    /// <summary>
+    /// The direction in which a KScrollBar runs.
+    /// </summary>
+    public enum EScrollbarOrientation
+    {
+        Vertical,
+        Horizontal
+    }
+}
