@@ -333,14 +333,17 @@ namespace ZaltaNix
 		
 			CalcCursorRectangle(); // And calculate its dimensions
 			
+            // Each paint runs this; the value box is made at the first one only.
+            if (txtVal != null)
+                return;
             txtVal = new KTextSliderControl(this);
 
             txtVal.Font = textFont;
             
             txtVal.Location = new System.Drawing.Point(Width - (int)(50 * GraphicsUtils.DpiRatioX), (int)(this.TextHeight * GraphicsUtils.DpiRatioX));
             // DrawText sets rectLastValueText, and OnPaint runs it before GetSliderImage calls
-            // this method. The box size therefore follows the latest value text, and stays empty
-            // without ShowText.
+            // this method. The box size therefore follows the first value text, and stays empty
+            // without ShowText; EditValue sizes it again.
             txtVal.Size = rectLastValueText.Size;
             txtVal.Visible = false;
             txtVal.Parent = this;
