@@ -310,7 +310,7 @@ namespace ZaltaNix
 				int height = MaxDropDownItems * (DrawMode == DrawMode.OwnerDrawVariable ? DropDownItemHeight : ItemHeight) + DisplayRectangle.Height;
 				int width = DropDownWidth;
 
-				bool isLightSkin = RegistryAccess.UseLightUISkin && ColorScheme == Misc.ECustomControlColorScheme.Default;
+				bool isLightSkin = RegistryAccess.UseLightUISkin && ColorScheme == ECustomControlColorScheme.Default;
 				using (Bitmap dropdown = new Bitmap(width, height))
 				using (Graphics g = Graphics.FromImage(dropdown))
 				using (SolidBrush boxColor = new((isLightSkin ? Color.White : Color.FromArgb(59, 59, 59))))
@@ -439,7 +439,7 @@ namespace ZaltaNix
 			SizeF strSize = g.MeasureString(Text, Font);
 			var newRect = new Rectangle(5, (int)(Height - strSize.Height) / 2, DisplayRectangle.Width - 20, DisplayRectangle.Height);
 
-			Brush textBrush = new SolidBrush(RegistryAccess.UseLightUISkin && ColorScheme == Misc.ECustomControlColorScheme.Default ? QuarevelConstants.ColorForeDark : QuarevelConstants.ColorForeLight3);
+			Brush textBrush = new SolidBrush(RegistryAccess.UseLightUISkin && ColorScheme == ECustomControlColorScheme.Default ? QuarevelConstants.ColorForeDark : QuarevelConstants.ColorForeLight3);
 
 			g.DrawString(Text, Font, Enabled ? textBrush : Brushes.Gray, newRect, format);
 		}
