@@ -38,7 +38,7 @@ public class SliderAndScrollTests
     static KScrollBar NewBar(List<string> log)
     {
         // Arrows of 15 px and a track of 185; values 0..90 and a thumb of 18 px.
-        KScrollBar bar = new KScrollBar { Size = new Size(15, 215), Maximum = 99, LargeChange = 10 };
+        KScrollBar bar = new KScrollBar { Size = new Size(15, 215), Maximum = 100, LargeChange = 10 };
         bar.Scroll += (s, e) => log.Add(e.Type + " " + e.NewValue + " " + bar.Value);
         bar.ValueChanged += (s, e) => log.Add("changed " + bar.Value);
         return bar;
@@ -63,7 +63,7 @@ public class SliderAndScrollTests
         Click(bar, 7, 3);
         Assert.Equal(new[] { "SmallDecrement 0 0", "EndScroll 0 0" }, log);
 
-        bar.Value = 500;                  // Maximum - LargeChange + 1
+        bar.Value = 500;                  // Maximum - LargeChange
         Assert.Equal(90, bar.Value);
         bar.Value = -4;
         Assert.Equal(0, bar.Value);

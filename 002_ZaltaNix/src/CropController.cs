@@ -71,7 +71,8 @@ namespace ZaltaNix {
         #region Event
 
         /// <summary>
-        /// Hit zones are cursor-sized boxes centred on the corners and edges, with the centre zone
+        /// Hit zones are boxes of the system's cursor size (Mono gives most cursors a Size of 0)
+        /// centred on the corners and edges, with the centre zone
         /// inset by half a cursor. For example, a 32x32 cursor gives a top-left zone from X-16 to
         /// X+16. If the rectangle is narrower than the cursor, the edge and centre zones get a
         /// negative size and never match, so only the corners can be hit.
@@ -80,8 +81,8 @@ namespace ZaltaNix {
             var retVal = ERectangleArea.Outside;
             if (this.cropRect == Rectangle.Empty)
                 return retVal;
-            var cursorWidthH = ctrlImage.Cursor.Size.Width / 2;
-            var cursorHeightH = ctrlImage.Cursor.Size.Height / 2;
+            var cursorWidthH = SystemInformation.CursorSize.Width / 2;
+            var cursorHeightH = SystemInformation.CursorSize.Height / 2;
             Rectangle topLeftRect = new Rectangle(this.cropRect.X - cursorWidthH, this.cropRect.Y - cursorHeightH, cursorWidthH * 2, cursorHeightH * 2);
             Rectangle topCenterdRect = new Rectangle(this.cropRect.X + cursorWidthH, this.cropRect.Y - cursorHeightH, this.cropRect.Width - cursorWidthH * 2, cursorHeightH * 2);
             Rectangle topRightRect = new Rectangle(this.cropRect.Right - cursorWidthH, this.cropRect.Y - cursorHeightH, cursorWidthH * 2, cursorHeightH * 2);

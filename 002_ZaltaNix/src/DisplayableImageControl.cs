@@ -367,6 +367,9 @@ namespace ZaltaNix
 
             this.factor = factor;
             this.forceRefresh = true;
+
+            if (ZoomChanged != null)
+                ZoomChanged(factor);
         }
 
         public float MinimumZoomFactor
@@ -1138,6 +1141,7 @@ namespace ZaltaNix
 		private int currentX;
 		private int currentY;
         private float currentFactor;
+        private Size currentDrawSize;
 
 		private int screenImageOffsetLeft = 0;
 		private int screenImageOffsetTop = 0;
@@ -1540,10 +1544,10 @@ namespace ZaltaNix
                     }
                     else // Standard DrawingMode
                     {
-                        // currentX, currentY and currentFactor describe what pixelBuf already
-                        // holds from the previous paint. The native copy receives both the old and
-                        // the new origin.
-                        bool hasMoved = (currentX != this.x || currentY != this.y);
+                        // currentX, currentY, currentFactor and currentDrawSize describe what
+                        // pixelBuf already holds from the previous paint. The native copy receives
+                        // both the old and the new origin.
+                        bool hasMoved = (currentX != this.x || currentY != this.y || currentDrawSize != imageDrawRect.Size);
 
                         if (photoImage != null && photoImage.HasBuffer != false && pixelBuf != null)
                         {
@@ -1700,6 +1704,7 @@ namespace ZaltaNix
                     currentX = this.x;
                     currentY = this.y;
                     currentFactor = factor;
+                    currentDrawSize = imageDrawRect.Size;
                 }
                 catch (Exception err)
                 {

@@ -61,7 +61,7 @@ namespace ZaltaNix
 
 		public int SelectedImageIndex
 		{
-			get{return imgIdx;}
+			get{return lbxImages.SelectedIndex;}
 			set
 			{
 				if (value != imgIdx)
@@ -130,7 +130,7 @@ namespace ZaltaNix
 		public ImageListBox(PhotoImage[] images, int idx)
             :this()
 		{
-            this.images = images;
+            this.Images = images;
 		}
         public ImageListBox(PhotoImage[] images)
             : this(images, 0)
