@@ -181,6 +181,14 @@ public class ImageViewTests : IDisposable
         Send(view, WM_MOUSEWHEEL, 120 << 16, 50, 50);
         Assert.Equal(0, vertical.Value);
 
+        // Dragging moves the photo with the pointer, by the distance from where the drag began.
+        view.AllowDragging = true;
+        Send(view, WM_LBUTTONDOWN, 1, 40, 40);
+        Send(view, WM_MOUSEMOVE, 1, 50, 35);
+        Send(view, WM_MOUSEMOVE, 1, 60, 30);
+        Send(view, WM_LBUTTONUP, 0, 60, 30);
+        Assert.Equal(new Point(100, 10), PhotoPixelAt(view, 0, 0));
+
         // Fitted from the top left, the photo needs no bars, and the rows where they were show the photo too.
         horizontal.Value = 0;
         view.ZoomTo(Math.Max(view.ImageWidth / 135f, view.ImageHeight / 105f));

@@ -565,9 +565,10 @@ namespace ZaltaNix
             if (dragging)
             {
                 // Moving the pointer right lowers the scroll value, so the image follows the
-                // pointer.
-                int newX = scrollHorizontal.Value - (e.X - dragPoint.X);
-                int newY = scrollVertical.Value - (e.Y - dragPoint.Y);
+                // pointer. The distance counts from the drag's start, so it applies to the start's
+                // position.
+                int newX = dragImageX - (e.X - dragPoint.X);
+                int newY = dragImageY - (e.Y - dragPoint.Y);
                 HandleDragging(newX, newY);
             }
         }
