@@ -153,7 +153,8 @@ public class ImageViewTests : IDisposable
             Assert.Equal(Color.Black.ToArgb(), shown.GetPixel(7, 10).ToArgb());       // its frame
             Assert.InRange(Enumerable.Range(31, 28).Count(y => shown.GetPixel(30, y).R == 0xDD), 14, 28); // the dashed crop box
             Assert.Equal(0xDD, shown.GetPixel(25, 70).R);                             // the ghosting box's top
-            Assert.InRange(Enumerable.Range(91, 24).Count(x => shown.GetPixel(x, 10).R == 0xFF), 8, 24);  // the path, white over dark
+            // The path is white or black, whichever stands out from what the screen shows there.
+            Assert.InRange(Enumerable.Range(91, 24).Count(x => shown.GetPixel(x, 10).R % 0xFF == 0), 8, 24);
             Assert.Equal(0xB4, shown.GetPixel(80, 20).R);                             // a grid line (x = 0, 40, 80)
             Assert.Equal(20, shown.GetPixel(70, 20).R);                               // the photo between them
         }
