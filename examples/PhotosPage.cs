@@ -37,7 +37,7 @@ static partial class Program
             return;
         }
         PhotoImage[] photos = loader.OutputPhotos;
-        status.Text = "Drag to pan, Ctrl+wheel to zoom; keys 1, 2, 3 switch the drawing mode.";
+        status.Text = "Drag pans, Ctrl+wheel zooms, keys 1, 2, 3 pick the drawing mode.";
         int shown = 0;
 
         ScrollableDisplayableImageControl view = new ScrollableDisplayableImageControl
