@@ -206,7 +206,8 @@ public class PresetSettingsTests : IDisposable
             ToneMappingSettings used = new ToneMappingSettings(EToneMappingMethod.FUSION_BIMEF);
             Assert.False(used.HasSticky);
             used.WhiteClip = 3f;
-            used.SaveSticky();
+            // The processing keeps the values it used as a preset packet under StickySettingsN.
+            SetStickyValue(name, File.ReadAllText(Save(used, "used.xmp")));
 
             ToneMappingSettings next = new ToneMappingSettings(EToneMappingMethod.FUSION_BIMEF);
             Assert.True(next.HasSticky);

@@ -24,8 +24,8 @@ namespace ZaltaNix
 		/// InitializeComboBoxes adds. Being static, they are read once per process, so a later
 		/// change of IsPhotogrammetryMode is not seen.
 		/// </summary>
-		private static int PresetsCategoriesBatchSingle = RegistryAccess.IsPhotogrammetryMode ? 7+1 : 12+1;
-		private static int PresetsCategoriesBatchBracketed = RegistryAccess.IsPhotogrammetryMode ? 8+1 : 13+1;
+		private static int PresetsCategoriesBatchSingle = RegistryAccess.IsPhotogrammetryMode ? 7+1 : 13+1;
+		private static int PresetsCategoriesBatchBracketed = RegistryAccess.IsPhotogrammetryMode ? 8+1 : 14+1;
 
 		private List<string> ignoredList = new List<string>();
 		private List<KeyValuePair<string, PresetComboMenuItem>> favoriteList = new List<KeyValuePair<string, PresetComboMenuItem>>();

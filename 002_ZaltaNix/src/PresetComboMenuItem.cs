@@ -1,5 +1,7 @@
+using System.IO;
 using System.Windows.Forms;
 using Quarevel.Imaging.Processing.Settings;
+using Quarevel.Misc.Exceptions;
 
 namespace ZaltaNix
 {
@@ -68,9 +70,26 @@ namespace ZaltaNix
             set { processingMethod = value; }
         }
 
+        /// <summary>
+        /// The preset's settings. A user preset (an item with a folder and a preset's method) reads
+        /// them from its file the first time they are asked for; null when the file holds no preset.
+        /// </summary>
         public XmpSettings Settings
         {
-            get { return settings; }
+            get
+            {
+                if (settings == null && !string.IsNullOrEmpty(filePath) && processingMethod > 0)
+                {
+                    try
+                    {
+                        settings = XmpSettings.GetSettingsForFile(Path.Combine(filePath, fileName + ".xmp"));
+                    }
+                    catch (XmpSettingsException)
+                    {
+                    }
+                }
+                return settings;
+            }
             set { settings = value; }
         }
 

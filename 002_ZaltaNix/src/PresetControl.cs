@@ -691,7 +691,9 @@ namespace ZaltaNix
                     
                     index++;
                 }
-                else if (item.Visible)
+                // Available, not Visible: mnuPreset is never shown, so Visible also depends on
+                // where its layout put the item; only a separator hidden on purpose is left out.
+                else if (item.Available)
                     mnuMain.DropDownItems.Add(new ToolStripSeparator());
             }
             

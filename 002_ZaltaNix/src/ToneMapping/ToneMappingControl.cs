@@ -157,6 +157,11 @@ namespace ZaltaNix.ToneMapping
 
         #region Component Properties
 
+        public ToneMappingControl()
+        {
+            this.InitializeComponent();
+        }
+
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ZaltaNix.ToneMapping.ToneMappingControl));

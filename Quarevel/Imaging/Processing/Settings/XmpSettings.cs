@@ -13,8 +13,9 @@ namespace Quarevel.Imaging.Processing.Settings
     /// <summary>
     /// The processing settings of one method: its number, its values (which a preset, a .xmp
     /// file, holds), the categories it is listed under and the sticky values (those of the last
-    /// processing, kept with SaveSticky). ToneMappingSettings and BlendingSettings derive from it;
-    /// the method number tells which one a preset needs.
+    /// processing, which the processing keeps as a preset packet in the settings store under
+    /// StickySettingsN). ToneMappingSettings and BlendingSettings derive from it; the method
+    /// number tells which one a preset needs.
     /// </summary>
     public abstract class XmpSettings
     {
@@ -158,16 +159,6 @@ namespace Quarevel.Imaging.Processing.Settings
                 XmpPresetFile.Read(new StringReader(packet), StickyValueName, values);
                 ReadValues(values);
             }
-        }
-
-        /// <summary>
-        /// Keeps these values as the sticky ones of the method, for the next SetSticky.
-        /// </summary>
-        public void SaveSticky()
-        {
-            StringWriter writer = new StringWriter();
-            XmpPresetFile.Write(writer, methodNumber, GetValues());
-            SettingsStore.SetValue(StickyValueName, writer.ToString());
         }
 
         #endregion
