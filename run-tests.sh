@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 dotnet build ZaltaNix.slnx -v q -nologo || exit 1
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 out=$(mktemp)
-MONO_IOMAP=all xvfb-run -a -s "-screen 0 1280x800x24" mono "$runner" tests/bin/Debug/net48/Tests.dll -noshadow 2>&1 | tee "$out"
+MONO_IOMAP=all xvfb-run -a -s "-screen 0 1280x800x24" mono "$runner" tests/bin/Debug/net48/Tests.dll -noshadow -parallel none 2>&1 | tee "$out"
 summary=$(grep -E "Total: [0-9]+" "$out" | tail -1)
 rm -f "$out"
 total=$(echo "$summary" | sed -E 's/.*Total: ([0-9]+).*/\1/')
