@@ -52,6 +52,7 @@ static partial class Program
         help.SetHelpHandlers(basics, tips);
 
         // Each group of controls adds its page here (see the other files of this folder).
+        AddSkinnedPage(tabs, args);
 
         Application.Run(form);
     }

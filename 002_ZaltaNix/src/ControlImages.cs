@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Resources;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Quarevel.Misc;
 
@@ -35,7 +35,7 @@ namespace ZaltaNix
         private class JoinedImage
         {
             public Size Size;
-            public bool HighQuality;
+            public bool Tile;
             public Bitmap Image;
         }
 
@@ -73,13 +73,14 @@ namespace ZaltaNix
                 }
                 else
                 {
-                    image = new Bitmap(Math.Max(1, (int)Math.Round(original.Width * factor)), Math.Max(1, (int)Math.Round(original.Height * factor)), PixelFormat.Format32bppArgb);
-                    using (Graphics g = Graphics.FromImage(image))
-                    {
-                        g.InterpolationMode = InterpolationMode.NearestNeighbor;
-                        g.PixelOffsetMode = PixelOffsetMode.Half;
-                        g.DrawImage(original, new Rectangle(Point.Empty, image.Size), new Rectangle(Point.Empty, original.Size), GraphicsUnit.Pixel);
-                    }
+                    // Nearest neighbour, so the pixel art stays sharp at whole steps.
+                    int width = Math.Max(1, (int)Math.Round(original.Width * factor)), height = Math.Max(1, (int)Math.Round(original.Height * factor));
+                    int[] src = GetPixels(original);
+                    int[] scaled = new int[width * height];
+                    for (int y = 0; y < height; y++)
+                        for (int x = 0; x < width; x++)
+                            scaled[y * width + x] = src[y * original.Height / height * original.Width + x * original.Width / width];
+                    image = FromPixels(scaled, width, height);
                 }
                 imageCache[key] = image;
                 return image;
@@ -179,49 +180,49 @@ namespace ZaltaNix
 
         /// <summary>
         /// Joins the nine pieces of SliceImage into a face of <paramref name="size"/>: corners
-        /// as they are, edges stretched along their length, the centre stretched both ways.
-        /// <paramref name="highQuality"/> stretches with bicubic smoothing instead of copying
-        /// pixels. The face is kept: asking again with the same pieces, size and quality gives
-        /// the same bitmap, which callers must not dispose.
+        /// as they are, edges drawn along their length, the centre both ways; the edges and the
+        /// centre are stretched or, with <paramref name="tile"/>, repeated. The face is kept:
+        /// asking again with the same pieces, size and mode gives the same bitmap, which callers
+        /// must not dispose.
         /// </summary>
-        public static Bitmap BuildJoinedControl(Bitmap[] images, Size size, bool highQuality)
+        public static Bitmap BuildJoinedControl(Bitmap[] images, Size size, bool tile)
         {
             lock (cacheLock)
             {
                 JoinedImage joined = joinedCache.GetOrCreateValue(images);
-                if (joined.Image != null && joined.Size == size && joined.HighQuality == highQuality)
+                if (joined.Image != null && joined.Size == size && joined.Tile == tile)
                     return joined.Image;
 
-                Bitmap face = new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height), PixelFormat.Format32bppArgb);
+                int width = Math.Max(1, size.Width), height = Math.Max(1, size.Height);
                 int left = images[0].Width, top = images[0].Height;
                 int right = images[2].Width, bottom = images[6].Height;
-                int[] xs = { 0, left, Math.Max(left, size.Width - right), size.Width };
-                int[] ys = { 0, top, Math.Max(top, size.Height - bottom), size.Height };
-                using (Graphics g = Graphics.FromImage(face))
+                int[] xs = { 0, Math.Min(left, width), Math.Max(Math.Min(left, width), width - right), width };
+                int[] ys = { 0, Math.Min(top, height), Math.Max(Math.Min(top, height), height - bottom), height };
+                int[] face = new int[width * height];
+                for (int row = 0; row < 3; row++)
                 {
-                    g.InterpolationMode = highQuality ? InterpolationMode.HighQualityBicubic : InterpolationMode.NearestNeighbor;
-                    g.PixelOffsetMode = PixelOffsetMode.Half;
-                    using (ImageAttributes attributes = new ImageAttributes())
+                    for (int col = 0; col < 3; col++)
                     {
-                        // Tiling the edge pixels keeps stretched pieces from fading at their borders.
-                        attributes.SetWrapMode(WrapMode.TileFlipXY);
-                        for (int row = 0; row < 3; row++)
+                        Bitmap piece = images[row * 3 + col];
+                        int[] src = GetPixels(piece);
+                        int dw = xs[col + 1] - xs[col], dh = ys[row + 1] - ys[row];
+                        // Corners keep their pixels; the others map each pixel back into the piece.
+                        bool corner = row != 1 && col != 1;
+                        for (int y = 0; y < dh; y++)
                         {
-                            for (int col = 0; col < 3; col++)
+                            int sy = corner || tile ? y % piece.Height : y * piece.Height / dh;
+                            for (int x = 0; x < dw; x++)
                             {
-                                Bitmap piece = images[row * 3 + col];
-                                Rectangle dst = Rectangle.FromLTRB(xs[col], ys[row], xs[col + 1], ys[row + 1]);
-                                if (dst.Width <= 0 || dst.Height <= 0)
-                                    continue;
-                                g.DrawImage(piece, dst, 0, 0, piece.Width, piece.Height, GraphicsUnit.Pixel, attributes);
+                                int sx = corner || tile ? x % piece.Width : x * piece.Width / dw;
+                                face[(ys[row] + y) * width + xs[col] + x] = src[sy * piece.Width + sx];
                             }
                         }
                     }
                 }
                 joined.Size = size;
-                joined.HighQuality = highQuality;
-                joined.Image = face;
-                return face;
+                joined.Tile = tile;
+                joined.Image = FromPixels(face, width, height);
+                return joined.Image;
             }
         }
 
@@ -277,18 +278,39 @@ namespace ZaltaNix
             return Copy(image, new Rectangle(origin, sliceSize));
         }
 
+        /// <summary>
+        /// The pixels of <paramref name="r"/>; those outside the image stay transparent.
+        /// </summary>
         private static Bitmap Copy(Bitmap image, Rectangle r)
         {
-            Bitmap copy = new Bitmap(Math.Max(1, r.Width), Math.Max(1, r.Height), PixelFormat.Format32bppArgb);
-            if (r.Width > 0 && r.Height > 0)
-            {
-                using (Graphics g = Graphics.FromImage(copy))
-                {
-                    g.CompositingMode = CompositingMode.SourceCopy;
-                    g.DrawImage(image, new Rectangle(0, 0, r.Width, r.Height), r, GraphicsUnit.Pixel);
-                }
-            }
-            return copy;
+            int width = Math.Max(1, r.Width), height = Math.Max(1, r.Height);
+            int[] src = GetPixels(image);
+            int[] copy = new int[width * height];
+            for (int y = 0; y < r.Height; y++)
+                for (int x = 0; x < r.Width; x++)
+                    if (r.X + x < image.Width && r.Y + y < image.Height)
+                        copy[y * width + x] = src[(r.Y + y) * image.Width + r.X + x];
+            return FromPixels(copy, width, height);
+        }
+
+        private static int[] GetPixels(Bitmap image)
+        {
+            int[] pixels = new int[image.Width * image.Height];
+            BitmapData data = image.LockBits(new Rectangle(Point.Empty, image.Size), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            for (int y = 0; y < image.Height; y++)
+                Marshal.Copy(data.Scan0 + y * data.Stride, pixels, y * image.Width, image.Width);
+            image.UnlockBits(data);
+            return pixels;
+        }
+
+        private static Bitmap FromPixels(int[] pixels, int width, int height)
+        {
+            Bitmap image = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+            BitmapData data = image.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+            for (int y = 0; y < height; y++)
+                Marshal.Copy(pixels, y * width, data.Scan0 + y * data.Stride, width);
+            image.UnlockBits(data);
+            return image;
         }
 
         private static Color FromHsl(int alpha, float hue, float saturation, float lightness)

@@ -140,12 +140,13 @@ namespace ZaltaNix
 			DropDownItemHeight = ItemHeight;
 			scaledItemHeight = ItemHeight;
 
+			// A list without an edit box first: Mono hands BackColor on to the edit box, which refuses Transparent.
+			DropDownStyle = ComboBoxStyle.DropDownList;
 			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
 			BackColor = Color.Transparent;
 
 			// Set default display settings
 			Font = new Font("Tahoma", 9F, GraphicsUnit.Point);
-			DropDownStyle = ComboBoxStyle.DropDownList;
 			ItemsCanBeChecked = true;
 		}
 

@@ -332,9 +332,10 @@ namespace ZaltaNix
         {
             Graphics g = e.Graphics;
 
-            // Parent must be non-null whenever the strip's back colour is not transparent.
+            // Parent must be non-null whenever the strip's back colour is not transparent. Only the
+            // item is filled: Mono does not clip an item's Graphics, so Clear would wipe the strip.
             if (e.ToolStrip.BackColor != Color.Transparent)
-                g.Clear(e.ToolStrip.Parent.BackColor);
+                g.FillRectangle(new SolidBrush(e.ToolStrip.Parent.BackColor), 0, 0, e.Item.Width, e.Item.Height);
 
             Bitmap[] buttons = images;
             if (e.ToolStrip.Focused)
