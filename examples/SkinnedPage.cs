@@ -48,7 +48,7 @@ static partial class Program
         KButton normal = new KButton { ControlType = ECustomControlType.Normal, Text = "Normal", Size = new Size(110, 32) };
         normal.Click += delegate { status.Text = "Normal clicked"; };
         KButton disabled = new KButton { ControlType = ECustomControlType.kButtonWorkflowProcess, Text = "Disabled", Size = new Size(110, 32), Enabled = false };
-        KButton toggle = new KButton { ControlType = ECustomControlType.kButtonWhite, Text = "Toggle", Size = new Size(110, 32), IsToggleButton = true };
+        KButton toggle = new KButton { ControlType = ECustomControlType.Normal, Text = "Toggle", Size = new Size(110, 32), IsToggleButton = true };
         toggle.Click += delegate { status.Text = "Toggled: " + toggle.IsToggled; };
         KButton disclosure = new KButton { ControlType = ECustomControlType.kButtonDisclosure, Text = "More", Size = new Size(110, 32) };
         disclosure.Click += delegate { disclosure.IsExpanded = !disclosure.IsExpanded; };
