@@ -141,11 +141,12 @@ namespace ZaltaNix
 			scaledItemHeight = ItemHeight;
 
 			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
+			// The list style comes first: Mono's combo box hands its BackColor to its edit box, which refuses Transparent.
+			DropDownStyle = ComboBoxStyle.DropDownList;
 			BackColor = Color.Transparent;
 
 			// Set default display settings
 			Font = new Font("Tahoma", 9F, GraphicsUnit.Point);
-			DropDownStyle = ComboBoxStyle.DropDownList;
 			ItemsCanBeChecked = true;
 		}
 
