@@ -53,6 +53,7 @@ static partial class Program
 
         // Each group of controls adds its page here (see the other files of this folder).
         AddSlidersPage(tabs, args);
+        AddExposuresPage(tabs, args);
 
         Application.Run(form);
     }

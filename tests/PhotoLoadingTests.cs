@@ -31,7 +31,7 @@ public class PhotoLoadingTests : IDisposable
     /// A JPEG of one grey level, with an EXIF block (exposure time 1/timeDenominator, f/8, ISO
     /// 100, orientation) in big- or little-endian order, as cameras write either.
     /// </summary>
-    private string Jpeg(string name, int width, int height, int grey, int timeDenominator, int orientation, bool bigEndian)
+    internal string Jpeg(string name, int width, int height, int grey, int timeDenominator, int orientation, bool bigEndian)
     {
         byte[] jpeg;
         using (Bitmap bitmap = Picture(width, height, (x, y) => Color.FromArgb(grey, grey, grey)))

@@ -112,6 +112,9 @@ namespace ZaltaNix
             initInfoLabelText2 = lblnfoCheckedPhotos2.Text;
             dgrImages.VisibleChanged += new System.EventHandler(this.dgrImages_VisibleChanged);
             dgrImages.CurrentCellDirtyStateChanged += new System.EventHandler(this.HandleDirtyStateChanged);
+            // Mono's grid never raises CurrentCellDirtyStateChanged: there a click on a check box runs the handler.
+            if (Type.GetType("Mono.Runtime") != null)
+                dgrImages.CellContentClick += delegate { HandleDirtyStateChanged(dgrImages, EventArgs.Empty); };
             dgrImages.SelectionChanged += new System.EventHandler(HandleGridSelectionChanged);
             dgrImages.CellEnter += new DataGridViewCellEventHandler(HandleCellEnter);
             // The grid's own scroll bars are off, and scrollVertical is kept in step with
@@ -498,6 +501,8 @@ namespace ZaltaNix
 
             dgrImages.AutoGenerateColumns = false;
 
+            // Leaving the current cell first: Mono's grid otherwise leaves it after its row is gone.
+            dgrImages.CurrentCell = null;
             if (dgrImages.Columns != null && dgrImages.Columns.Count > 0)
                 dgrImages.Columns.Clear();
 
@@ -537,9 +542,10 @@ namespace ZaltaNix
             dgrImages.RowHeadersDefaultCellStyle.ForeColor = QuarevelConstants.ColorForeDark;
             dgrImages.DefaultCellStyle.ForeColor = QuarevelConstants.ColorForeDark;
 
+            // Windows raises a column width below MinimumWidth to it; Mono refuses it, so it is raised here.
             int wCheckBox = isSingle ? 0 : (int)(64 * GraphicsUtils.DpiRatioX);
 
-            dgrImages.Columns[colCheckBox.ColumnName].Width = wCheckBox; // must be set initial and set visible later
+            dgrImages.Columns[colCheckBox.ColumnName].Width = Math.Max(wCheckBox, dgcolCheckBox.MinimumWidth); // must be set initial and set visible later
             dgrImages.Columns[colCheckBox.ColumnName].Visible = wCheckBox > 0;
             dgrImages.Columns[colImage.ColumnName].Width = maxMinWidth;
             dgrImages.Columns[colImage.ColumnName].ReadOnly = true;
@@ -551,16 +557,16 @@ namespace ZaltaNix
 
             int wReadFromExif = (exposureInvalidType != EExposureInfo.InfoMissingAndCantEstimate) ?
                         (int)(156 * GraphicsUtils.DpiRatioX) : 0;
-            dgrImages.Columns[colReadFromExif.ColumnName].Width = wReadFromExif;
+            dgrImages.Columns[colReadFromExif.ColumnName].Width = Math.Max(wReadFromExif, dgcolReadFromExif.MinimumWidth);
             dgrImages.Columns[colReadFromExif.ColumnName].Visible = wReadFromExif > 0;
 
             int wEV = (int)((loadCaseUI <= ESourceChooserFormCase.Hdr)
                     ? 0 : ((exposureInvalidType != EExposureInfo.InfoMissingAndCantEstimate) ? 78 : 122) * GraphicsUtils.DpiRatioX);
-            dgrImages.Columns[colEV.ColumnName].Width = wEV;
+            dgrImages.Columns[colEV.ColumnName].Width = Math.Max(wEV, dgcolEV.MinimumWidth);
             dgrImages.Columns[colEV.ColumnName].Visible = wEV > 0;
             dgrImages.Columns[colEV.ColumnName].ReadOnly = exposureInvalidType == EExposureInfo.InfoFine;
 
-            dgrImages.Columns[colOrder.ColumnName].Width = 0;
+            dgrImages.Columns[colOrder.ColumnName].Width = dgcolOrder.MinimumWidth;
             dgrImages.Columns[colOrder.ColumnName].Visible = false;
             // The file-name column takes whatever width the other columns leave, then switches to
             // Fill.
@@ -774,7 +780,7 @@ namespace ZaltaNix
             // Slots 0 and 1 hold the exposure time as a fraction. When the numerator is smaller,
             // it is shown as 1/x, so 10/2500 gives "1/250". Otherwise up to two decimals are kept,
             // with a trailing zero dropped, so 13/10 gives "1.3".
-            if (exifInfo[1] > 0 && exifInfo[0] > 1)
+            if (exifInfo[1] > 0 && exifInfo[0] > 0)
             {
                 int minual = exifInfo[0], manor = exifInfo[1];
                 if (minual < manor)
@@ -807,7 +813,7 @@ namespace ZaltaNix
                 else
                 {
                     value = (float)(value + 0.5);
-                    fNumber = value.ToString("0");
+                    fNumber = ((int)value).ToString();
                 }
             }
             if (exifInfo[5] > 0)
