@@ -54,6 +54,7 @@ static partial class Program
         // Each group of controls adds its page here (see the other files of this folder).
         AddSkinnedPage(tabs, args);
         AddSlidersPage(tabs, args);
+        AddExposuresPage(tabs, args);
         AddOutputPage(tabs, args);
 
         Application.Run(form);

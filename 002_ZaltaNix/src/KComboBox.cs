@@ -143,6 +143,8 @@ namespace ZaltaNix
 			// A list without an edit box first: Mono hands BackColor on to the edit box, which refuses Transparent.
 			DropDownStyle = ComboBoxStyle.DropDownList;
 			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
+			// The list style comes first: Mono's combo box hands its BackColor to its edit box, which refuses Transparent.
+			DropDownStyle = ComboBoxStyle.DropDownList;
 			BackColor = Color.Transparent;
 
 			// Set default display settings
