@@ -52,7 +52,10 @@ static partial class Program
         help.SetHelpHandlers(basics, tips);
 
         // Each group of controls adds its page here (see the other files of this folder).
+        AddSkinnedPage(tabs, args);
         AddSlidersPage(tabs, args);
+        AddExposuresPage(tabs, args);
+        AddOutputPage(tabs, args);
         AddPresetsPage(tabs, args);
 
         Application.Run(form);
