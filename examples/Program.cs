@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.UserSkins;
+using Quarevel.Misc;
 using ZaltaNix;
 
 /// <summary>
@@ -15,6 +16,12 @@ static partial class Program
     {
         Application.EnableVisualStyles();
         Form form = new Form { Text = "ZaltaNix controls", Size = new Size(1100, 760) };
+        // The window follows the skin setting: the controls draw light text on the dark skin.
+        if (!RegistryAccess.UseLightUISkin)
+        {
+            form.BackColor = QuarevelConstants.ColorBackDark;
+            form.ForeColor = QuarevelConstants.ColorForeLight;
+        }
         TabControl tabs = new TabControl { Dock = DockStyle.Fill };
         form.Controls.Add(tabs);
 
@@ -63,7 +70,7 @@ static partial class Program
 
     static FlowLayoutPanel AddPage(TabControl tabs, string title)
     {
-        TabPage page = new TabPage(title);
+        TabPage page = new TabPage(title) { BackColor = tabs.Parent.BackColor, ForeColor = tabs.Parent.ForeColor };
         FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
         page.Controls.Add(panel);
         tabs.TabPages.Add(page);
