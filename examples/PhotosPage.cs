@@ -57,7 +57,8 @@ static partial class Program
             thumbnail.Resize(p.GetPreviewSize(160, 120));
             return thumbnail;
         });
-        ImageListBox list = new ImageListBox { Text = "Photos", Images = thumbnails };
+        // The list box keeps its light background whatever the skin, so its text stays dark.
+        ImageListBox list = new ImageListBox { Text = "Photos", Images = thumbnails, ForeColor = SystemColors.ControlText };
         side.Controls.Add(list);
 
         HistogramControl histogram = new HistogramControl
