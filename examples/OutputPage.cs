@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 using ZaltaNix;
@@ -5,13 +6,19 @@ using ZaltaNix;
 static partial class Program
 {
     /// <summary>
-    /// The output options: the program to open an export with, and a progress panel that a worker
-    /// thread reports on.
+    /// The output options: the program to open an export with, the size to save at, and a progress
+    /// panel that a worker thread reports on.
     /// </summary>
     static void AddOutputPage(TabControl tabs, string[] args)
     {
         FlowLayoutPanel page = AddPage(tabs, "Output");
         page.Controls.Add(new ExportControl());
+
+        // The custom size entry asks the program for a size: here, a small dialog.
+        ResizeControl.CustomResizeHandler = AskSize;
+        ResizeControl resize = new ResizeControl(args.Length > 0 ? args[0] : null);
+        resize.FormatTextForSize(new Size(3000, 2000));
+        page.Controls.Add(resize);
 
         ProgressControl progress = new ProgressControl();
         Button start = new Button { Text = "Start work", AutoSize = true };
@@ -31,5 +38,18 @@ static partial class Program
         progress.StopButtonClicked += delegate { progress.DisableNotification = true; };
         page.Controls.Add(start);
         page.Controls.Add(progress);
+    }
+
+    static Size AskSize(Size imageSize, string fileName)
+    {
+        using (Form dialog = new Form { Text = "Custom size", ClientSize = new Size(220, 70), FormBorderStyle = FormBorderStyle.FixedDialog })
+        {
+            NumberBox width = new NumberBox(imageSize.Width / 3) { Location = new Point(10, 10), Width = 60, MinValue = 1 };
+            NumberBox height = new NumberBox(imageSize.Height / 3) { Location = new Point(80, 10), Width = 60, MinValue = 1 };
+            Button ok = new Button { Text = "OK", Location = new Point(150, 8), DialogResult = DialogResult.OK };
+            dialog.Controls.AddRange(new Control[] { width, height, ok });
+            dialog.AcceptButton = ok;
+            return dialog.ShowDialog() == DialogResult.OK ? new Size(width.Value, height.Value) : Size.Empty;
+        }
     }
 }
