@@ -60,6 +60,30 @@ public class BasicControlsTests
         Assert.True(label.Visible);
         Assert.Equal(QuarevelConstants.ColorForeLight2, label.ForeColor);
         Assert.Equal("value", box.Text);
+
+        // Made disabled before its form shows, the box appears on the screen once enabled.
+        using (Form form = new Form { BackColor = Color.Gray })
+        {
+            DisablableTextBox shown = new DisablableTextBox { Size = new Size(120, 22), BackColor = Color.White, Text = "6500" };
+            shown.IsEnabled = false;
+            form.Controls.Add(shown);
+            form.Show();
+            Application.DoEvents();
+            shown.IsEnabled = true;
+            shown.ForeColor = Color.Black;
+            for (int i = 0; i < 10; i++, System.Threading.Thread.Sleep(20))
+                Application.DoEvents();
+            using (Bitmap screen = new Bitmap(shown.Width, shown.Height))
+            {
+                using (Graphics g = Graphics.FromImage(screen))
+                    g.CopyFromScreen(shown.PointToScreen(Point.Empty), Point.Empty, screen.Size);
+                int dark = 0;
+                for (int x = 2; x < 60; x++)
+                    for (int y = 2; y < 20; y++)
+                        dark += screen.GetPixel(x, y).R < 100 ? 1 : 0;
+                Assert.InRange(dark, 10, 1000);
+            }
+        }
     }
 
     [Fact]

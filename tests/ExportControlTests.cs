@@ -101,7 +101,7 @@ public class ExportControlTests : IDisposable
             ExportControl control = new ExportControl();
             ComboBox programs = Load(control, form);
             Assert.Equal(3, programs.Items.Count);
-            Assert.Equal(LocalText.TextExportDefaultProgram, programs.Items[0]);
+            Assert.Equal("Default Viewer", programs.Items[0]);
             Assert.Equal(ExportControl.DefaultViewerKey, control.ExportProgram);
             Assert.Equal(0, RegistryAccess.ExportProgramsIndex);
             Assert.Equal("DefaultViewer*Default Viewer", RegistryAccess.ExportProgramsListString);

@@ -12,6 +12,7 @@ using Quarevel.Imaging.Processing;
 using Quarevel.Misc;
 using Xunit;
 using ZaltaNix;
+using ZaltaNix.Win32;
 
 /// <summary>
 /// The image view (zoom, pan, drawing modes, overlays), its scrollable form, cropping, the
@@ -200,6 +201,25 @@ public class ImageViewTests : IDisposable
     }
 
     [Fact]
+    public void ATouchPanScrollsTheViewAndIsReportedInPhotoPixels()
+    {
+        ScrollableDisplayableImageControl view = Show(new ScrollableDisplayableImageControl { Size = new Size(135, 105) });
+        view.SetPhotoImage(Photo(240, 180));
+        view.AllowDragging = true;
+        List<TouchPanEventArgs> reported = new List<TouchPanEventArgs>();
+        view.ImageAbsoluteTouchPan += (sender, e) => reported.Add(e);
+
+        // A one-finger pan from (60, 50) to (40, 30), as TouchSupport reports Windows' WM_GESTURE.
+        object touch = typeof(DisplayableImageControl).GetField("touchSupport", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+        TouchPanEventHandler pan = (TouchPanEventHandler)typeof(TouchSupport).GetField("TouchPan", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(touch);
+        pan(view, new TouchPanEventArgs(new Point(40, 30), new Point(-20, -20), false, true));
+        Assert.Equal(new[] { 20, 20 }, new[] { view.HorizontalScrollbar.Value, view.VerticalScrollbar.Value });
+        Assert.Equal(new Point(20, 20), PhotoPixelAt(view, 0, 0));
+        Assert.Equal(new Point(40, 30), Assert.Single(reported).NewPosition);
+        Assert.Equal(new Point(-20, -20), reported[0].Offset);
+    }
+
+    [Fact]
     public void CropDrawsResizesAndMovesTheRectangleKeepsTheRatioCropsAndUndoes()
     {
         DisplayableImageControl view = Show(new DisplayableImageControl { Size = new Size(240, 180) });
@@ -279,25 +299,26 @@ public class ImageViewTests : IDisposable
     public void ImageListShowsThePickedPhotoAndRaisesSelectionChanged()
     {
         PhotoImage[] photos = { Photo(16, 12, (x, y) => Color.Red), Photo(16, 12, (x, y) => Color.Blue) };
-        ImageListBox list = Show(new ImageListBox(photos) { Text = "Photos" });
+        ImageListBox list = Show(new ImageListBox(photos, 1) { Text = "Photos" });
         ListBox names = list.Controls.OfType<ListBox>().Single();
         PictureBox preview = list.Controls.OfType<PictureBox>().Single();
         Assert.Equal(new[] { photos[0].ShortFileName, photos[1].ShortFileName }, names.Items.Cast<object>().Select(i => i.ToString()));
+        Assert.Equal(1, list.SelectedImageIndex);
 
         int changes = 0;
         list.SelectionChanged += delegate { changes++; };
-        names.SelectedIndex = 1;            // what a click on the second name does
+        names.SelectedIndex = 0;            // what a click on the first name does
         Assert.Equal(1, changes);
-        Assert.Equal(1, list.SelectedImageIndex);
-        Assert.Same(photos[1], list.SelectedImage);
+        Assert.Equal(0, list.SelectedImageIndex);
+        Assert.Same(photos[0], list.SelectedImage);
         using (Bitmap shown = Shown(preview))
-            Assert.Equal(Color.Blue.ToArgb(), shown.GetPixel(40, 28).ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(40, 28).ToArgb());
 
         // Choosing from the program shows the photo without raising the event, as does refilling.
-        list.SelectedImage = photos[0];
+        list.SelectedImage = photos[1];
         list.Images = photos;
         Assert.Equal(1, changes);
         using (Bitmap shown = Shown(preview))
-            Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(40, 28).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), shown.GetPixel(40, 28).ToArgb());
     }
 }

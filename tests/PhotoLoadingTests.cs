@@ -28,10 +28,10 @@ public class PhotoLoadingTests : IDisposable
     }
 
     /// <summary>
-    /// A JPEG of one grey level, with an EXIF block (exposure time 1/timeDenominator, f/8, ISO
-    /// 100, orientation) in big- or little-endian order, as cameras write either.
+    /// A JPEG of one grey level, with an EXIF block (exposure time 1/timeDenominator, f/8, iso,
+    /// orientation) in big- or little-endian order, as cameras write either.
     /// </summary>
-    internal string Jpeg(string name, int width, int height, int grey, int timeDenominator, int orientation, bool bigEndian)
+    internal string Jpeg(string name, int width, int height, int grey, int timeDenominator, int orientation, bool bigEndian, int iso = 100)
     {
         byte[] jpeg;
         using (Bitmap bitmap = Picture(width, height, (x, y) => Color.FromArgb(grey, grey, grey)))
@@ -55,7 +55,7 @@ public class PhotoLoadingTests : IDisposable
         const int exifIfd = 8 + 2 + 2 * 12 + 4, data = exifIfd + 2 + 3 * 12 + 4;
         put(8, 4);
         put(2, 2); entry(0x0112, 3, orientation); entry(0x8769, 4, exifIfd); put(0, 4);
-        put(3, 2); entry(0x829A, 5, data); entry(0x829D, 5, data + 8); entry(0x8827, 3, 100); put(0, 4);
+        put(3, 2); entry(0x829A, 5, data); entry(0x829D, 5, data + 8); entry(0x8827, 3, iso); put(0, 4);
         put(1, 4); put(timeDenominator, 4); put(8, 4); put(1, 4);
 
         List<byte> file = new List<byte> { 0xFF, 0xD8, 0xFF, 0xE1, (byte)((tiff.Count + 8) >> 8), (byte)(tiff.Count + 8) };
@@ -65,6 +65,26 @@ public class PhotoLoadingTests : IDisposable
             file.Add(jpeg[i]);
         string path = Path.Combine(folder, name);
         File.WriteAllBytes(path, file.ToArray());
+        return path;
+    }
+
+    /// <summary>
+    /// A big-endian ("MM") TIFF of one grey level, uncompressed, with an orientation.
+    /// </summary>
+    private string BigEndianTiff(string name, int width, int height, int grey, int orientation)
+    {
+        // One short each: width, height, bits, compression, photometric (grey), strip offset,
+        // orientation, samples, strip bytes.
+        int[] tags = { 256, 257, 258, 259, 262, 273, 274, 277, 279 };
+        int[] values = { width, height, 8, 1, 1, 8 + 2 + 9 * 12 + 4, orientation, 1, width * height };
+        List<byte> tiff = new List<byte> { 0x4D, 0x4D, 0, 42, 0, 0, 0, 8, 0, 9 };
+        for (int i = 0; i < tags.Length; i++)
+            tiff.AddRange(new byte[] { (byte)(tags[i] >> 8), (byte)tags[i], 0, 3, 0, 0, 0, 1, (byte)(values[i] >> 8), (byte)values[i], 0, 0 });
+        tiff.AddRange(new byte[4]);
+        for (int i = 0; i < width * height; i++)
+            tiff.Add((byte)grey);
+        string path = Path.Combine(folder, name);
+        File.WriteAllBytes(path, tiff.ToArray());
         return path;
     }
 
@@ -133,6 +153,11 @@ public class PhotoLoadingTests : IDisposable
         Assert.Equal(6, photos[1].Flip);
         Assert.Equal(500, photos[0].ExifBuffer[1]);
         Assert.Equal(EExposureInfo.InfoFine, loader.ExifMissing());
+
+        // A big-endian TIFF's orientation is read too.
+        ImageLoader tiff = new ImageLoader();
+        tiff.LoadInputPhotos(new[] { BigEndianTiff("turned.tif", 40, 30, 120, 6) });
+        Assert.Equal(6, tiff.OutputPhoto.Flip);
     }
 
     [Fact]
@@ -303,17 +328,15 @@ public class PhotoLoadingTests : IDisposable
             ImagePreviewControl preview = new ImagePreviewControl();
             preview.BackColor = Color.FromArgb(0, 0, 80);
             form.Controls.Add(preview);
-            form.Show();
             List<ImageInfo> reported = new List<ImageInfo>();
             preview.ImagePropertiesChanged += reported.Add;
 
+            // Loaded before the form is shown, as a program fills a form.
             preview.LoadImage(Jpeg("preview.jpg", 40, 30, 200, 125, 1, false));
             for (int i = 0; i < 200 && reported.Count == 0; i++)
-            {
-                Application.DoEvents();
                 System.Threading.Thread.Sleep(20);
-            }
             Assert.Single(reported);
+            form.Show();
             Assert.Equal(new Size(40, 30), reported[0].Size);
             Assert.Equal(0.008f, reported[0].ExposureTime, 5);
             Assert.Equal(100, reported[0].Iso);

@@ -16,7 +16,7 @@ using ZaltaNix;
 /// </summary>
 public class PhotosListTests : IDisposable
 {
-    // The JPEGs with EXIF come from PhotoLoadingTests (grey level, exposure time 1/t at f/8, ISO 100;
+    // The JPEGs with EXIF come from PhotoLoadingTests (grey level, exposure time 1/t at f/8, ISO 100 unless told;
     // t = 0 leaves the exposure time out).
     private readonly PhotoLoadingTests jpegs = new PhotoLoadingTests();
     private readonly Form form = new Form { Size = new Size(700, 700) };
@@ -110,6 +110,9 @@ public class PhotosListTests : IDisposable
         PhotosListView same = Shown(new PhotosListView());
         Assert.Equal(ESourceChooserFormCase.FullForm, same.LoadPhotos(new[] { files[0], files[1], jpegs.Jpeg("c.jpg", 60, 40, 63, 250, 1, false) }));
         Assert.StartsWith("The exposure settings of two photos are the same", Part<Label>(same, "lblNoDetection").Text);
+
+        // The same exposure from other settings (1/500 s at ISO 200 beside 1/250 s at ISO 100) is no repeat.
+        Assert.Equal(ESourceChooserFormCase.Hdr, Shown(new PhotosListView()).LoadPhotos(new[] { files[0], jpegs.Jpeg("iso200.jpg", 60, 40, 89, 500, 1, false, 200) }));
     }
 
     [Fact]
@@ -165,6 +168,21 @@ public class PhotosListTests : IDisposable
         Assert.Equal(new object[] { "+1.00", "0.00", "-1.00" }, Column(grid, "EV"));
         list.ApplyEVChange();
         Assert.Equal(new[] { -1000, 0, 1000 }, Array.ConvertAll(list.AllLoadedPhotos, photo => photo.ExifBuffer[4]));
+
+        // A typed EV reaches its photo as typed, a fraction too; text that is not one is refused.
+        string error = null;
+        grid.DataError += delegate(object sender, DataGridViewDataErrorEventArgs e) { error = e.Exception.Message; };
+        foreach (string typed in new[] { "1.2", "-1 1/3", "abc" })
+        {
+            grid.CurrentCell = grid.Rows[typed == "1.2" ? 0 : 2].Cells["EV"];
+            grid.BeginEdit(true);
+            grid.EditingControl.Text = typed;
+            Assert.Equal(typed != "abc", grid.EndEdit());
+        }
+        Assert.Equal("\"abc\" is not an exposure value.", error);
+        Assert.Equal(new object[] { "+1.33", "0.00", "-1.33" }, Column(grid, "EV"));
+        list.ApplyEVChange();
+        Assert.Equal(new[] { -1333, 0, 1200 }, Array.ConvertAll(list.AllLoadedPhotos, photo => photo.ExifBuffer[4]));
     }
 
     [Fact]

@@ -379,6 +379,11 @@ public class PresetControlTests : IDisposable
         Assert.Equal(new[] { "Average", "-", "Preset of the previous session", "-", "Mine", "Sub", "Sub/Deep" }, all.Skip(42).ToArray());
         Assert.Equal("Details Enhancer", batch.SelectedName);
 
+        // The previous session's preset gives its file and that file's settings.
+        Entry(batch, "Preset of the previous session").PerformClick();
+        Assert.Equal(mine, batch.SelectedFileName);
+        Assert.Equal(70f, ((ToneMappingSettings)batch.SelectedPreset).Strength);
+
         // Each filter entry narrows the menu to its category.
         filter.SelectedIndex = filter.Items.IndexOf(LocalText.TextBuiltinPresetsFavorite);
         Assert.Equal(new[] { "Grunge", "-", "Mine" }, Entries(batch));

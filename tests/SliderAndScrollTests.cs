@@ -95,6 +95,16 @@ public class SliderAndScrollTests
         Assert.Contains("ThumbTrack 90 90", log);
         Assert.Equal(new[] { "ThumbPosition 45 45", "EndScroll 45 45" }, log.GetRange(log.Count - 2, 2));
 
+        // A press on the thumb, and a move back to where it was pressed, leave Value as it was.
+        bar.Maximum = 1000;
+        bar.Value = 500;
+        Send(bar, WM_LBUTTONDOWN, 1, 7, 105);
+        Send(bar, WM_MOUSEMOVE, 1, 7, 105);
+        Send(bar, WM_MOUSEMOVE, 1, 7, 120);
+        Send(bar, WM_MOUSEMOVE, 1, 7, 105);
+        Send(bar, WM_LBUTTONUP, 0, 7, 105);
+        Assert.Equal(500, bar.Value);
+
         bar.Value = 0;
         Send(bar, WM_MOUSEWHEEL, -120 << 16, 7, 100);
         Assert.Equal(SystemInformation.MouseWheelScrollLines, bar.Value);

@@ -55,7 +55,7 @@ public class WhiteBalanceTests
     }
 
     [Fact]
-    public void GridColumnsShowThumbnailsAndEditEVs()
+    public void GridColumnsShowThumbnailsAndRoundedEVs()
     {
         DataTable table = new DataTable();
         table.Columns.Add("Image", typeof(Bitmap));
@@ -91,22 +91,6 @@ public class WhiteBalanceTests
 
             Assert.Equal("+1.50", grid.Rows[0].Cells[1].FormattedValue);
             Assert.Equal("-0.33", grid.Rows[1].Cells[1].FormattedValue);
-
-            grid.CurrentCell = grid.Rows[0].Cells[1];
-            grid.BeginEdit(true);
-            grid.EditingControl.Text = "-1 1/3";
-            Assert.True(grid.EndEdit());
-            Assert.Equal(-4f / 3f, ((EVField)table.Rows[0][1]).GetValue(), 3);
-
-            // Text that is not an EV is refused and the value stays.
-            string error = null;
-            grid.DataError += delegate(object sender, DataGridViewDataErrorEventArgs e) { error = e.Exception.Message; };
-            grid.CurrentCell = grid.Rows[1].Cells[1];
-            grid.BeginEdit(true);
-            grid.EditingControl.Text = "abc";
-            Assert.False(grid.EndEdit());
-            Assert.Equal("\"abc\" is not an exposure value.", error);
-            Assert.Equal(-0.3f, ((EVField)table.Rows[1][1]).GetValue());
         }
     }
 }

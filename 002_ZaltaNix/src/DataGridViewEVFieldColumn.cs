@@ -8,7 +8,8 @@ namespace ZaltaNix
 {
     /// <summary>
     /// A grid column of EVField values: a cell shows EVField.ToString ("+1.50") and can be edited
-    /// as text, which is read back into an EVField ("1.5", "-2 EV", "1/3", "-1 1/3").
+    /// as text ("1.5", "-2 EV", "1/3", "-1 1/3"). The typed number goes on as it was typed, as the
+    /// text of a float, which the table's ColumnChanging handler turns into an EVField.
     /// </summary>
     public class DataGridViewEVFieldColumn : DataGridViewColumn
     {
@@ -60,7 +61,7 @@ namespace ZaltaNix
                 EVField? ev = ParseEV(Convert.ToString(formattedValue), cellStyle.FormatProvider ?? CultureInfo.CurrentCulture);
                 if (ev == null)
                     throw new FormatException(string.Format("\"{0}\" is not an exposure value.", formattedValue));
-                return ev.Value;
+                return ev.Value.GetValue().ToString();
             }
         }
     }

@@ -98,7 +98,7 @@ namespace ZaltaNix
       lblInner.Size = this.Size;
 
       // Center the text box vertically.
-      using (Graphics gfx = tbxInner.CreateGraphics())
+      using (Graphics gfx = CreateGraphics())
       {
         SizeF size = gfx.MeasureString("SampleText", tbxInner.Font);
         int textHeight = size.ToSize().Height;

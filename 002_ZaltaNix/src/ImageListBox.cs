@@ -131,6 +131,7 @@ namespace ZaltaNix
             :this()
 		{
             this.Images = images;
+            this.SelectedImageIndex = idx;
 		}
         public ImageListBox(PhotoImage[] images)
             : this(images, 0)

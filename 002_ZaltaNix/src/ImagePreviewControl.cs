@@ -47,8 +47,10 @@ namespace ZaltaNix
                 ImageLoaded(preview);
                 if (preview != null)
                     preview.Dispose();
-                if (info != null)
+                if (info != null && InvokeRequired)
                     Invoke(new ImagePropertyHandler(FireImagePropertiesChanged), new object[] { info });
+                else if (info != null)
+                    FireImagePropertiesChanged(info);
             };
             imagePreviewer.Start();
         }

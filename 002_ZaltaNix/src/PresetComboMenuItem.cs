@@ -71,18 +71,20 @@ namespace ZaltaNix
         }
 
         /// <summary>
-        /// The preset's settings. A user preset (an item with a folder and a preset's method) reads
-        /// them from its file the first time they are asked for; null when the file holds no preset.
+        /// The preset's settings. An item of a preset's method reads them from its file the first
+        /// time they are asked for: a user preset from its folder, an item without a folder (the
+        /// previous session's preset) from the whole path in its file name; null when the file
+        /// holds no preset.
         /// </summary>
         public XmpSettings Settings
         {
             get
             {
-                if (settings == null && !string.IsNullOrEmpty(filePath) && processingMethod > 0)
+                if (settings == null && processingMethod > 0)
                 {
                     try
                     {
-                        settings = XmpSettings.GetSettingsForFile(Path.Combine(filePath, fileName + ".xmp"));
+                        settings = XmpSettings.GetSettingsForFile(string.IsNullOrEmpty(filePath) ? fileName : Path.Combine(filePath, fileName + ".xmp"));
                     }
                     catch (XmpSettingsException)
                     {

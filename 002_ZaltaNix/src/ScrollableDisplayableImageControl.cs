@@ -206,6 +206,7 @@ namespace ZaltaNix
             this.ImageMouseMove += new MouseEventHandler(TranslateImageMouseMove);
             this.MouseDown += new MouseEventHandler(TranslateImageMouseDown);
             this.MouseUp += new MouseEventHandler(TranslateImageMouseUp);
+            this.TouchPanned += new TouchPanEventHandler(TranslateImagePan);
             this.SizeChanged += new EventHandler(ControlSizeChanged);
             this.ResumeLayout(false);
 

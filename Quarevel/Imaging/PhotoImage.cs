@@ -445,9 +445,9 @@ namespace Quarevel.Imaging
         }
 
         /// <summary>
-        /// Mono's System.Drawing (libgdiplus) hands property values over in the byte order of the
-        /// file's EXIF block, where Windows' GDI+ always gives them little-endian. This tells the
-        /// order from the TIFF header, or the one in a JPEG's EXIF segment.
+        /// Mono's System.Drawing (libgdiplus) hands a JPEG's property values over in the byte order
+        /// of its EXIF block, where Windows' GDI+ always gives them little-endian; a TIFF's it gives
+        /// little-endian too. This tells the order of a JPEG's EXIF segment.
         /// </summary>
         private static bool PropertyValuesBigEndian(string fileName)
         {
@@ -459,8 +459,6 @@ namespace Quarevel.Imaging
             using (FileStream stream = File.OpenRead(fileName))
                 length = stream.Read(head, 0, head.Length);
 
-            if (length >= 4 && head[0] == 'M' && head[1] == 'M')
-                return true;
             if (length < 4 || head[0] != 0xFF || head[1] != 0xD8)
                 return false;
 

@@ -37,7 +37,7 @@ namespace Quarevel.Misc
         public static string TextEntryEVFormMissingMetadata { get { return "The exposure information is missing from the photos. Choose the exposure values below."; } }
         public static string TextEntryEVFormMissingMetadataAbreviationOfSecond { get { return "s"; } }
         public static string TextEntryEVFormMissingMetadataEstimationInfo { get { return "If the exposures differ, the values were estimated from the photos."; } }
-        public static string TextExportDefaultProgram { get { return "Default viewer"; } }
+        public static string TextExportDefaultProgram { get { return "Default Viewer"; } }
         public static string TextLabelReadFromExif { get { return "Exposure"; } }
         public static string TextMergeCancelToLoadSingle { get { return "Cancel to load a single photo."; } }
         public static string TextMergeLoadsPhotoBelow { get { return "Merging loads the photos checked below."; } }

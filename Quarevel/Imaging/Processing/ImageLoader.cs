@@ -84,7 +84,8 @@ namespace Quarevel.Imaging.Processing
 
         /// <summary>
         /// Whether every photo has its exposure data (exposure time, ExifBuffer slots 0 and 1),
-        /// and whether two of them have the same exposure value (slot 4, from time, f-number and ISO).
+        /// and whether two of them were taken with the same settings: the same exposure time,
+        /// f-number and ISO (slots 0, 1, 2, 3 and 5).
         /// </summary>
         public EExposureInfo ExifMissing()
         {
@@ -97,8 +98,11 @@ namespace Quarevel.Imaging.Processing
 
             for (int i = 0; i < outputPhotos.Length; i++)
                 for (int j = i + 1; j < outputPhotos.Length; j++)
-                    if (outputPhotos[i].ExifBuffer[4] == outputPhotos[j].ExifBuffer[4])
+                {
+                    int[] a = outputPhotos[i].ExifBuffer, b = outputPhotos[j].ExifBuffer;
+                    if (a[0] == b[0] && a[1] == b[1] && a[2] == b[2] && a[3] == b[3] && a[5] == b[5])
                         return EExposureInfo.InfoSameExposures;
+                }
 
             return EExposureInfo.InfoFine;
         }
