@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Windows display calls of DisplayableImageControl, which exist only on
- * Windows: StretchDIBits and SetStretchBltMode (gdi32.dll) and DrawDibOpen, DrawDibDraw and
- * DrawDibClose (Msvfw32.dll). ZaltaNix.dll.config maps both DLL names to this library for
+ * Windows: StretchDIBits and SetStretchBltMode (gdi32.dll) and DrawDibOpen and DrawDibDraw
+ * (Msvfw32.dll). ZaltaNix.dll.config maps both DLL names to this library for
  * ZaltaNix.dll under Mono.
  *
  * Under Mono the HDC that Graphics.GetHdc() hands out is the libgdiplus Graphics itself, held
@@ -211,12 +211,6 @@ void *DrawDibOpen(void)
 {
     static int handle;
     return &handle;
-}
-
-int DrawDibClose(void *hdd)
-{
-    (void)hdd;
-    return 1;
 }
 
 /*

@@ -380,7 +380,6 @@ namespace ZaltaNix
           case ECustomControlType.kButtonSingleEVPlus: sType = "ev-plus"; break;
           case ECustomControlType.kButtonSingleHistogram: sType = "histogram"; break;
           case ECustomControlType.kHelpButton: sType = "mode-help"; break;
-          // The crop buttons are image buttons too, but had no glyph here.
           case ECustomControlType.kCropPan: sType = "ButtonsCropPanGlyph"; break;
           case ECustomControlType.kCropRotate: sType = "ButtonsCropRotateGlyph"; break;
           case ECustomControlType.kCropReset: sType = "ButtonsCropResetGlyph"; break;

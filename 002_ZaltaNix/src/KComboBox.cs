@@ -140,8 +140,6 @@ namespace ZaltaNix
 			DropDownItemHeight = ItemHeight;
 			scaledItemHeight = ItemHeight;
 
-			// A list without an edit box first: Mono hands BackColor on to the edit box, which refuses Transparent.
-			DropDownStyle = ComboBoxStyle.DropDownList;
 			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
 			// The list style comes first: Mono's combo box hands its BackColor to its edit box, which refuses Transparent.
 			DropDownStyle = ComboBoxStyle.DropDownList;
