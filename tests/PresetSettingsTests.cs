@@ -161,8 +161,8 @@ public class PresetSettingsTests : IDisposable
             new object[] { ToneMappingSettings.BuiltinPresetFilesToneBalancer, LocalText.TextBuiltinPresetNamesToneBalancer, EToneMappingMethod.ToneBalancer },
             new object[] { ToneMappingSettings.BuiltinPresetFilesToneCompressor, LocalText.TextBuiltinPresetNamesToneCompressor, EToneMappingMethod.ToneCompressor },
             new object[] { BlendingSettings.BuiltinPresetFilesAdjust, LocalText.TextBuiltinPresetNamesAdjust, EBlendingType.ExposureFusion },
-            new object[] { ToneMappingSettings.BuiltinPresetFilesDetailsEnhancer, null, EToneMappingMethod.DetailsEnhancer },
-            new object[] { BlendingSettings.BuiltinPresetFilesRealistic, null, EBlendingType.RealisticType3 },
+            new object[] { Directory.GetFiles(RegistryAccess.BuiltinSettingsPath, "DetailsEnhancer*"), null, EToneMappingMethod.DetailsEnhancer },
+            new object[] { Directory.GetFiles(RegistryAccess.BuiltinSettingsPath, "Realistic*"), null, EBlendingType.RealisticType3 },
         };
         foreach (object[] list in lists)
         {

@@ -7,21 +7,12 @@ namespace Quarevel.Imaging
     /// </summary>
     public class ImageInfo
     {
-        public string FileName { get; set; }
-
         public Size Size { get; set; }
-
-        public bool IsRaw { get; set; }
 
         /// <summary>
         /// Seconds; 0 when the file doesn't tell.
         /// </summary>
         public float ExposureTime { get; set; }
-
-        /// <summary>
-        /// 0 when the file doesn't tell.
-        /// </summary>
-        public float FNumber { get; set; }
 
         /// <summary>
         /// 0 when the file doesn't tell.
@@ -35,11 +26,8 @@ namespace Quarevel.Imaging
         {
             int[] exif = photo.ExifBuffer;
             ImageInfo info = new ImageInfo();
-            info.FileName = photo.FileName;
             info.Size = photo.Size;
-            info.IsRaw = photo.IsRaw;
             info.ExposureTime = exif[1] > 0 ? (float)exif[0] / exif[1] : 0;
-            info.FNumber = exif[3] > 0 ? (float)exif[2] / exif[3] : 0;
             info.Iso = exif[5];
             return info;
         }

@@ -5,7 +5,7 @@ namespace Quarevel.Imaging.Processing.Settings
     /// <summary>
     /// The settings of a blending method (EBlendingType): the seven Adjust values that
     /// AdjustSlidersControl edits. The built-in presets are files of BuiltinPresetFilesAdjust and
-    /// BuiltinPresetFilesRealistic; a built-in preset enum value is the index of its file there.
+    /// builtinPresetFilesRealistic; a built-in preset enum value is the index of its file there.
     /// </summary>
     public class BlendingSettings : XmpSettings
     {
@@ -74,11 +74,6 @@ namespace Quarevel.Imaging.Processing.Settings
         public static string[] BuiltinPresetFilesAdjust
         {
             get { return builtinPresetFilesAdjust; }
-        }
-
-        public static string[] BuiltinPresetFilesRealistic
-        {
-            get { return builtinPresetFilesRealistic; }
         }
 
         /// <summary>

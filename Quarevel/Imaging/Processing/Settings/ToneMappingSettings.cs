@@ -77,7 +77,6 @@ namespace Quarevel.Imaging.Processing.Settings
             "ToneCompressorDeep.xmp", "ToneCompressorMonochrome.xmp"
         };
 
-        private EHdrDocumentType documentType;
         private float strength;
         private float saturation;
         private float smoothing;
@@ -93,7 +92,6 @@ namespace Quarevel.Imaging.Processing.Settings
         public ToneMappingSettings(EToneMappingMethod method, ESettingsType settingsType, EHdrDocumentType docType, string[] categories)
             : base((int)method, categories)
         {
-            this.documentType = docType;
             SetDefault();
         }
 
@@ -119,11 +117,6 @@ namespace Quarevel.Imaging.Processing.Settings
             : this(method, ESettingsType.DEFAULTS, docType, categories)
         {
             LoadBuiltinPreset(builtinPresetFilesToneCompressor[(int)preset]);
-        }
-
-        public static string[] BuiltinPresetFilesDetailsEnhancer
-        {
-            get { return builtinPresetFilesDetailsEnhancer; }
         }
 
         public static string[] BuiltinPresetFilesDetailsEnhancerShortList
@@ -159,11 +152,6 @@ namespace Quarevel.Imaging.Processing.Settings
         public EToneMappingMethod Method
         {
             get { return (EToneMappingMethod)MethodNumber; }
-        }
-
-        public EHdrDocumentType DocumentType
-        {
-            get { return documentType; }
         }
 
         public float Strength
