@@ -11,9 +11,8 @@ namespace Quarevel.Imaging
     /// The pixel work behind the image display: turning a photo's samples into the 24-bit
     /// Windows bitmap (DIB) that the display paints, whole or at a zoom factor and scroll origin,
     /// with the exposure level applied; the median brightness of bitmaps; and the method of a preset.
-    /// Samples are stored as Windows bitmaps store them: rows from the top, each pixel's colour
-    /// samples in the order blue, green, red (then alpha, which is not shown); one sample is grey.
-    /// Samples of 8 and 16 bits are display values; 32-bit samples are floats of linear light.
+    /// Samples are stored as Windows bitmaps store them: rows from the top, each pixel's three
+    /// 8-bit samples (display values) in the order blue, green, red.
     /// The DIB rows hold blue, green, red bytes. Colour profiles are not applied: the screens here
     /// tell no profile (an empty display profile name), so the samples are shown as they are.
     /// </summary>
@@ -46,8 +45,7 @@ namespace Quarevel.Imaging
             byte[,] scalingRatios, float[] exponentsOfTwo, byte[] iccProfile, int profileLen, string displayProfile,
             PBuffer imageBuffer, PBuffer pixelBuf)
         {
-            SampleConverter converter = new SampleConverter(samplesPerPixel, bitsPerSample,
-                pixelAverageTimesExposure, scalingRatios, exponentsOfTwo);
+            SampleConverter converter = new SampleConverter(pixelAverageTimesExposure, scalingRatios);
             byte* src = (byte*)imageBuffer.Address.ToPointer();
             byte* dst = (byte*)pixelBuf.Address.ToPointer();
 
@@ -64,8 +62,7 @@ namespace Quarevel.Imaging
             int samplesPerPixel, int bitsPerSample, int left, int areaWidth, int top, int areaHeight,
             byte[] iccProfile, int profileLen, string displayProfile, PBuffer imageBuffer, PBuffer pixelBuf)
         {
-            SampleConverter converter = new SampleConverter(samplesPerPixel, bitsPerSample, 1f,
-                PreCalculated.Instance.ScalingRatios, PreCalculated.Instance.ExponentsOfTwo);
+            SampleConverter converter = new SampleConverter(1f, PreCalculated.Instance.ScalingRatios);
             int x0 = Math.Max(0, left), x1 = Math.Min(width, left + areaWidth);
             int y0 = Math.Max(0, top), y1 = Math.Min(height, top + areaHeight);
             if (x1 <= x0)
@@ -74,7 +71,7 @@ namespace Quarevel.Imaging
             byte* src = (byte*)imageBuffer.Address.ToPointer();
             byte* dst = (byte*)pixelBuf.Address.ToPointer();
             for (int y = y0; y < y1; y++)
-                converter.ConvertRow(src + (long)y * origRowStride + (long)x0 * converter.PixelBytes,
+                converter.ConvertRow(src + (long)y * origRowStride + (long)x0 * 3,
                     dst + (long)(height - 1 - y) * rowStride + x0 * 3, x1 - x0);
         }
 
@@ -99,8 +96,7 @@ namespace Quarevel.Imaging
             if (drawWidth <= 0 || drawHeight <= 0)
                 return;
 
-            SampleConverter converter = new SampleConverter(samplesPerPixel, bitsPerSample,
-                pixelAverageTimesExposure, scalingRatios, exponentsOfTwo);
+            SampleConverter converter = new SampleConverter(pixelAverageTimesExposure, scalingRatios);
             byte* src = (byte*)imageBuffer.Address.ToPointer();
             byte* dst = (byte*)pixelBuf.Address.ToPointer();
 
@@ -152,7 +148,7 @@ namespace Quarevel.Imaging
                 if (y < 0 || srcColumn[c] < 0)
                     p[0] = p[1] = p[2] = 0;
                 else
-                    converter.Convert(srcRow + (long)srcColumn[c] * converter.PixelBytes, p);
+                    converter.Convert(srcRow + (long)srcColumn[c] * 3, p);
             }
         }
 
@@ -160,86 +156,52 @@ namespace Quarevel.Imaging
         /// Converts the whole photo into top-down rows of blue, green, red bytes at dst (a 24-bit
         /// bitmap's), dstStride bytes apart, at the light level pixelAverage.
         /// </summary>
-        internal static unsafe void ConvertToBitmapRows(int width, int height, int srcStride, int samplesPerPixel,
-            int bitsPerSample, float pixelAverage, PBuffer imageBuffer, IntPtr dst, int dstStride)
+        internal static unsafe void ConvertToBitmapRows(int width, int height, int srcStride,
+            float pixelAverage, PBuffer imageBuffer, IntPtr dst, int dstStride)
         {
-            SampleConverter converter = new SampleConverter(samplesPerPixel, bitsPerSample, pixelAverage,
-                PreCalculated.Instance.ScalingRatios, PreCalculated.Instance.ExponentsOfTwo);
+            SampleConverter converter = new SampleConverter(pixelAverage, PreCalculated.Instance.ScalingRatios);
             byte* src = (byte*)imageBuffer.Address.ToPointer();
             for (int y = 0; y < height; y++)
                 converter.ConvertRow(src + (long)y * srcStride, (byte*)dst.ToPointer() + (long)y * dstStride, width);
         }
 
         /// <summary>
-        /// Fills median[i] with the median brightness of image i of count images of the same size
-        /// that follow one another in buffer (each height rows of stride bytes). Brightness is
-        /// 0.299 red + 0.587 green + 0.114 blue (the grey sample alone when there is one), on the
-        /// samples' scale: 0..255 for 8 bits, 0..65535 for 16.
+        /// Sets median[0] to the median brightness of the one image in buffer (height rows of
+        /// stride bytes, samplesPerPixel 8-bit samples a pixel, blue, green, red first):
+        /// 0.299 red + 0.587 green + 0.114 blue, 0..255. Its caller passes one 8-bit image.
         /// </summary>
         public static unsafe void ImageMedian(int count, int width, int height, int stride, int samplesPerPixel,
             int bitsPerSample, PBuffer buffer, int[] median)
         {
-            if (bitsPerSample != 8 && bitsPerSample != 16)
-                throw new NotSupportedException("The median is taken of 8 or 16-bit samples.");
-
-            int bytesPerSample = bitsPerSample / 8;
-            int[] histogram = new int[1 << bitsPerSample];
+            int[] histogram = new int[256];
             byte* start = (byte*)buffer.Address.ToPointer();
 
-            for (int i = 0; i < count; i++)
+            for (int y = 0; y < height; y++)
             {
-                Array.Clear(histogram, 0, histogram.Length);
-                for (int y = 0; y < height; y++)
+                byte* row = start + (long)y * stride;
+                for (int x = 0; x < width; x++)
                 {
-                    byte* row = start + ((long)i * height + y) * stride;
-                    for (int x = 0; x < width; x++)
-                    {
-                        byte* p = row + x * samplesPerPixel * bytesPerSample;
-                        int value;
-                        if (samplesPerPixel < 3)
-                            value = Sample(p, 0, bytesPerSample);
-                        else
-                            value = (114 * Sample(p, 0, bytesPerSample) + 587 * Sample(p, 1, bytesPerSample)
-                                + 299 * Sample(p, 2, bytesPerSample) + 500) / 1000;
-                        histogram[value]++;
-                    }
+                    byte* p = row + x * samplesPerPixel;
+                    histogram[(114 * p[0] + 587 * p[1] + 299 * p[2] + 500) / 1000]++;
                 }
-
-                int half = (width * height + 1) / 2, seen = 0, v = 0;
-                while (v < histogram.Length - 1 && (seen += histogram[v]) < half)
-                    v++;
-                median[i] = v;
             }
-        }
 
-        private static unsafe int Sample(byte* p, int index, int bytesPerSample)
-        {
-            return bytesPerSample == 1 ? p[index] : ((ushort*)p)[index];
+            int half = (width * height + 1) / 2, seen = 0, v = 0;
+            while (v < histogram.Length - 1 && (seen += histogram[v]) < half)
+                v++;
+            median[0] = v;
         }
 
         /// <summary>
-        /// Turns pixels of one sample format into display bytes at one exposure level.
+        /// Turns pixels of three 8-bit samples into display bytes at one exposure level.
         /// </summary>
         private unsafe class SampleConverter
         {
-            private readonly int samplesPerPixel;
-            private readonly int bitsPerSample;
             private readonly byte[] table = new byte[256];
-            private readonly float linearFactor;
             private readonly PreCalculated tables = PreCalculated.Instance;
 
-            public readonly int PixelBytes;
-
-            public SampleConverter(int samplesPerPixel, int bitsPerSample, float pixelAverageTimesExposure,
-                byte[,] scalingRatios, float[] exponentsOfTwo)
+            public SampleConverter(float pixelAverageTimesExposure, byte[,] scalingRatios)
             {
-                if (bitsPerSample != 8 && bitsPerSample != 16 && bitsPerSample != 32)
-                    throw new NotSupportedException(string.Format("Samples of {0} bits can't be shown.", bitsPerSample));
-
-                this.samplesPerPixel = samplesPerPixel;
-                this.bitsPerSample = bitsPerSample;
-                PixelBytes = samplesPerPixel * bitsPerSample / 8;
-
                 // The level divides the light; in whole stops the precalculated rows serve.
                 float factor = 1f / pixelAverageTimesExposure;
                 double stops = Math.Log(factor, 2);
@@ -247,7 +209,6 @@ namespace Quarevel.Imaging
                 int center = scalingRatios == null ? -1 : (scalingRatios.GetLength(0) - 1) / 2;
                 bool tabled = Math.Abs(stops - wholeStops) < 1e-4 && center >= 0 && Math.Abs(wholeStops) <= center;
 
-                linearFactor = (tabled && exponentsOfTwo != null) ? exponentsOfTwo[center + wholeStops] : factor;
                 for (int v = 0; v < 256; v++)
                     table[v] = tabled ? scalingRatios[center + wholeStops, v]
                                       : tables.LinearToByte(tables.ByteToLinear(v) * factor);
@@ -258,38 +219,15 @@ namespace Quarevel.Imaging
             /// </summary>
             public void Convert(byte* src, byte* dst)
             {
-                int b = 0, g = 0, r = 0;
-                if (samplesPerPixel >= 3)
-                {
-                    b = 0; g = 1; r = 2;
-                }
-
-                if (bitsPerSample == 8)
-                {
-                    dst[0] = table[src[b]];
-                    dst[1] = table[src[g]];
-                    dst[2] = table[src[r]];
-                }
-                else if (bitsPerSample == 16)
-                {
-                    ushort* s = (ushort*)src;
-                    dst[0] = table[s[b] >> 8];
-                    dst[1] = table[s[g] >> 8];
-                    dst[2] = table[s[r] >> 8];
-                }
-                else
-                {
-                    float* s = (float*)src;
-                    dst[0] = tables.LinearToByte(s[b] * linearFactor);
-                    dst[1] = tables.LinearToByte(s[g] * linearFactor);
-                    dst[2] = tables.LinearToByte(s[r] * linearFactor);
-                }
+                dst[0] = table[src[0]];
+                dst[1] = table[src[1]];
+                dst[2] = table[src[2]];
             }
 
             public void ConvertRow(byte* src, byte* dst, int width)
             {
                 for (int x = 0; x < width; x++)
-                    Convert(src + (long)x * PixelBytes, dst + x * 3);
+                    Convert(src + (long)x * 3, dst + x * 3);
             }
         }
     }

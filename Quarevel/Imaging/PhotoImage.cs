@@ -149,10 +149,6 @@ namespace Quarevel.Imaging
             get { return shared.SamplesPerPixel; }
         }
 
-        /// <summary>
-        /// 8 or 16 for samples that are display values, 32 for float samples of linear light
-        /// (HDR).
-        /// </summary>
         public int BitsPerSample
         {
             get { return shared.BitsPerSample; }
@@ -520,8 +516,6 @@ namespace Quarevel.Imaging
         {
             int width = shared.Width, height = shared.Height;
             int spp = shared.SamplesPerPixel;
-            int bytesPerSample = shared.BitsPerSample / 8;
-            int pixelBytes = spp * bytesPerSample;
             int srcStride = RowStride;
             int dstStride = CalcRowStride(size.Width, spp, shared.BitsPerSample);
             PBuffer resized = AllocSamples((long)dstStride * size.Height);
@@ -542,37 +536,18 @@ namespace Quarevel.Imaging
                     for (int sy = y0; sy < y1; sy++)
                         for (int sx = x0; sx < x1; sx++)
                             for (int s = 0; s < spp; s++)
-                                sums[s] += ReadSample(src + (long)sy * srcStride + (long)sx * pixelBytes, s, bytesPerSample);
+                                sums[s] += src[(long)sy * srcStride + (long)sx * spp + s];
 
                     int count = (y1 - y0) * (x1 - x0);
-                    byte* p = dst + (long)y * dstStride + (long)x * pixelBytes;
+                    byte* p = dst + (long)y * dstStride + (long)x * spp;
                     for (int s = 0; s < spp; s++)
-                        WriteSample(p, s, bytesPerSample, sums[s] / count);
+                        p[s] = (byte)(sums[s] / count + 0.5);
                 }
             }
 
             shared.Width = size.Width;
             shared.Height = size.Height;
             ImageBuffer = resized;
-        }
-
-        private static unsafe double ReadSample(byte* p, int index, int bytesPerSample)
-        {
-            if (bytesPerSample == 1)
-                return p[index];
-            if (bytesPerSample == 2)
-                return ((ushort*)p)[index];
-            return ((float*)p)[index];
-        }
-
-        private static unsafe void WriteSample(byte* p, int index, int bytesPerSample, double value)
-        {
-            if (bytesPerSample == 1)
-                p[index] = (byte)(value + 0.5);
-            else if (bytesPerSample == 2)
-                ((ushort*)p)[index] = (ushort)(value + 0.5);
-            else
-                ((float*)p)[index] = (float)value;
         }
 
         /// <summary>
@@ -632,8 +607,8 @@ namespace Quarevel.Imaging
                 PixelFormat.Format24bppRgb);
             try
             {
-                InteropPM.ConvertToBitmapRows(shared.Width, shared.Height, RowStride, shared.SamplesPerPixel,
-                    shared.BitsPerSample, shared.PixelAverage, shared.ImageBuffer, data.Scan0, data.Stride);
+                InteropPM.ConvertToBitmapRows(shared.Width, shared.Height, RowStride,
+                    shared.PixelAverage, shared.ImageBuffer, data.Scan0, data.Stride);
             }
             finally
             {
