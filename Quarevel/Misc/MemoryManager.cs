@@ -33,9 +33,6 @@ namespace Quarevel.Misc
 
         private static unsafe PBuffer Alloc(long size, int alignment, bool clear)
         {
-            if (size < 0)
-                throw new ArgumentOutOfRangeException("size");
-
             IntPtr block = Marshal.AllocHGlobal(new IntPtr(size + alignment - 1));
             long start = block.ToInt64();
             IntPtr address = new IntPtr((start + alignment - 1) / alignment * alignment);

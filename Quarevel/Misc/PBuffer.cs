@@ -5,7 +5,7 @@ namespace Quarevel.Misc
 {
     /// <summary>
     /// A block of unmanaged memory (a photo's samples, a converted display bitmap). It is freed
-    /// by Dispose, or by the finalizer when it was never disposed.
+    /// by Dispose.
     /// </summary>
     public class PBuffer : IDisposable
     {
@@ -22,13 +22,6 @@ namespace Quarevel.Misc
             this.block = block;
             this.address = address;
             this.length = length;
-            if (length > 0)
-                GC.AddMemoryPressure(length);
-        }
-
-        ~PBuffer()
-        {
-            Free();
         }
 
         public IntPtr Address
@@ -43,17 +36,9 @@ namespace Quarevel.Misc
 
         public void Dispose()
         {
-            Free();
-            GC.SuppressFinalize(this);
-        }
-
-        private void Free()
-        {
             if (block != IntPtr.Zero)
             {
                 Marshal.FreeHGlobal(block);
-                if (length > 0)
-                    GC.RemoveMemoryPressure(length);
                 block = address = IntPtr.Zero;
                 length = 0;
             }
