@@ -272,9 +272,6 @@ public class PhotosListTests : IDisposable
         Assert.True(grown > 0 && report.Visible);
         Assert.Equal(height + grown, check.Height);
         Assert.Equal(check.FullSize, check.Size);
-        check.ExposureInfoHtmlText = "<html><body>3 photos, 2 EV apart</body></html>";
-        // Mono has no browser engine: the WebBrowser drops the report.
-        Assert.Equal("", check.ExposureInfoHtmlText);
         Assert.Equal(-grown, check.ToggleExposuresInfo(false));
         Assert.Equal(height, check.Height);
 

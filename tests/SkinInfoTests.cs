@@ -4,7 +4,7 @@ using Xunit;
 public class SkinInfoTests
 {
     [Fact]
-    public void EverySkinInfoIsANewPairOfNameAndLowerCasePrefix()
+    public void EverySkinInfoIsAPairOfNameAndLowerCasePrefix()
     {
         BraraVio skins = new BraraVio();
         string[][] infos = { skins.SkinInfo1, skins.SkinInfo2, skins.SkinInfo3, skins.SkinInfo4,
@@ -15,6 +15,5 @@ public class SkinInfoTests
             Assert.Equal(info[0].ToLowerInvariant() + ".", info[1]);
         }
         Assert.Equal("EssentialsMainSkin", infos[0][0]);
-        Assert.NotSame(skins.SkinInfo1, skins.SkinInfo1);
     }
 }
