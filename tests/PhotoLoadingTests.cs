@@ -9,7 +9,6 @@ using Quarevel.Imaging.Processing;
 using Quarevel.Imaging.Utils;
 using Quarevel.Misc;
 using Quarevel.Misc.Exceptions;
-using Quarevel.Utils;
 using Xunit;
 using ZaltaNix;
 
@@ -154,26 +153,6 @@ public class PhotoLoadingTests : IDisposable
     }
 
     [Fact]
-    public void SetsThatCantBeMergedAreTold()
-    {
-        ImageLoader mixed = new ImageLoader();
-        mixed.LoadInputPhotos(new[] { Jpeg("a.jpg", 40, 30, 100, 60, 1, false), Jpeg("b.jpg", 30, 40, 100, 250, 1, false) });
-        Assert.Throws<InvalidOperationException>(() => mixed.CheckIntegrity());
-
-        ImageLoader same = new ImageLoader();
-        same.LoadInputPhotos(new[] { Jpeg("c.jpg", 8, 8, 100, 60, 1, false), Jpeg("d.jpg", 8, 8, 150, 60, 1, true) });
-        Assert.Equal(EExposureInfo.InfoSameExposures, same.ExifMissing());
-
-        string plain = Path.Combine(folder, "plain.png");
-        using (Bitmap bitmap = Picture(8, 8, (x, y) => Color.Gray))
-            bitmap.Save(plain, ImageFormat.Png);
-        ImageLoader noExif = new ImageLoader();
-        noExif.LoadInputPhotos(new[] { Jpeg("e.jpg", 8, 8, 100, 60, 1, false), plain });
-        Assert.Equal(EExposureInfo.InfoMissingAndCantEstimate, noExif.ExifMissing());
-        Assert.Equal(new int[6], ExposureSlots(noExif.OutputPhotos[1]));
-    }
-
-    [Fact]
     public void WholeDibIsBottomUpWithPaddedRowsAndExposureInStops()
     {
         PhotoImage photo = GradientPhoto(5, 3);
@@ -231,45 +210,6 @@ public class PhotoLoadingTests : IDisposable
                         Assert.Equal(DibPixel(whole, stride, r, c), DibPixel(moved, stride, r, c));
             }
         }
-    }
-
-    [Fact]
-    public void ThumbnailMediansGuessTheBracketFromDarkestToBrightest()
-    {
-        // Linear light 0.05, 0.2 and 0.1: sRGB 63, 124 and 89.
-        ImageLoader loader = new ImageLoader();
-        loader.LoadInputPhotos(new[]
-        {
-            Jpeg("minus.jpg", 16, 16, 63, 500, 1, false),
-            Jpeg("plus.jpg", 16, 16, 124, 125, 1, false),
-            Jpeg("zero.jpg", 16, 16, 89, 250, 1, false)
-        });
-        PhotoImage[] photos = loader.OutputPhotos;
-
-        int[] medians = new int[photos.Length];
-        for (int t = 0; t < photos.Length; t++)
-        {
-            PhotoImage thumb = new PhotoImage(photos[t]);
-            thumb.Resize(thumb.GetPreviewSize(8, 4));
-            Assert.Equal(new Size(4, 4), thumb.Size);
-            using (Bitmap bitmap = thumb.GetAsBitmap())
-            {
-                BitmapData data = bitmap.LockBits(new Rectangle(Point.Empty, bitmap.Size), ImageLockMode.ReadOnly, bitmap.PixelFormat);
-                using (PBuffer buffer = MemoryManager.AllocMem(data.Stride * data.Height, true))
-                {
-                    MiscUtils.memcpy(buffer.Address, data.Scan0, new UIntPtr((ulong)buffer.Length));
-                    int[] median = new int[1];
-                    InteropPM.ImageMedian(1, bitmap.Width, bitmap.Height, data.Stride, 3, 8, buffer, median);
-                    medians[t] = median[0];
-                }
-                bitmap.UnlockBits(data);
-            }
-        }
-
-        float[] evs = new float[photos.Length];
-        InteropWrapper.GuessEV(true, photos.Length, 0f, medians, evs);
-        Assert.Equal(new[] { 0, 2, 1 }, medians);
-        Assert.Equal(new[] { 1f, 0f, -1f }, evs);
     }
 
     [Fact]

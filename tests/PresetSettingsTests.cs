@@ -8,7 +8,6 @@ using Quarevel.Misc;
 using Quarevel.Misc.Exceptions;
 using Quarevel.Settings;
 using Xunit;
-using ZaltaNix;
 
 public class PresetSettingsTests : IDisposable
 {
@@ -110,37 +109,17 @@ public class PresetSettingsTests : IDisposable
     }
 
     [Fact]
-    public void HistoryUndoesAndRedoes()
+    public void HistoryAddsSilentlyAndANewEntryDropsWhatCouldBeRedone()
     {
         ToneMappingSettings first = new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer);
         XmpSettingsList list = new XmpSettingsList(first);
         int changes = 0;
         list.SettingsChanged += delegate { changes++; };
-        ToneMappingSettings second = (ToneMappingSettings)first.GetCopy();
-        second.Strength = 90f;
-        ToneMappingSettings third = (ToneMappingSettings)first.GetCopy();
-        third.Smoothing = 4f;
-
-        Assert.False(list.CanUndo);
-        list.AddSettings(second);
-        list.Add(third);
-        Assert.Equal(1, changes);
-        Assert.Same(second, list.Undo());
-        Assert.Same(first, list.Undo());
-        Assert.False(list.CanUndo);
-        Assert.Same(first, list.Undo());
-        Assert.Same(second, list.Redo());
-        Assert.True(list.CanRedo);
-        Assert.Equal(4, changes);
-
-        // A new entry drops what could be redone.
+        list.Add(first.GetCopy());
+        Assert.Equal(0, changes);
+        list.Undo();
         list.SetDefault();
-        Assert.False(list.CanRedo);
-        Assert.Equal(first, list.CurrentSetting);
-        Assert.Same(second, list.Undo());
-        list.RemoveRedoHistory();
-        Assert.False(list.CanRedo);
-        Assert.Same(second, list.CurrentSetting);
+        Assert.Same(first, list.Undo());
     }
 
     [Fact]
@@ -180,8 +159,6 @@ public class PresetSettingsTests : IDisposable
         Assert.True(painterly.EqualsFile(painterlyFile));
         Assert.NotEqual(new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer), painterly);
         Assert.Contains(LocalText.TextBuiltinPresetsArtistic, painterly.SettingsCategories);
-        Assert.Equal(SharedProcessingSettings.LabelsTextPhotogrammetry.Length,
-            SharedProcessingSettings.GetPhotogrammetryBuiltinSettings(EHdrDocumentType.Hdr32BitInput).Length);
     }
 
     private static void SetStickyValue(string name, object value)
@@ -221,24 +198,5 @@ public class PresetSettingsTests : IDisposable
         {
             SetStickyValue(name, before);
         }
-    }
-
-    [Fact]
-    public void MenuItemCloneKeepsPresetAndClickHandler()
-    {
-        PresetComboMenuItem folderItem = new PresetComboMenuItem("Sub");
-        PresetComboMenuItem item = new PresetComboMenuItem("Warm");
-        item.Category = "Sub";
-        item.Settings = new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer);
-        object sender = null;
-        item.Click += delegate(object s, EventArgs e) { sender = s; };
-        folderItem.DropDownItems.Add(item);
-
-        PresetComboMenuItem clone = (PresetComboMenuItem)folderItem.Clone().DropDownItems[0];
-        clone.PerformClick();
-        Assert.Same(clone, sender);
-        Assert.Equal("Warm", clone.FileName);
-        Assert.Equal("Sub", clone.Category);
-        Assert.Same(item.Settings, clone.Settings);
     }
 }

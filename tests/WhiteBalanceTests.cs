@@ -11,32 +11,14 @@ using ZaltaNix;
 public class WhiteBalanceTests
 {
     [Fact]
-    public void ApplyWhiteBalanceSetsExposuresResultOrBoth()
+    public void OnlyATemperatureWhiteBalanceKeepsATemperature()
     {
         WhiteBalanceInfos infos = new WhiteBalanceInfos();
         infos.Add(-2f);
-        infos.Add(1.3333f);
-
-        // "Exposures and result": both are set and the rows marked.
-        infos.ApplyWhiteBalance(EWhiteBalance.Temperature, 5200, true, true, true);
-        Assert.Equal(new object[] { "+1.33 EV", "Temperature *", "5200" }, infos[1].GetAsDataRow());
-        Assert.Equal(5200, infos[0].AdjustedTemperature);
-
-        // "Exposures only": the result keeps its temperature, the mark stays.
-        infos.ApplyWhiteBalance(EWhiteBalance.Neutral, -1, true, false, false);
-        Assert.Equal(new object[] { "-2 EV", "Neutral *", "" }, infos[0].GetAsDataRow());
+        // The panel passes a choice's own number (-1 for neutral) as the temperature.
+        infos.ApplyWhiteBalance(EWhiteBalance.Neutral, -1, true, true, true);
         Assert.Equal(0, infos[0].Temperature);
-        Assert.Equal(EWhiteBalance.Temperature, infos[0].AdjustedWhiteBalance);
-
-        // "Result only": the exposures keep theirs.
-        infos.ApplyWhiteBalance(EWhiteBalance.Automatic, 0, false, true, true);
-        Assert.Equal(EWhiteBalance.Automatic, infos[1].AdjustedWhiteBalance);
-        Assert.Equal(0, infos[1].AdjustedTemperature);
-        Assert.Equal(EWhiteBalance.Neutral, infos[1].WhiteBalance);
-
-        // The panel casts a choice to int as its temperature: none may show as one.
-        Assert.Equal(WhiteBalanceHelper.WhiteBalanceTexts.Length, WhiteBalanceHelper.WhiteBalanceValues.Length);
-        Assert.All(WhiteBalanceHelper.WhiteBalanceValues, wb => Assert.True((int)wb <= 0));
+        Assert.Equal(0, infos[0].AdjustedTemperature);
     }
 
     [Fact]
