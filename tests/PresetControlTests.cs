@@ -15,8 +15,8 @@ using ZaltaNix.ToneMapping;
 
 /// <summary>
 /// The settings panels, PresetControl and BatchPresetControl, with the user's presets in a
-/// folder of their own (the setting XmpSettingsPath, put back afterwards). The dialogs of Save,
-/// Load and Delete are modal: the tests run the code that follows them.
+/// folder of their own (the setting XmpSettingsPath, put back afterwards). The dialogs of Save
+/// and Load are modal: the tests run the code that follows them.
 /// </summary>
 public class PresetControlTests : IDisposable
 {
@@ -325,9 +325,31 @@ public class PresetControlTests : IDisposable
         PresetControl control = Show(new PresetControl());
         Assert.Contains("Mine", Entries(control));
 
-        // What Delete does once the user chose the file and said yes.
-        File.Delete(mine);
-        control.SetMenu();
+        // The user names the file in Delete's file dialog, opens it and says yes to the question.
+        int answered = 0;
+        using (Timer timer = new Timer { Interval = 50 })
+        {
+            timer.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms)
+                {
+                    ComboBox fileName = open.Controls.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                    if (fileName != null)
+                        fileName.Text = "Mine.xmp";
+                    Button answer = open.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "Open" || b.Text == "Yes");
+                    if (answer != null)
+                    {
+                        answered++;
+                        answer.PerformClick();
+                        break;
+                    }
+                }
+            };
+            timer.Start();
+            Entry(control, "Delete preset...").PerformClick();
+        }
+        Assert.Equal(2, answered);
+        Assert.False(File.Exists(mine));
         Assert.DoesNotContain("Mine", Entries(control));
         Assert.Contains("Kept", Entries(control));
     }
