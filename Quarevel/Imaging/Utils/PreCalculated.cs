@@ -72,7 +72,7 @@ namespace Quarevel.Imaging.Utils
 
         /// <summary>
         /// Entry s: 2 to the power s - MaxStops, the factor on linear light of row s of
-        /// ScalingRatios. Float (HDR) samples are linear light and are multiplied by it.
+        /// ScalingRatios.
         /// </summary>
         public float[] ExponentsOfTwo
         {
