@@ -1,6 +1,8 @@
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
+using Quarevel.Imaging;
+using Quarevel.Misc.Exceptions;
 using ZaltaNix;
 
 static partial class Program
@@ -16,14 +18,31 @@ static partial class Program
 
         // The custom size entry asks the program for a size: here, a small dialog.
         ResizeControl.CustomResizeHandler = AskSize;
+        // The sizes offered follow the first photo's size (3000 x 2000 without a photo that can be read).
         ResizeControl resize = new ResizeControl(args.Length > 0 ? args[0] : null);
-        resize.FormatTextForSize(new Size(3000, 2000));
+        Size size = new Size(3000, 2000);
+        if (args.Length > 0)
+        {
+            try
+            {
+                PhotoImage photo = new PhotoImage(args[0]);
+                photo.SetFileInfo();
+                size = photo.Size;
+            }
+            catch (CantOpenImageException)
+            {
+                // The Photos page tells why the file can't be read.
+            }
+        }
+        resize.FormatTextForSize(size);
         page.Controls.Add(resize);
 
-        ProgressControl progress = new ProgressControl();
+        // The panel keeps its light grey back whatever the skin, so its text stays dark.
+        ProgressControl progress = new ProgressControl { ForeColor = SystemColors.ControlText };
         Button start = new Button { Text = "Start work", AutoSize = true };
         start.Click += delegate
         {
+            progress.DisableNotification = false;
             new Thread(() =>
             {
                 progress.Notifier.StartProgress();
