@@ -23,10 +23,14 @@ static partial class Program
         page.SetFlowBreak(status, true);
 
         PhotosListView list = new PhotosListView();
+        // The note under the list (on photos without EXIF) keeps its light back, so its text stays dark.
+        list.Controls["panelBottom"].ForeColor = SystemColors.ControlText;
         page.Controls.Add(list);
         FlowLayoutPanel right = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true };
         page.Controls.Add(right);
         WhiteBalanceExposuresControl whiteBalance = new WhiteBalanceExposuresControl();
+        // Until photos fill it, the panel holds an empty set, on which Apply does nothing.
+        whiteBalance.SetWhiteBalances(new WhiteBalanceInfos());
         right.Controls.Add(whiteBalance);
         CheckExposuresControl check = new CheckExposuresControl { BorderStyle = BorderStyle.FixedSingle };
         right.Controls.Add(check);
