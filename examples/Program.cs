@@ -37,7 +37,9 @@ static partial class Program
         NumberBox numberBox = new NumberBox(5) { MinValue = 0, MaxValue = 100, Width = 80 };
         tips.SetToolTip(numberBox, "A number from 0 to 100.");
         basics.Controls.Add(numberBox);
-        DisablableTextBox textBox = new DisablableTextBox { Size = new Size(160, 22), Text = "Editable text", IsEnabled = true };
+        // Its text follows the skin setting: light on the dark skin's text box back.
+        DisablableTextBox textBox = new DisablableTextBox { Size = new Size(160, 22), Text = "Editable text", IsEnabled = true,
+                                                            BackColor = RegistryAccess.UseLightUISkin ? SystemColors.Window : QuarevelConstants.ColorBackTextBoxDark };
         tips.SetToolTip(textBox, "A text box that turns into a label when disabled.");
         CheckBox enable = new CheckBox { Text = "Enabled", Checked = true };
         enable.CheckedChanged += delegate { textBox.IsEnabled = enable.Checked; };

@@ -28,6 +28,9 @@ static partial class Program
         {
             Panel holder = new Panel { Size = new Size(320, 28), BackColor = Color.FromArgb(59, 59, 59) };
             MenuStrip menu = new MenuStrip { Renderer = renderer, Dock = DockStyle.Fill };
+            // The light renderer draws its top-level text for the window's back of the skin.
+            if (renderer is MainMenuRendererLight)
+                menu.BackColor = tabs.Parent.BackColor;
             if (renderer is KMenuStripRenderer)
                 ((KMenuStripRenderer)renderer).MainMenuStrip = menu;
             ToolStripMenuItem file = new ToolStripMenuItem("File");
