@@ -21,17 +21,17 @@ namespace ZaltaNix
         /// <summary>
         /// The EV of a typed text, or null when the text is not a number of stops.
         /// </summary>
-        internal static EVField? ParseEV(string text, IFormatProvider formatProvider)
+        internal static float? ParseEV(string text, IFormatProvider formatProvider)
         {
             string value = text.Replace("EV", "").Trim();
             float ev;
             if (float.TryParse(value, NumberStyles.Float, formatProvider, out ev))
-                return new EVField(ev);
+                return ev;
             if (value.IndexOf('/') > 0)
             {
                 try
                 {
-                    return new EVField(MiscUtils.DetermineValueEV(value));
+                    return MiscUtils.DetermineValueEV(value);
                 }
                 catch (FormatException)
                 {
@@ -58,10 +58,10 @@ namespace ZaltaNix
             public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle,
                 TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
             {
-                EVField? ev = ParseEV(Convert.ToString(formattedValue), cellStyle.FormatProvider ?? CultureInfo.CurrentCulture);
+                float? ev = ParseEV(Convert.ToString(formattedValue), cellStyle.FormatProvider ?? CultureInfo.CurrentCulture);
                 if (ev == null)
                     throw new FormatException(string.Format("\"{0}\" is not an exposure value.", formattedValue));
-                return ev.Value.GetValue().ToString();
+                return ev.Value.ToString();
             }
         }
     }
