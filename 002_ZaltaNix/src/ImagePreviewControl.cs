@@ -47,9 +47,11 @@ namespace ZaltaNix
                 ImageLoaded(preview);
                 if (preview != null)
                     preview.Dispose();
-                if (info != null && InvokeRequired)
+                if (info == null)
+                    return;
+                if (InvokeRequired)
                     Invoke(new ImagePropertyHandler(FireImagePropertiesChanged), new object[] { info });
-                else if (info != null)
+                else
                     FireImagePropertiesChanged(info);
             };
             imagePreviewer.Start();
