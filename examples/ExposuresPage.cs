@@ -5,6 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 using Quarevel.Imaging;
 using Quarevel.Imaging.Processing.Settings;
+using Quarevel.Misc;
 using Quarevel.Misc.Exceptions;
 using ZaltaNix;
 
@@ -31,6 +32,8 @@ static partial class Program
         WhiteBalanceExposuresControl whiteBalance = new WhiteBalanceExposuresControl();
         // Until photos fill it, the panel holds an empty set, on which Apply does nothing.
         whiteBalance.SetWhiteBalances(new WhiteBalanceInfos());
+        // Its temperature box takes the skin's text-box back, on which the skin's text reads.
+        whiteBalance.Controls["txtTemperature"].BackColor = RegistryAccess.UseLightUISkin ? SystemColors.Window : QuarevelConstants.ColorBackTextBoxDark;
         right.Controls.Add(whiteBalance);
         CheckExposuresControl check = new CheckExposuresControl { BorderStyle = BorderStyle.FixedSingle };
         right.Controls.Add(check);

@@ -61,13 +61,15 @@ static partial class Program
 
     static Size AskSize(Size imageSize, string fileName)
     {
-        using (Form dialog = new Form { Text = "Custom size", ClientSize = new Size(220, 70), FormBorderStyle = FormBorderStyle.FixedDialog })
+        using (Form dialog = new Form { Text = "Custom size", ClientSize = new Size(230, 70), FormBorderStyle = FormBorderStyle.FixedDialog })
         {
             NumberBox width = new NumberBox(imageSize.Width / 3) { Location = new Point(10, 10), Width = 60, MinValue = 1 };
             NumberBox height = new NumberBox(imageSize.Height / 3) { Location = new Point(80, 10), Width = 60, MinValue = 1 };
             Button ok = new Button { Text = "OK", Location = new Point(150, 8), DialogResult = DialogResult.OK };
-            dialog.Controls.AddRange(new Control[] { width, height, ok });
+            Button cancel = new Button { Text = "Cancel", Location = new Point(150, 38), DialogResult = DialogResult.Cancel };
+            dialog.Controls.AddRange(new Control[] { width, height, ok, cancel });
             dialog.AcceptButton = ok;
+            dialog.CancelButton = cancel;
             return dialog.ShowDialog() == DialogResult.OK ? new Size(width.Value, height.Value) : Size.Empty;
         }
     }

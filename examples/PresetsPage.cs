@@ -67,7 +67,8 @@ static partial class Program
         fusionColumn.Controls.Add(new Label { AutoSize = true, Text = "Exposure Fusion presets" });
         PresetControl fusion = new PresetControl((int)EBlendingType.ExposureFusion, null, false, true) { Width = 220 };
         fusionColumn.Controls.Add(fusion);
-        AdjustSlidersControl adjust = new AdjustSlidersControl();
+        // Its panel keeps its light grey back whatever the skin, so its text stays dark.
+        AdjustSlidersControl adjust = new AdjustSlidersControl { ForeColor = SystemColors.ControlText };
         adjust.SetRealtime();
         fusionColumn.Controls.Add(adjust);
         fusion.SettingsChanged += manual => adjust.CurrentSettings = (BlendingSettings)fusion.CurrentSetting.GetCopy();

@@ -28,9 +28,9 @@ static partial class Program
         {
             Panel holder = new Panel { Size = new Size(320, 28), BackColor = Color.FromArgb(59, 59, 59) };
             MenuStrip menu = new MenuStrip { Renderer = renderer, Dock = DockStyle.Fill };
-            // The light renderer draws its top-level text for the window's back of the skin.
-            if (renderer is MainMenuRendererLight)
-                menu.BackColor = tabs.Parent.BackColor;
+            // The main-menu renderers draw their top-level text for the window's back of the skin.
+            if (renderer is MainMenuRendererLight || renderer is MainMenuRendererDark)
+                menu.BackColor = holder.BackColor = tabs.Parent.BackColor;
             if (renderer is KMenuStripRenderer)
                 ((KMenuStripRenderer)renderer).MainMenuStrip = menu;
             ToolStripMenuItem file = new ToolStripMenuItem("File");
@@ -90,7 +90,7 @@ static partial class Program
 
         // Rounded panels, light and dark, with skinned buttons inside.
         RoundedPanel light = new RoundedPanel { Size = new Size(220, 90) };
-        light.Controls.Add(new Label { Text = "Rounded panel", Location = new Point(12, 12), AutoSize = true, BackColor = Color.Transparent });
+        light.Controls.Add(new Label { Text = "Rounded panel", Location = new Point(12, 12), AutoSize = true, BackColor = Color.Transparent, ForeColor = SystemColors.ControlText });
         RoundedPanel dark = new RoundedPanel { Size = new Size(220, 90), ColorScheme = ECustomControlColorScheme.Dark, BackColor = Color.FromArgb(45, 45, 48) };
         dark.Controls.Add(new KButton { Text = "Dark", ColorScheme = ECustomControlColorScheme.kDark, Location = new Point(12, 30), Size = new Size(100, 30), ForeColor = Color.White });
         RoundedPanel title = new RoundedPanel { Size = new Size(220, 30), ControlType = ECustomControlType.WindowTitleBar };

@@ -30,7 +30,7 @@ static partial class Program
         page.Controls.Add(exposure);
 
         KScrollablePanel scrollable = new KScrollablePanel { Size = new Size(320, 200), BorderStyle = BorderStyle.FixedSingle };
-        Panel content = new Panel { Size = new Size(700, 560), BackColor = Color.AliceBlue };
+        Panel content = new Panel { Size = new Size(700, 560), BackColor = Color.AliceBlue, ForeColor = SystemColors.ControlText };
         for (int row = 0; row < 8; row++)
             for (int column = 0; column < 5; column++)
                 content.Controls.Add(new Label { Text = string.Format("Row {0}, column {1}", row + 1, column + 1), AutoSize = true,

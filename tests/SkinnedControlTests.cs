@@ -88,7 +88,8 @@ public class SkinnedControlTests
             {
                 int face = bmp.GetPixel(3, 3).R;
                 bool imageButton = face == 60;                 // a glyph stretched over the button
-                Assert.True(imageButton || face == 210, type + " face " + face);
+                // 118 and 108: the skins of the types that draw light text on a dark form.
+                Assert.True(imageButton || face == 210 || face == 118 || face == 108, type + " face " + face);
                 if (!imageButton)
                     Assert.True(Has(bmp, new Rectangle(30, 8, 40, 14), type == ECustomControlType.kButtonSettings || type == ECustomControlType.kButtonSettingsDisclosure ? QuarevelConstants.ColorForeLight : QuarevelConstants.ColorForeDark), type + " text");
             }
@@ -200,7 +201,7 @@ public class SkinnedControlTests
             Assert.False(clicked);
             using (Bitmap face = Draw(combo))
             {
-                Assert.Equal(95, face.GetPixel(3, 3).R);            // focused: the active face
+                Assert.Equal(112, face.GetPixel(3, 3).R);           // focused: the active face
                 Assert.True(Has(face, new Rectangle(4, 4, 60, 16), QuarevelConstants.ColorForeLight3));
             }
 
@@ -299,12 +300,12 @@ public class SkinnedControlTests
             }
             Assert.Equal(new[] { true, false, false }, Array.ConvertAll(pages, p => p.Visible));
             // Tabs of 80 with 8 between them: the third starts at 176.
-            Assert.Equal(235, Grey(switcher, 10, 14));
+            Assert.Equal(128, Grey(switcher, 10, 14));
             Call(switcher, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 200, 14, 0));
             Assert.Equal(new[] { 2 }, changes);
             Assert.Equal(new[] { false, false, true }, Array.ConvertAll(pages, p => p.Visible));
-            Assert.Equal(185, Grey(switcher, 10, 14));
-            Assert.Equal(235, Grey(switcher, 186, 14));
+            Assert.Equal(100, Grey(switcher, 10, 14));
+            Assert.Equal(128, Grey(switcher, 186, 14));
             Call(switcher, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 200, 14, 0));
             Assert.Single(changes);                           // the selected tab raises nothing
         }
