@@ -165,9 +165,8 @@ public class BasicControlsTests
             g.Clear(Color.Red);
         FramedPictureBox box = new FramedPictureBox { Image = image };
         Assert.Equal(new Size(100, 100), box.Size);
-        using (Bitmap shown = new Bitmap(100, 100))
+        using (Bitmap shown = SkinnedControlTests.Draw(box))
         {
-            box.DrawToBitmap(shown, new Rectangle(0, 0, 100, 100));
             Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(50, 50).ToArgb());
         }
     }

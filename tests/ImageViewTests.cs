@@ -61,19 +61,12 @@ public class ImageViewTests : IDisposable
         return control;
     }
 
-    static Bitmap Shown(Control control)
-    {
-        Bitmap shown = new Bitmap(control.Width, control.Height);
-        control.DrawToBitmap(shown, new Rectangle(Point.Empty, shown.Size));
-        return shown;
-    }
-
     /// <summary>
     /// The photo pixel (red, green) that the control shows at (x, y).
     /// </summary>
     static Point PhotoPixelAt(Control control, int x, int y)
     {
-        using (Bitmap shown = Shown(control))
+        using (Bitmap shown = SkinnedControlTests.Draw(control))
         {
             Color c = shown.GetPixel(x, y);
             Assert.Equal(77, c.B);
@@ -148,7 +141,7 @@ public class ImageViewTests : IDisposable
         view.ShowGrid = true;
         view.Refresh();
 
-        using (Bitmap shown = Shown(view))
+        using (Bitmap shown = SkinnedControlTests.Draw(view))
         {
             Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(10, 10).ToArgb());        // point (20, 20) at half size
             Assert.Equal(Color.Black.ToArgb(), shown.GetPixel(7, 10).ToArgb());       // its frame
@@ -269,7 +262,7 @@ public class ImageViewTests : IDisposable
         histogram.Values = values;
         int high = 100 - 10 - histogram.Font.Height;
 
-        using (Bitmap shown = Shown(histogram))
+        using (Bitmap shown = SkinnedControlTests.Draw(histogram))
         {
             int white = Color.White.ToArgb(), navy = Color.Navy.ToArgb();
             Assert.Equal(white, shown.GetPixel(64, 0).ToArgb());                     // the highest bin fills the height
@@ -291,7 +284,7 @@ public class ImageViewTests : IDisposable
         values[64] = 32;
         values[192] = 31;
         histogram.Values = values;
-        using (Bitmap shown = Shown(histogram))
+        using (Bitmap shown = SkinnedControlTests.Draw(histogram))
             Assert.Equal(Color.White.ToArgb(), shown.GetPixel(192, 0).ToArgb());
     }
 
@@ -311,14 +304,14 @@ public class ImageViewTests : IDisposable
         Assert.Equal(1, changes);
         Assert.Equal(0, list.SelectedImageIndex);
         Assert.Same(photos[0], list.SelectedImage);
-        using (Bitmap shown = Shown(preview))
+        using (Bitmap shown = SkinnedControlTests.Draw(preview))
             Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(40, 28).ToArgb());
 
         // Choosing from the program shows the photo without raising the event, as does refilling.
         list.SelectedImage = photos[1];
         list.Images = photos;
         Assert.Equal(1, changes);
-        using (Bitmap shown = Shown(preview))
+        using (Bitmap shown = SkinnedControlTests.Draw(preview))
             Assert.Equal(Color.Blue.ToArgb(), shown.GetPixel(40, 28).ToArgb());
     }
 }

@@ -280,9 +280,8 @@ public class PhotoLoadingTests : IDisposable
             Assert.Equal(new Size(40, 30), reported[0].Size);
             Assert.Equal(0.008f, reported[0].ExposureTime, 5);
             Assert.Equal(100, reported[0].Iso);
-            using (Bitmap shown = new Bitmap(preview.Width, preview.Height))
+            using (Bitmap shown = SkinnedControlTests.Draw(preview))
             {
-                preview.DrawToBitmap(shown, new Rectangle(Point.Empty, shown.Size));
                 Assert.InRange(shown.GetPixel(20, 15).G, 195, 205);
                 Assert.Equal(80, shown.GetPixel(60, 60).B);
             }
@@ -296,9 +295,8 @@ public class PhotoLoadingTests : IDisposable
                 System.Threading.Thread.Sleep(20);
             }
             Assert.Single(reported);
-            using (Bitmap shown = new Bitmap(preview.Width, preview.Height))
+            using (Bitmap shown = SkinnedControlTests.Draw(preview))
             {
-                preview.DrawToBitmap(shown, new Rectangle(Point.Empty, shown.Size));
                 Assert.Equal(Color.FromArgb(0, 0, 80), shown.GetPixel(20, 15));
             }
         }

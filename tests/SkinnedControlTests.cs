@@ -30,7 +30,7 @@ public class SkinnedControlTests
         return form;
     }
 
-    static Bitmap Draw(Control c)
+    internal static Bitmap Draw(Control c)
     {
         Bitmap bmp = new Bitmap(c.Width, c.Height);
         c.DrawToBitmap(bmp, new Rectangle(Point.Empty, c.Size));

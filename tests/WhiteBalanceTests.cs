@@ -64,9 +64,8 @@ public class WhiteBalanceTests
 
             // The 60x40 thumbnail is scaled to 75x50 and centred in the 100x60 cell.
             Rectangle cell = grid.GetCellDisplayRectangle(0, 0, false);
-            using (Bitmap shot = new Bitmap(grid.Width, grid.Height))
+            using (Bitmap shot = SkinnedControlTests.Draw(grid))
             {
-                grid.DrawToBitmap(shot, new Rectangle(Point.Empty, grid.Size));
                 Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(cell.Left + 14, cell.Top + 7).ToArgb());
                 Assert.NotEqual(Color.Red.ToArgb(), shot.GetPixel(cell.Left + 10, cell.Top + 3).ToArgb());
             }
