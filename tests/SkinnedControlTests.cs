@@ -213,6 +213,13 @@ public class SkinnedControlTests
             }
             using (Bitmap drawn = DrawItem(combo, 2, row))
                 Assert.Equal(59, drawn.GetPixel(4, 50).R);           // no check
+
+            // A disabled entry picked from the list (Mono changes the index, then commits) goes
+            // back to the last accepted one.
+            combo.Items.Add(new ComboMenuItem("Disabled") { Enabled = false });
+            combo.SelectedIndex = 3;
+            Call(combo, "OnSelectionChangeCommitted", EventArgs.Empty);
+            Assert.Equal(1, combo.SelectedIndex);
         }
     }
 

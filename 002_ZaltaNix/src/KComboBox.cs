@@ -591,7 +591,9 @@ namespace ZaltaNix
 
 			if (selectionValid)
 			{
-				lastSelectedIndex = SelectedIndex;
+				// A disabled MenuItem is not accepted: the commit that follows a pick reverts it.
+				if (!(SelectedItem is MenuItem) || (SelectedItem as MenuItem).Enabled)
+					lastSelectedIndex = SelectedIndex;
 			}
 			else
 			{
