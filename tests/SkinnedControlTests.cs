@@ -266,6 +266,9 @@ public class SkinnedControlTests
                     {
                         Assert.Equal(Color.Black.ToArgb(), drop.GetPixel(separator.Left + 20, separator.Top + separator.Height / 2).ToArgb());
                         Assert.True(Has(drop, new Rectangle(grid.Left, grid.Top, 24, grid.Height), Color.FromArgb(150, 150, 150)), "check image");
+                        // The 16 px mark is centred in Mono's image rectangle of the item, (2, 1, 19, 19).
+                        Assert.Equal(150, drop.GetPixel(grid.Left + 3, grid.Top + 2).R);
+                        Assert.Equal(150, drop.GetPixel(grid.Left + 18, grid.Top + 17).R);
                     }
                 }
                 file.HideDropDown();

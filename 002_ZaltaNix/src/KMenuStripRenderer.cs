@@ -231,7 +231,8 @@ namespace ZaltaNix
         {
             Size checkImageScaledSize = new Size((int)(imgCheckSize.Width * GraphicsUtils.DpiRatioX), (int)(imgCheckSize.Height * GraphicsUtils.DpiRatioX));
 
-            Rectangle rTo = new Rectangle(new Point((e.ImageRectangle.Width + imgCheckSize.Width) / 2, imgCheckSize.Height / 2), checkImageScaledSize);
+            // Centred in the item's image rectangle.
+            Rectangle rTo = new Rectangle(new Point(e.ImageRectangle.X + (e.ImageRectangle.Width - checkImageScaledSize.Width) / 2, e.ImageRectangle.Y + (e.ImageRectangle.Height - checkImageScaledSize.Height) / 2), checkImageScaledSize);
             Rectangle rFrom = new Rectangle(0, 0, imgCheck.Width, imgCheck.Height);
 
             e.Graphics.DrawImage(imgCheck, rTo, rFrom, GraphicsUnit.Pixel);
