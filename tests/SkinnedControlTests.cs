@@ -320,4 +320,23 @@ public class SkinnedControlTests
             Assert.Single(changes);                           // the selected tab raises nothing
         }
     }
+
+    [Fact]
+    public void PanelSwitcherDrawsItsLabelsAcrossInTheDefaultSideBySideLayout()
+    {
+        // Wider than high, as in the test above, but with the constructor's layout.
+        PanelSwitcher switcher = new PanelSwitcher { Size = new Size(300, 40), CenterTabs = true, ColorScheme = ECustomControlColorScheme.White, FixedTabSize = new Size(80, 24), UseFixedTabSize = true };
+        Panel page = new Panel { Text = "One" };
+        using (Form form = Show(switcher))
+        {
+            form.Controls.Add(page);
+            switcher.TabPages.Add(page);
+            using (Bitmap bmp = Draw(switcher))
+            {
+                // Centred across the tab of 80 (from 8, with the spacing), not turned down its left side.
+                Assert.True(Has(bmp, new Rectangle(36, 4, 24, 16), Color.Black));
+                Assert.False(Has(bmp, new Rectangle(0, 0, 30, 24), Color.Black));
+            }
+        }
+    }
 }

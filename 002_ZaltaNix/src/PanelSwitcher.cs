@@ -32,7 +32,8 @@ namespace ZaltaNix
             // null.
             IsCenterAlignedInContainer = false;
 
-            this.isVertical = isVertical;
+            // Through the setter, so the string format matches the layout.
+            this.IsVertical = isVertical;
 
             InitializeComponent();
 
