@@ -356,7 +356,8 @@ namespace ZaltaNix
 
                 txtRect[i] = new Rectangle(new Point(x, y), sz);
 
-                if (bHeightTotal < sz.Height)
+                // The side-by-side layout is as high as its highest tab; the stacked one adds them up.
+                if (isVertical && bHeightTotal < sz.Height)
                 {
                     bHeightTotal = sz.Height;
                 }
