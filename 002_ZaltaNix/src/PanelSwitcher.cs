@@ -629,7 +629,7 @@ namespace ZaltaNix
                                 name,
                                 ft,
                                 b1,
-                                new RectangleF(x + (bmSl.Width - widthTxtWithIcon) / 2 + iconHeight + 9, y + hDiffYCompToCorner,
+                                new RectangleF(x + tabSpacing.Width + (bmSl.Width - widthTxtWithIcon) / 2 + iconSize.Width + 9, y + hDiffYCompToCorner,
                                     widthTxtMax, sz.Height),
                                 frm);
                         }
