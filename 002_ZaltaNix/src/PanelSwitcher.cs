@@ -543,7 +543,8 @@ namespace ZaltaNix
             var y = 0;
 
             var g = Graphics.FromImage(bm);
-            g.FillRectangle(new SolidBrush(BackColor), ClientRectangle);
+            using (var back = new SolidBrush(BackColor))
+                g.FillRectangle(back, ClientRectangle);
 
             y = 0;
             x = 0;
@@ -564,7 +565,11 @@ namespace ZaltaNix
                 // The selected tab takes image variant 1, all others variant 2.
                 int ds = selectedIndex == i ? 1 : 2;
 
+                var prevFt = ft;
                 ft = new Font(ft, (selectedIndex == i && !titleIsBright && isSelectedTabBold) ? FontStyle.Bold : FontStyle.Regular);
+                // The font set through Font belongs to the caller; the ones made here are released.
+                if (prevFt != base.Font)
+                    prevFt.Dispose();
 
                 // The background spans FixedTabSize.Width when fixed sizes are on, otherwise Width
                 // minus margin; its height comes from the measured tab.
@@ -699,6 +704,10 @@ namespace ZaltaNix
                     }
                 }
 
+                // Brushes.Black is shared; only the brush made for a dark form is released.
+                if (!titleIsBright)
+                    b1.Dispose();
+
                 // Advances exactly as GetButtonSize does, keeping drawing and hit-testing aligned.
                 if (isVertical)
                 {
@@ -711,6 +720,8 @@ namespace ZaltaNix
             }
 
             e.Graphics.DrawImage(bm, Point.Empty);
+            g.Dispose();
+            bm.Dispose();
             
             // Copies the list, so later edits to btnList are not reflected in the snapshot.
             prevList = new List<string>(btnList);
