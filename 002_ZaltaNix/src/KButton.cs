@@ -560,7 +560,7 @@ namespace ZaltaNix
         if (IsImageButton)
         {
           s = imageButtonSize;
-          s = new Size((int)(s.Width * GraphicsUtils.DpiRatioX), (int)(s.Width * GraphicsUtils.DpiRatioY));
+          s = new Size((int)(s.Width * GraphicsUtils.DpiRatioX), (int)(s.Height * GraphicsUtils.DpiRatioY));
         }
 
         if (hasIcon)
