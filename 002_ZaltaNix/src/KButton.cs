@@ -239,7 +239,7 @@ namespace ZaltaNix
     }
 
     public KButton(ECustomControlType ctrlType)
-      : base()
+      : this()
     {
       ControlType = ctrlType;
     }
