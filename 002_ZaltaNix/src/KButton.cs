@@ -639,11 +639,13 @@ namespace ZaltaNix
 
 			if (ControlType == ECustomControlType.kButtonSettingsDisclosure || ControlType == ECustomControlType.kButtonSettings)
 			{
+				DisposeTextBrush(brushF);
 				brushF = new SolidBrush(this.ForeColor);
 			}
 
 			if (ControlType == ECustomControlType.kButtonSettingsDisclosure || ControlType == ECustomControlType.kButtonSettings)
 			{
+				brushF.Dispose();
 				brushF = new SolidBrush(QuarevelConstants.ColorForeLight);
 			}
 			// When the parent background is not fully opaque and the button is disabled, the text
@@ -743,6 +745,7 @@ namespace ZaltaNix
 					}
 					prevBmp  = btn;
 					prevText = Text;
+                    strFrm.Dispose();
                     g.Dispose();
 
 				}
@@ -761,10 +764,21 @@ namespace ZaltaNix
 		            btnRect1.Offset(1, 1);
         
 					gr.DrawString(this.Text, this.Font, brushF, btnRect1, strFrm1);
+					strFrm1.Dispose();
 
                     redrawingNeeded = false;
 				}
+				DisposeTextBrush(brushF);
       }
+
+		/// <summary>
+		/// Disposes a text brush made for one paint. The shared brushes are left alone.
+		/// </summary>
+		private static void DisposeTextBrush(Brush brush)
+		{
+			if (brush != ControlImages.DefaultFontBrush && brush != Brushes.Gray && brush != Brushes.DarkGray)
+				brush.Dispose();
+		}
 
 		private RectangleF  CalculateTextCenterRectangle(Graphics g, RectangleF btnRect)
 		{
