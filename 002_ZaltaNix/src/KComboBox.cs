@@ -255,7 +255,7 @@ namespace ZaltaNix
 				imgGlyphPressed = new Bitmap(ControlImages.GetImage(image_name_glyph, true, 2, glyphSize));
 				imgGlyphDisabled = new Bitmap(ControlImages.GetImage(image_name_glyph, true, 3, glyphSize));
 
-				totalSlicesSize = ControlImages.GetImage("CheckBox", -1.0f, false).Size;
+				totalSlicesSize = ControlImages.GetImage(image_name_check, -1.0f, false).Size;
 				imgCheckSize = new Size(totalSlicesSize.Width, totalSlicesSize.Height / 6);
 				imgCheck = ControlImages.GetImage(image_name_check, true, 5);
 			}
