@@ -201,6 +201,11 @@ namespace ZaltaNix
 
 				var img = ControlImages.GetImage(image_name);
 
+				// A rebuild releases the slices cut for the previous scheme.
+				if (allImages != null)
+					foreach (var slices in allImages)
+						foreach (var slice in slices)
+							slice.Dispose();
 				allImages = new Bitmap[4][];
 
 				int rightButtonWidth = GetRightButtonWidth(isSmall);
@@ -249,7 +254,11 @@ namespace ZaltaNix
 				// step. A 5x32 source at 1.5 gives 7x12.
 				sizeToRenderGlyph = new Size((int)(totalSlicesSize.Width * GraphicsUtils.DpiRatioX),
 					(int)((totalSlicesSize.Height / 4) * GraphicsUtils.DpiRatioX));
-				// Copies are made here because Dispose releases these four bitmaps.
+				// Copies are made here because Dispose releases these four bitmaps. A rebuild releases
+				// the previous copies first.
+				foreach (var old in GlyphImages)
+					if (old != null)
+						old.Dispose();
 				imgGlyph = new Bitmap(ControlImages.GetImage(image_name_glyph, true, 0, glyphSize));
 				imgGlyphActive = new Bitmap(ControlImages.GetImage(image_name_glyph, true, 1, glyphSize));
 				imgGlyphPressed = new Bitmap(ControlImages.GetImage(image_name_glyph, true, 2, glyphSize));
@@ -376,7 +385,8 @@ namespace ZaltaNix
 					if (isSeparator)
 						g.DrawLine(Pens.Black, 5, rec.Y + rec.Height / 2, rec.Width - 10, rec.Y + rec.Height / 2);
 					else
-						g.DrawString(txt, e.Font, new SolidBrush(textColor), newRect, frm);
+						using (SolidBrush textBrush = new(textColor))
+							g.DrawString(txt, e.Font, textBrush, newRect, frm);
 
 					if (frm != null)
 						frm.Dispose();
@@ -443,6 +453,8 @@ namespace ZaltaNix
 			Brush textBrush = new SolidBrush(RegistryAccess.UseLightUISkin && ColorScheme == ECustomControlColorScheme.Default ? QuarevelConstants.ColorForeDark : QuarevelConstants.ColorForeLight3);
 
 			g.DrawString(Text, Font, Enabled ? textBrush : Brushes.Gray, newRect, format);
+			textBrush.Dispose();
+			format.Dispose();
 		}
 
 		protected override void OnPaintBackground(PaintEventArgs e)
