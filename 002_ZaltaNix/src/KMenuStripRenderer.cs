@@ -257,7 +257,8 @@ namespace ZaltaNix
                     e.Graphics.Clear(Color.Transparent);
                 }
 
-                e.Graphics.FillRectangle(new SolidBrush(UseLightSkin() ? Color.White : Color.FromArgb(59, 59, 59)), itemRect);
+                using (SolidBrush back = new SolidBrush(UseLightSkin() ? Color.White : Color.FromArgb(59, 59, 59)))
+                    e.Graphics.FillRectangle(back, itemRect);
             }
         }
 
@@ -287,7 +288,9 @@ namespace ZaltaNix
                 if (!e.Item.Enabled)
                     color = Color.Gray;
                 // Only doubled ampersands are collapsed to one.
-                g.DrawString(e.Text.Replace("&&", "&"), e.TextFont, new SolidBrush(color), stringDrawingRect, format);
+                using (SolidBrush brush = new SolidBrush(color))
+                    g.DrawString(e.Text.Replace("&&", "&"), e.TextFont, brush, stringDrawingRect, format);
+                format.Dispose();
             }
             else
             {
@@ -336,7 +339,8 @@ namespace ZaltaNix
             // Parent must be non-null whenever the strip's back colour is not transparent. Only the
             // item is filled: Mono does not clip an item's Graphics, so Clear would wipe the strip.
             if (e.ToolStrip.BackColor != Color.Transparent)
-                g.FillRectangle(new SolidBrush(e.ToolStrip.Parent.BackColor), 0, 0, e.Item.Width, e.Item.Height);
+                using (SolidBrush back = new SolidBrush(e.ToolStrip.Parent.BackColor))
+                    g.FillRectangle(back, 0, 0, e.Item.Width, e.Item.Height);
 
             Bitmap[] buttons = images;
             if (e.ToolStrip.Focused)
@@ -376,7 +380,8 @@ namespace ZaltaNix
         {
             // Starts one pixel in from the left and extends one pixel below the item.
             Rectangle itemRect = new Rectangle(1, 0, e.Item.Width - 1, e.Item.Height + 1);
-            e.Graphics.FillRectangle(new SolidBrush(UseLightSkin() ? Color.FromArgb(51, 55, 61) : Color.FromArgb(71, 75, 81)), itemRect);
+            using (SolidBrush back = new SolidBrush(UseLightSkin() ? Color.FromArgb(51, 55, 61) : Color.FromArgb(71, 75, 81)))
+                e.Graphics.FillRectangle(back, itemRect);
             
             // Selected text is always light because both highlight colours are dark grays.
             e.Item.ForeColor = QuarevelConstants.ColorForeLight3;
@@ -448,7 +453,9 @@ namespace ZaltaNix
                     Color color = RegistryAccess.UseLightUISkin ? QuarevelConstants.ColorForeDark : QuarevelConstants.ColorForeLight3;
                     if (!e.Item.Enabled)
                         color = Color.Gray;
-                    g.DrawString(e.Text.Replace("&", ""), e.TextFont, new SolidBrush(color), stringDrawingRect, format);
+                    using (SolidBrush brush = new SolidBrush(color))
+                        g.DrawString(e.Text.Replace("&", ""), e.TextFont, brush, stringDrawingRect, format);
+                    format.Dispose();
                 }
                 else
                     base.OnRenderItemText(e);
