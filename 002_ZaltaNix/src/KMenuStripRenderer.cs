@@ -450,7 +450,8 @@ namespace ZaltaNix
                     // Vertical centring, for example item height 24 and text height 15 gives a top
                     // offset of 4.
                     Rectangle stringDrawingRect = new Rectangle(itemRect.X, itemRect.Y + (int)(itemRect.Height - size.Height) / 2, itemRect.Width, itemRect.Height);
-                    Color color = RegistryAccess.UseLightUISkin ? QuarevelConstants.ColorForeDark : QuarevelConstants.ColorForeLight3;
+                    // A selected item sits on the dark highlight of RenderSelectedItem.
+                    Color color = RegistryAccess.UseLightUISkin && !e.Item.Selected ? QuarevelConstants.ColorForeDark : QuarevelConstants.ColorForeLight3;
                     if (!e.Item.Enabled)
                         color = Color.Gray;
                     using (SolidBrush brush = new SolidBrush(color))
