@@ -139,7 +139,7 @@ namespace ZaltaNix
 			if (CheckAlign == ContentAlignment.MiddleLeft)
 				checkAreaRectangle = Rectangle.FromLTRB(0, (checkAreaRectangle.Height - height) / 2, height, (checkAreaRectangle.Height + height) / 2);
 			else
-				checkAreaRectangle = Rectangle.FromLTRB(checkAreaRectangle.Right - height - 1, (checkAreaRectangle.Height - height) / 2, checkAreaRectangle.Right, (checkAreaRectangle.Height + height) / 2);
+				checkAreaRectangle = Rectangle.FromLTRB(checkAreaRectangle.Right - height - 1, (checkAreaRectangle.Height - height) / 2, checkAreaRectangle.Right - 1, (checkAreaRectangle.Height + height) / 2);
 
 			g.DrawImage(indicatorImage, checkAreaRectangle, totalRect, GraphicsUnit.Pixel);
 
