@@ -162,6 +162,10 @@ namespace ZaltaNix
 				g.DrawString(Text, Font, textBrush, r, format);
 			else
 				ControlPaint.DrawStringDisabled(g, Text, Font, BackColor, r, format);
+			format.Dispose();
+			// The disabled brush is a shared system brush.
+			if (Enabled)
+				textBrush.Dispose();
 		}
 	}
 }
