@@ -66,6 +66,11 @@ namespace ZaltaNix
 
         public void CleanupSkinImages()
         {
+            // The slices are cut for this panel alone, so they are released here.
+            foreach (Bitmap[] slices in new[] { this.images, this.imagesDisabled })
+                if (slices != null)
+                    foreach (Bitmap slice in slices)
+                        slice.Dispose();
             this.images = null;
             this.imagesDisabled = null;            
         }
