@@ -157,7 +157,7 @@ namespace ZaltaNix
 
                 if (this.Parent != null)
                     MiscUtils.TraceMsg("Parent named: {0} of type: {1} with size of: {2} ({3})",
-                        this.Parent.Name, this.Parent.GetType(), this.Size, this.Parent);
+                        this.Parent.Name, this.Parent.GetType(), this.Parent.Size, this.Parent);
                 else
                     MiscUtils.TraceMsg("Parent is null");
 
