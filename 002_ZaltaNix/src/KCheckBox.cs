@@ -161,7 +161,7 @@ namespace ZaltaNix
 			if (Enabled) 
 				g.DrawString(Text, Font, textBrush, r, format);
 			else
-				ControlPaint.DrawStringDisabled(g, Text, Font, GetFirstParentNonTransparentColor(), r, format);
+				ControlPaint.DrawStringDisabled(g, Text, Font, BackColor, r, format);
 			format.Dispose();
 			// The disabled brush is a shared system brush.
 			if (Enabled)
