@@ -573,7 +573,8 @@ namespace ZaltaNix
 
                 // The background spans FixedTabSize.Width when fixed sizes are on, otherwise Width
                 // minus margin; its height comes from the measured tab.
-                var bmSl = ControlImages.BuildJoinedControl(ControlImages.SliceImage(ControlImages.GetImage((ColorScheme == ECustomControlColorScheme.White ? bmName : bmName + "_Dark"), true, ds)), new Size(UseFixedTabSize ? FixedTabSize.Width : Width - margin, sz.Height), false);
+                var slices = ControlImages.SliceImage(ControlImages.GetImage((ColorScheme == ECustomControlColorScheme.White ? bmName : bmName + "_Dark"), true, ds));
+                var bmSl = ControlImages.BuildJoinedControl(slices, new Size(UseFixedTabSize ? FixedTabSize.Width : Width - margin, sz.Height), false);
 
                 g.DrawImage(bmSl,
                     new Point(txtRect[i].X + (isVertical ? 0 : spaceR), isVertical ? 0 : txtRect[i].Y));
@@ -707,6 +708,10 @@ namespace ZaltaNix
                 // Brushes.Black is shared; only the brush made for a dark form is released.
                 if (!titleIsBright)
                     b1.Dispose();
+                // The pieces are cut anew for each paint, so no other caller gets their face.
+                bmSl.Dispose();
+                foreach (var piece in slices)
+                    piece.Dispose();
 
                 // Advances exactly as GetButtonSize does, keeping drawing and hit-testing aligned.
                 if (isVertical)
