@@ -60,6 +60,12 @@ public class BasicControlsTests
         Assert.True(label.Visible);
         Assert.Equal(QuarevelConstants.ColorForeLight2, label.ForeColor);
         Assert.Equal("value", box.Text);
+        // Text typed into the box is what the label shows once disabled.
+        box.IsEnabled = true;
+        inner.Text = "edited";
+        box.IsEnabled = false;
+        Assert.Equal("edited", label.Text);
+        Assert.Equal("edited", box.Text);
 
         // Made disabled before its form shows, the box appears on the screen once enabled.
         using (Form form = new Form { BackColor = Color.Gray })

@@ -29,6 +29,8 @@ namespace ZaltaNix
         }
         else
         {
+          // The label takes over the text as edited in the box.
+          lblInner.Text = tbxInner.Text;
           tbxInner.Visible = false;
           lblInner.Visible = true;
         }
