@@ -66,6 +66,10 @@ public class BasicControlsTests
         box.IsEnabled = false;
         Assert.Equal("edited", label.Text);
         Assert.Equal("edited", box.Text);
+        // A new box shows its text box (the second child) and reads what is typed into it.
+        DisablableTextBox fresh = new DisablableTextBox { Text = "old" };
+        ((TextBox)fresh.Controls[1]).Text = "typed";
+        Assert.Equal("typed", fresh.Text);
 
         // Made disabled before its form shows, the box appears on the screen once enabled.
         using (Form form = new Form { BackColor = Color.Gray })

@@ -11,7 +11,8 @@ namespace ZaltaNix
     private Label lblInner;
     private TouchAwareTextBox tbxInner;
 
-    private bool isEnabled;
+    // The constructor shows the text box, so a new control starts enabled.
+    private bool isEnabled = true;
     /// <summary>
     /// Shows the text box when true and the label otherwise. The text colour follows the skin
     /// setting.
