@@ -133,6 +133,12 @@ public class BasicControlsTests
             MethodInfo leave = typeof(Control).GetMethod("OnMouseLeave", BindingFlags.NonPublic | BindingFlags.Instance);
             leave.Invoke(button, new object[] { EventArgs.Empty });
             Assert.Equal("", help.Text);
+
+            // A label shrunk to no height fits the text at no size: the font stops at its smallest
+            // instead of failing the hover.
+            help.Height = 0;
+            hover.Invoke(button, new object[] { EventArgs.Empty });
+            Assert.Equal(text, help.Text);
         }
     }
 

@@ -53,15 +53,22 @@ namespace ZaltaNix {
             if (ctrlTxt != null && ctrlTxt.Trim().Length > 0) {
                 Font cF = new Font(curFont, curFont.Style);
 
-                Graphics strMarker = Graphics.FromHwnd(this.Handle);
-                SizeF s = strMarker.MeasureString(ctrlTxt, cF, Width);
-                // Shrinks in 0.1-point steps until the text, wrapped at the label width, fits the
-                // label height.
-                while (Height < s.Height) {
-                    cF = new Font(cF.FontFamily, cF.Size - 0.1F);
-                    s = strMarker.MeasureString(ctrlTxt, cF, Width);
+                using (Graphics strMarker = Graphics.FromHwnd(this.Handle)) {
+                    SizeF s = strMarker.MeasureString(ctrlTxt, cF, Width);
+                    // Shrinks in 0.1-point steps until the text, wrapped at the label width, fits
+                    // the label height, or down to 1 point when it fits at no size.
+                    while (Height < s.Height && cF.Size > 1F) {
+                        Font smaller = new Font(cF.FontFamily, cF.Size - 0.1F);
+                        cF.Dispose();
+                        cF = smaller;
+                        s = strMarker.MeasureString(ctrlTxt, cF, Width);
+                    }
                 }
+                // The font of the last hover goes; the baseline stays.
+                Font replaced = this.Font;
                 this.Font = cF;
+                if (replaced != curFont)
+                    replaced.Dispose();
                 Text = ctrlTxt;
             }
         }
