@@ -33,6 +33,37 @@ public class BasicControlsTests
         Assert.Equal(-5, box.Value);
         // Each rejection puts back the last accepted text, which raises NumberChanged again.
         Assert.Equal(5, changes);
+
+        // Typed into the focused box, a leading minus sign and a number on the way up to MinValue
+        // stay; unfinished text goes back to the last accepted value when the focus leaves.
+        using (Form form = new Form())
+        {
+            NumberBox typed = new NumberBox(5) { AllowNegative = true, MinValue = -50, MaxValue = 500 };
+            TextBox other = new TextBox();
+            form.Controls.Add(typed);
+            form.Controls.Add(other);
+            form.Show();
+            typed.Focus();
+            Application.DoEvents();
+            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+            Action<string> type = keys =>
+            {
+                typed.SelectAll();
+                foreach (char ch in keys)
+                    wndProc.Invoke(typed, new object[] { Message.Create(typed.Handle, 0x102, (IntPtr)ch, IntPtr.Zero) });
+            };
+            type("-25");
+            Assert.Equal(-25, typed.Value);
+            typed.MinValue = 100;
+            type("120");
+            Assert.Equal(120, typed.Value);
+            type("3");
+            Assert.Equal("3", typed.Text);
+            Assert.Equal(120, typed.Value);
+            other.Focus();
+            Application.DoEvents();
+            Assert.Equal("120", typed.Text);
+        }
     }
 
     [Fact]

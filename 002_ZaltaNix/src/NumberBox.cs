@@ -4,12 +4,15 @@ namespace ZaltaNix
 {
     /// <summary>
     /// Integer text box that reverts any text that is not an allowed integer to the last accepted
-    /// value, raising NumberChanged only for accepted text.
+    /// value, raising NumberChanged only for accepted text. Text typed on the way to an allowed
+    /// value (a leading minus sign, 1 on the way to 100) stays until the box loses the focus.
     /// </summary>
     public class NumberBox : TouchAwareTextBox
     {
         private int prevVal;
         bool allowNegative;
+        // Set while the box holds typed text that is not yet an allowed value.
+        bool unfinished;
 
         #region Public API
 
@@ -41,6 +44,9 @@ namespace ZaltaNix
         {
             get
             {
+                // Unfinished text reads as the last accepted value.
+                if (unfinished)
+                    return prevVal;
                 try
                 {
                     return int.Parse(Text);
@@ -85,6 +91,7 @@ namespace ZaltaNix
         protected override void OnTextChanged(EventArgs e)
         {
             base.OnTextChanged(e);
+            unfinished = false;
 
             try
             {
@@ -98,17 +105,32 @@ namespace ZaltaNix
                     FireNumberChangedEvent();
                     return;
                 }
+                // While the user types, a positive number below MinValue (1 on the way to 100) or a
+                // negative one above MaxValue can still grow into an allowed one, so it stays.
+                unfinished = Focused && (val > 0 && val < MinValue || val < 0 && AllowNegative && val > MaxValue);
             }
             catch (FormatException)
             {
+                // So does a minus sign typed first.
+                unfinished = Focused && AllowNegative && Text == "-";
             }
             catch (OverflowException)
             {
             }
+            if (unfinished)
+                return;
 
             // Re-enters this handler with the last accepted value; prevVal starts at 0, so
             // clearing the box before any value was accepted puts 0 back.
             Text = prevVal.ToString();
+        }
+
+        protected override void OnLeave(EventArgs e)
+        {
+            base.OnLeave(e);
+            // Text left unfinished goes back to the last accepted value.
+            if (unfinished)
+                Text = prevVal.ToString();
         }
     }
 }
