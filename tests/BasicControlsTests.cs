@@ -128,18 +128,23 @@ public class BasicControlsTests
     }
 
     [Fact]
-    public void ScaleAwarePanelRaisesControlScaledOnlyWhenBothAxesChange()
+    public void ScaleAwarePanelRaisesControlScaledWhenEitherAxisChanges()
     {
         ScaleAwarePanel panel = new ScaleAwarePanel { Size = new Size(200, 100) };
         ControlScaledEventArgs scaled = null;
         panel.ControlScaled += (sender, e) => scaled = e;
 
         panel.Size = new Size(300, 100);
-        Assert.Null(scaled);
+        Assert.Equal(1.5f, scaled.XScale);
+        Assert.Equal(1f, scaled.YScale);
 
         panel.Size = new Size(450, 150);
         Assert.Equal(1.5f, scaled.XScale);
         Assert.Equal(1.5f, scaled.YScale);
+
+        scaled = null;
+        panel.Location = new Point(10, 10);
+        Assert.Null(scaled);
     }
 
     [Fact]

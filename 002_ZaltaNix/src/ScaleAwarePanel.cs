@@ -45,9 +45,9 @@ namespace ZaltaNix
                 xScale = (float)width / Width;
                 yScale = (float)height / Height;
 
-                // Raised only when both axes change by more than 0.0001. For example, 200x100 to
-                // 300x100 raises nothing, and to 300x150 raises 1.5 and 1.5.
-                if (Math.Abs(1d - xScale) > 0.0001 && Math.Abs(1d - yScale) > 0.0001)
+                // Raised when either axis changes by more than 0.0001. For example, 200x100 to
+                // 300x100 raises 1.5 and 1, and to 300x150 raises 1.5 and 1.5.
+                if (Math.Abs(1d - xScale) > 0.0001 || Math.Abs(1d - yScale) > 0.0001)
                     this.OnControlScaled(new ControlScaledEventArgs(xScale, yScale));
             }
             // Handlers run before this, so they still see the old Width and Height.
