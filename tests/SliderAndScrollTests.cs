@@ -166,6 +166,15 @@ public class SliderAndScrollTests
             Send(slider, WM_LBUTTONDBLCLK, 1, 41, 27);
             Send(slider, WM_LBUTTONUP, 0, 41, 27);
             Assert.Equal(20, slider.CurrentValue);
+
+            // Range 0..1 in steps of 0.01, as a new slider has: trail clicks land on hundredths.
+            slider.MaxValue = 1;
+            slider.SmallValue = 0.01f;
+            slider.CurrentValue = 0.4f;
+            Click(slider, 30, 27);
+            Assert.Equal(0.12f, slider.CurrentValue);
+            Click(slider, 150, 27);
+            Assert.Equal(0.79f, slider.CurrentValue);
         }
     }
 

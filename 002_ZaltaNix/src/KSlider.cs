@@ -1015,6 +1015,9 @@ namespace ZaltaNix
                 // trail widths
                 int trailEffectiveWidth = this.trailWidth - 2 * (int)(4 * GraphicsUtils.DpiRatioX);
                 int intX = this.outerRect.Left + (int)(4 * GraphicsUtils.DpiRatioX);
+                // Trail clicks round to the decimals of smallValue: 1 for 0.1, 2 for 0.01 and none
+                // from 1 up.
+                int decimals = Math.Max(0, (int)Math.Ceiling(-Math.Log10(smallValue) - 0.001));
 
                 //----------------------------------------------------
                 // if click and mouse up is on same object,
@@ -1039,11 +1042,10 @@ namespace ZaltaNix
                                 cursorX = Math.Max(e.X - intX, 0);
                             }
 
-                            // This rounds to one decimal only when smallValue is exactly 0.1f;
-                            // otherwise it rounds to a whole number. Example at 96 DPI, width 200,
-                            // range 0..100, smallValue 1: intX is 9 and the effective width 179. A
-                            // click at x 99 gives 90 * 100 / 179 ≈ 50.3, stored as 50.
-                            curValue = (float)Math.Round((float)(cursorX * valueRange) / trailEffectiveWidth * smallValue + minValue, smallValue == 0.1f ? 1 : 0);
+                            // Example at 96 DPI, width 200, range 0..100, smallValue 1: intX is 9
+                            // and the effective width 179. A click at x 99 gives 90 * 100 / 179 ≈
+                            // 50.3, stored as 50; with range 0..1 and smallValue 0.01, 0.50.
+                            curValue = (float)Math.Round((float)(cursorX * valueRange) / trailEffectiveWidth * smallValue + minValue, decimals);
                             Invalidate();
                             RaiseValueChanged();
                         }
@@ -1060,7 +1062,7 @@ namespace ZaltaNix
 
                             // Right-side clicks are capped at MaxValue, and clicks past
                             // outerRect.Right change nothing.
-                            curValue = (float)Math.Round(Math.Min((float)(cursorX * valueRange) / trailEffectiveWidth * smallValue + minValue, maxValue), smallValue == 0.1f ? 1 : 0);
+                            curValue = (float)Math.Round(Math.Min((float)(cursorX * valueRange) / trailEffectiveWidth * smallValue + minValue, maxValue), decimals);
                             Invalidate();
                             RaiseValueChanged();
                         }
