@@ -179,6 +179,20 @@ public class SliderAndScrollTests
     }
 
     [Fact]
+    public void SliderRaisesMouseEnterWhenThePointerEnters()
+    {
+        List<string> log = new List<string>();
+        using (Form form = new Form())
+        {
+            KSlider slider = NewSlider(form, log);
+            slider.MouseEnter += delegate { log.Add("enter"); };
+            slider.MouseHover += delegate { log.Add("hover"); };
+            typeof(Control).GetMethod("OnMouseEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(slider, new object[] { EventArgs.Empty });
+            Assert.Equal(new[] { "enter" }, log);
+        }
+    }
+
+    [Fact]
     public void SliderKeysAndWheelStepWithinTheRange()
     {
         List<string> log = new List<string>();

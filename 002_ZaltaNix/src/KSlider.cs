@@ -905,7 +905,7 @@ namespace ZaltaNix
 		protected override void OnMouseEnter(EventArgs e)
         {
 			activationTimer.Start();
-        	base.OnMouseHover (e);
+        	base.OnMouseEnter (e);
         	
         	if(!this.Focused && ModifierKeys == Keys.Control )
         	{
