@@ -1608,8 +1608,8 @@ namespace ZaltaNix
             // there, and the value-text region is the band above it, which is empty when ShowText
             // is false.
             rectLeft.Y = rectRight.Y = intY;
-            Image slider = GetSliderImage();
-			g.DrawImage(slider, 0, intY);
+            using (Image slider = GetSliderImage())
+                g.DrawImage(slider, 0, intY);
 
             base.OnPaint(pe);
         }
