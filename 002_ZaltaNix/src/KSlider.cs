@@ -1365,11 +1365,11 @@ namespace ZaltaNix
             }
 
             // One notch gives a ratio of 1 (Delta 120 over the system notch delta), so the value
-            // moves by SmallValue. Shift scales that by BigValue.
+            // moves by SmallValue; with Shift it moves by BigValue, as the arrow keys do.
             float ratio = (float)(e.Delta) / (float)(SystemInformation.MouseWheelScrollDelta);
             
             if (shiftKeyDown)
-                ratio *= bigValue;
+                ratio *= bigValue / smallValue;
             
             float newVal = curValue + ratio * smallValue;
             if (newVal > maxValue)
