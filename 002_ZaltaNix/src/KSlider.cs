@@ -1511,7 +1511,7 @@ namespace ZaltaNix
             if( isSmall )
             {
                 outerRect.Height = 6;
-                trailImagesNow = trailImagesSmall;
+                trailImagesNow = Enabled ? trailImagesSmall : trailImagesDisabledSmall;
             }
 
             // This is the same rounded-up scale as in the constructor, so the joined image height
@@ -1545,9 +1545,9 @@ namespace ZaltaNix
                     imageSmallGraduationSmall : imageGraduationSmall;
 
                 Bitmap imageLocalGraduationBigDisabled = isSmall ?
-                    imageSmallGraduationBig : imageGraduationBig;
+                    imageSmallGraduationBigDisabled : imageGraduationBigDisabled;
                 Bitmap imageLocalGraduationSmallDisabled = isSmall ?
-                    imageSmallGraduationSmall : imageGraduationSmall;
+                    imageSmallGraduationSmallDisabled : imageGraduationSmallDisabled;
 
                 Bitmap imageLocalGraduationBig2 = Enabled ?
                     imageLocalGraduationBig : imageLocalGraduationBigDisabled;    
