@@ -114,7 +114,7 @@ namespace ZaltaNix {
             scrollHorizontal.Maximum = pnlInner.Width - 34;
 
             scrollHorizontal.LargeChange = Width;
-            scrollHorizontal.SmallChange = pnlOuter.VerticalScroll.SmallChange;
+            scrollHorizontal.SmallChange = pnlOuter.HorizontalScroll.SmallChange;
 
             scrollHorizontal.Value = Math.Abs (pnlOuter.AutoScrollPosition.X);
 
