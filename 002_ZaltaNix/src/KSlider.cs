@@ -1435,6 +1435,8 @@ namespace ZaltaNix
 			Brush textBrush = new SolidBrush(ForeColor);
 			g.DrawString(txtValue, textFont, textBrush, (float)rectLastValueLoc.X, 
 				(float)rectLastValueLoc.Y);
+			txtColor.Dispose();
+			textBrush.Dispose();
         }
 		
         /// <summary>
