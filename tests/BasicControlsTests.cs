@@ -33,6 +33,37 @@ public class BasicControlsTests
         Assert.Equal(-5, box.Value);
         // Each rejection puts back the last accepted text, which raises NumberChanged again.
         Assert.Equal(5, changes);
+
+        // Typed into the focused box, a leading minus sign and a number on the way up to MinValue
+        // stay; unfinished text goes back to the last accepted value when the focus leaves.
+        using (Form form = new Form())
+        {
+            NumberBox typed = new NumberBox(5) { AllowNegative = true, MinValue = -50, MaxValue = 500 };
+            TextBox other = new TextBox();
+            form.Controls.Add(typed);
+            form.Controls.Add(other);
+            form.Show();
+            typed.Focus();
+            Application.DoEvents();
+            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+            Action<string> type = keys =>
+            {
+                typed.SelectAll();
+                foreach (char ch in keys)
+                    wndProc.Invoke(typed, new object[] { Message.Create(typed.Handle, 0x102, (IntPtr)ch, IntPtr.Zero) });
+            };
+            type("-25");
+            Assert.Equal(-25, typed.Value);
+            typed.MinValue = 100;
+            type("120");
+            Assert.Equal(120, typed.Value);
+            type("3");
+            Assert.Equal("3", typed.Text);
+            Assert.Equal(120, typed.Value);
+            other.Focus();
+            Application.DoEvents();
+            Assert.Equal("120", typed.Text);
+        }
     }
 
     [Fact]
@@ -60,6 +91,16 @@ public class BasicControlsTests
         Assert.True(label.Visible);
         Assert.Equal(QuarevelConstants.ColorForeLight2, label.ForeColor);
         Assert.Equal("value", box.Text);
+        // Text typed into the box is what the label shows once disabled.
+        box.IsEnabled = true;
+        inner.Text = "edited";
+        box.IsEnabled = false;
+        Assert.Equal("edited", label.Text);
+        Assert.Equal("edited", box.Text);
+        // A new box shows its text box (the second child) and reads what is typed into it.
+        DisablableTextBox fresh = new DisablableTextBox { Text = "old" };
+        ((TextBox)fresh.Controls[1]).Text = "typed";
+        Assert.Equal("typed", fresh.Text);
 
         // Made disabled before its form shows, the box appears on the screen once enabled.
         using (Form form = new Form { BackColor = Color.Gray })
@@ -87,18 +128,23 @@ public class BasicControlsTests
     }
 
     [Fact]
-    public void ScaleAwarePanelRaisesControlScaledOnlyWhenBothAxesChange()
+    public void ScaleAwarePanelRaisesControlScaledWhenEitherAxisChanges()
     {
         ScaleAwarePanel panel = new ScaleAwarePanel { Size = new Size(200, 100) };
         ControlScaledEventArgs scaled = null;
         panel.ControlScaled += (sender, e) => scaled = e;
 
         panel.Size = new Size(300, 100);
-        Assert.Null(scaled);
+        Assert.Equal(1.5f, scaled.XScale);
+        Assert.Equal(1f, scaled.YScale);
 
         panel.Size = new Size(450, 150);
         Assert.Equal(1.5f, scaled.XScale);
         Assert.Equal(1.5f, scaled.YScale);
+
+        scaled = null;
+        panel.Location = new Point(10, 10);
+        Assert.Null(scaled);
     }
 
     [Fact]
@@ -123,6 +169,12 @@ public class BasicControlsTests
             MethodInfo leave = typeof(Control).GetMethod("OnMouseLeave", BindingFlags.NonPublic | BindingFlags.Instance);
             leave.Invoke(button, new object[] { EventArgs.Empty });
             Assert.Equal("", help.Text);
+
+            // A label shrunk to no height fits the text at no size: the font stops at its smallest
+            // instead of failing the hover.
+            help.Height = 0;
+            hover.Invoke(button, new object[] { EventArgs.Empty });
+            Assert.Equal(text, help.Text);
         }
     }
 

@@ -166,6 +166,29 @@ public class SliderAndScrollTests
             Send(slider, WM_LBUTTONDBLCLK, 1, 41, 27);
             Send(slider, WM_LBUTTONUP, 0, 41, 27);
             Assert.Equal(20, slider.CurrentValue);
+
+            // Range 0..1 in steps of 0.01, as a new slider has: trail clicks land on hundredths.
+            slider.MaxValue = 1;
+            slider.SmallValue = 0.01f;
+            slider.CurrentValue = 0.4f;
+            Click(slider, 30, 27);
+            Assert.Equal(0.12f, slider.CurrentValue);
+            Click(slider, 150, 27);
+            Assert.Equal(0.79f, slider.CurrentValue);
+        }
+    }
+
+    [Fact]
+    public void SliderRaisesMouseEnterWhenThePointerEnters()
+    {
+        List<string> log = new List<string>();
+        using (Form form = new Form())
+        {
+            KSlider slider = NewSlider(form, log);
+            slider.MouseEnter += delegate { log.Add("enter"); };
+            slider.MouseHover += delegate { log.Add("hover"); };
+            typeof(Control).GetMethod("OnMouseEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(slider, new object[] { EventArgs.Empty });
+            Assert.Equal(new[] { "enter" }, log);
         }
     }
 
