@@ -52,6 +52,24 @@ public class ExportControlTests : IDisposable
             // The separator item puts the selection back on the first program.
             programs.SelectedIndex = 2;
             Assert.Equal(0, programs.SelectedIndex);
+            // Browse with its file dialog cancelled leaves the program chosen before.
+            programs.SelectedIndex = 1;
+            using (Timer timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += delegate
+                {
+                    foreach (Form open in Application.OpenForms)
+                        if (open != form)
+                        {
+                            open.Close();
+                            break;
+                        }
+                };
+                timer.Start();
+                programs.SelectedIndex = 3;
+            }
+            Assert.Equal(1, programs.SelectedIndex);
+            Assert.Equal(ExportControl.DefaultViewerKey, control.ExportProgram);
 
             CheckBox openWith = (CheckBox)control.Controls[1];
             openWith.Checked = false;

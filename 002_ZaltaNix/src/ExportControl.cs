@@ -464,6 +464,11 @@ namespace ZaltaNix
 				// again.
 				SaveProgramsList();
             }
+            else
+            {
+                // Cancelled: the program chosen before is selected again.
+                cbxPrograms.SelectedIndex = RegistryAccess.ExportProgramsIndex;
+            }
         }
 
 
