@@ -162,9 +162,10 @@ namespace ZaltaNix
                         AddProgramItemToMenu(item);
                         continue;
                     }
-                    // The default viewer goes in as its display string, not an ApplicationItem.
-                    // ExportProgram and SaveProgramsList rely on that to recognise it.
-                    AddProgramItemToMenu(item.ApplicationName);
+                    // The default viewer goes in as its localized display string, not an
+                    // ApplicationItem. ExportProgram and SaveProgramsList rely on that to
+                    // recognise it.
+                    AddProgramItemToMenu(LocalText.TextExportDefaultProgram);
                 }
             }
             else
