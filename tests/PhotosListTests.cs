@@ -271,6 +271,8 @@ public class PhotosListTests : IDisposable
         Assert.Equal("The temperature must be a number between 2000 and 50000.", leave("warm"));
         Assert.True(refused);
         Assert.Equal("warm", temperature.Text);
+        // Digits beyond what an int holds are refused the same way.
+        Assert.Equal("The temperature must be a number between 2000 and 50000.", leave("99999999999"));
     }
 
     [Fact]

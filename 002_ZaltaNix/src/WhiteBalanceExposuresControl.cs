@@ -61,8 +61,8 @@ namespace ZaltaNix
     }
     /// <summary>
     /// Returns a sentinel rather than a temperature: 0 for Automatic, -1 for Neutral, -3 when the
-    /// text is not a number (an empty box included). ValidatingTemperature relies on these three
-    /// values.
+    /// text is not a number an int holds (an empty box included). ValidatingTemperature relies on
+    /// these three values.
     /// </summary>
     private int Temperature
     {
@@ -82,6 +82,10 @@ namespace ZaltaNix
             temperature = int.Parse(txtTemperature.Text);
           }
           catch (FormatException)
+          {
+            temperature = -3;
+          }
+          catch (OverflowException)
           {
             temperature = -3;
           }
