@@ -302,5 +302,11 @@ public class PhotosListTests : IDisposable
         Assert.Equal(hidden, check.ToggleExposureOptions(false));
         Assert.Equal(-hidden, check.ToggleExposureOptions(true));
         Assert.Equal(height, check.Height);
+
+        // Ctrl with the wheel is held back from the report only, not from the program's other windows.
+        Message onReport = Message.Create(report.Handle, 0x20A, (IntPtr)((120 << 16) | 8), IntPtr.Zero);
+        Message elsewhere = Message.Create(form.Handle, 0x20A, (IntPtr)((120 << 16) | 8), IntPtr.Zero);
+        Assert.True(check.PreFilterMessage(ref onReport));
+        Assert.False(check.PreFilterMessage(ref elsewhere));
     }
 }

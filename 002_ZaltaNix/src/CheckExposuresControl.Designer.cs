@@ -17,7 +17,7 @@ namespace ZaltaNix {
         public bool CanCheckExposure { get { return this.btnCheckExposures.Enabled; } set { this.btnCheckExposures.Enabled = value; } }
 
         public bool PreFilterMessage(ref Message pfm) {
-            if (pfm.Msg == 0x020A) {    // WM_MOUSEWHEEL
+            if (pfm.Msg == 0x020A && Control.FromChildHandle(pfm.HWnd) == webCheckPhotoResults) {    // WM_MOUSEWHEEL on the report
                 if ((pfm.WParam.ToInt64() & 0x0008) > 0)    // MK_CONTROL
                     return true;    // Prevent messageloop to reach the WebBrowser-Control
             }
