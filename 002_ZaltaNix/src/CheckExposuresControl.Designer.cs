@@ -117,6 +117,8 @@ namespace ZaltaNix {
             if (disposing && (this.components != null)) {
                 this.components.Dispose();
             }
+            if (disposing)
+                Application.RemoveMessageFilter(this);
             base.Dispose(disposing);
         }
         #endregion
