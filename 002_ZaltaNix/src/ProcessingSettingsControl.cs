@@ -194,9 +194,9 @@ namespace ZaltaNix
             }
             base.Dispose(disposing);
 
-            // Disposed on both the disposing and finalizer paths; its Disposed handler then sets
-            // the field to null.
-            if (this.tpInstance != null)
+            // Disposed only on the disposing path, never on the finalizer thread; its Disposed
+            // handler then sets the field to null.
+            if (disposing && this.tpInstance != null)
                 this.tpInstance.Dispose();
         }
     }
