@@ -59,6 +59,14 @@ public class PhotosListTests : IDisposable
         Application.DoEvents();
     }
 
+    /// <summary>One notch of the mouse wheel, down for a negative delta, as its window message brings it.</summary>
+    private static void Wheel(Control control, int delta)
+    {
+        typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(control, new object[] { Message.Create(control.Handle, 0x20A, (IntPtr)(delta << 16), IntPtr.Zero) });
+        Application.DoEvents();
+    }
+
     /// <summary>
     /// Runs action and gives the text of the message box that it shows (closed at once), or null.
     /// </summary>
@@ -141,6 +149,11 @@ public class PhotosListTests : IDisposable
         Click(grid, 0, 1);
         Assert.Equal(3, changes);
         Assert.Equal("Uncheck a photo to leave it out of the merge.", note.Text);
+
+        // The wheel turned on down past the last row stops there.
+        for (int i = 0; i < 4; i++)
+            Wheel(grid, -120);
+        Assert.Equal(2, grid.FirstDisplayedScrollingRowIndex);
 
         // Another set loads while a lower row is the current cell.
         Assert.Equal(ESourceChooserFormCase.PreProcessForm, list.LoadPhotos(new[] { jpegs.Jpeg("one.jpg", 60, 40, 89, 250, 1, false) }));

@@ -133,7 +133,7 @@ namespace ZaltaNix
             {
                 this.dgrImages.FirstDisplayedScrollingRowIndex -= 1;
             }
-            else if (e.Delta < 0)
+            else if (e.Delta < 0 && this.dgrImages.FirstDisplayedScrollingRowIndex < this.dgrImages.Rows.Count - 1)
             {
                 this.dgrImages.FirstDisplayedScrollingRowIndex += 1;
             }
