@@ -158,6 +158,10 @@ public class PhotosListTests : IDisposable
         // Another set loads while a lower row is the current cell.
         Assert.Equal(ESourceChooserFormCase.PreProcessForm, list.LoadPhotos(new[] { jpegs.Jpeg("one.jpg", 60, 40, 89, 250, 1, false) }));
         Assert.Equal(1, grid.Rows.Count);
+        // A row selected while the grid has no current cell keeps no visible selection.
+        grid.CurrentCell = null;
+        grid.Rows[0].Selected = true;
+        Assert.Empty(grid.SelectedCells);
     }
 
     [Fact]

@@ -166,8 +166,9 @@ namespace ZaltaNix
 
         private void HandleGridSelectionChanged(object sender, EventArgs e)
         {
-            // Cells outside the EV column never keep a visible selection.
-            if (dgrImages.CurrentCell.OwningColumn != dgcolEV)
+            // Cells outside the EV column never keep a visible selection, nor does a grid without a
+            // current cell.
+            if (dgrImages.CurrentCell == null || dgrImages.CurrentCell.OwningColumn != dgcolEV)
                 dgrImages.ClearSelection();
         }
 
