@@ -59,7 +59,7 @@ namespace ZaltaNix
 
         public event EventHandler CheckStateChanged;
 
-        private string initInfoLabelText1, initInfoLabelText2;
+        private string initInfoLabelText1, initInfoLabelText2, initNoDetectionText, initIfExposDifferText;
         private Color initInfoLabelColor1;
 
         private System.ComponentModel.IContainer components;
@@ -110,6 +110,8 @@ namespace ZaltaNix
             initGridTop = dgrImages.Top;
             initInfoLabelText1 = lblnfoCheckedPhotos1.Text;
             initInfoLabelText2 = lblnfoCheckedPhotos2.Text;
+            initNoDetectionText = lblNoDetection.Text;
+            initIfExposDifferText = lblIfExposDiffer.Text;
             dgrImages.VisibleChanged += new System.EventHandler(this.dgrImages_VisibleChanged);
             dgrImages.CurrentCellDirtyStateChanged += new System.EventHandler(this.HandleDirtyStateChanged);
             // Mono's grid never raises CurrentCellDirtyStateChanged: there a click on a check box runs the handler.
@@ -895,9 +897,10 @@ namespace ZaltaNix
                 else
                     numberOfPhotos = LocalText.TextNumberWords.Split(new char[] { ':' })[maxCountSameEVs];
 
-                // The label's current text serves as the format string and is replaced by the
-                // result.
-                lblNoDetection.Text = string.Format(lblNoDetection.Text, numberOfPhotos);
+                // The label's text from the constructor serves as the format string, so a later
+                // load formats it afresh.
+                lblIfExposDiffer.Text = initIfExposDifferText;
+                lblNoDetection.Text = string.Format(initNoDetectionText, numberOfPhotos);
             }
         }
 
