@@ -259,6 +259,7 @@ public class PresetControlTests : IDisposable
         string painterly = Path.Combine(RegistryAccess.BuiltinSettingsPath, "DetailsEnhancerPainterly.xmp");
         Assert.True(control.CurrentSetting.EqualsFile(painterly));
         Assert.Equal("Painterly", control.SelectedItemText);
+        Assert.Equal("Painterly", control.PresetName);
         Assert.Equal(new[] { "before Normal", "changed" }, log);
 
         log.Clear();

@@ -418,16 +418,17 @@ namespace ZaltaNix
         }
 
         /// <summary>
-        /// Reads the master list, not the drop-down clones. Custom gives null, not its text.
+        /// Reads the drop-down clones, which CheckOnly checks, not the master list. Custom gives
+        /// null, not its text.
         /// </summary>
         public string PresetName
         {
             get
             {
-                foreach (ToolStripMenuItem item in this.mnuPreset.Items)
+                foreach (ToolStripItem item in mnuMain.DropDownItems)
                 {
-                    if (item.Checked)
-                        return item == mnuItmCustom ? null : item.Text;
+                    if ((item is ToolStripMenuItem) && ((ToolStripMenuItem)item).Checked)
+                        return item.Text == mnuItmCustom.Text ? null : item.Text;
                 }
                 return null;
             }
