@@ -270,6 +270,19 @@ public class PresetControlTests : IDisposable
     }
 
     [Fact]
+    public void PreviousIsTheOneCheckedWhenDeleteIsHidden()
+    {
+        PresetControl control = new PresetControl();
+        control.AllowDelete = false;
+        Show(control);
+        Entry(control, "Previous settings").PerformClick();
+        Assert.Equal("Previous settings", control.SelectedItemText);
+        Assert.Equal("Previous settings", control.PresetName);
+        Entry(control, "Grunge").PerformClick();
+        Assert.Equal("Grunge", control.PresetName);
+    }
+
+    [Fact]
     public void SavedSettingsAreListedByANewControlAndLoadBack()
     {
         PresetControl control = Show(new PresetControl(EToneMappingMethod.ToneBalancer));

@@ -1274,10 +1274,9 @@ namespace ZaltaNix
                     return;
 
                 settingsList.SetSticky();
-                // Index 4 of the drop-down holds Previous only when the Save, Load and Delete
-                // items and a visible separator come before it, in the order InitializeComponent
-                // gives mnuPreset.
-                CheckOnly((ToolStripMenuItem) mnuMain.DropDownItems[4]); // It's the Previous menuitem only non-disabled
+                // The sender is the Previous item clicked, wherever hidden items put it in the
+                // drop-down.
+                CheckOnly((ToolStripMenuItem) sender);
                 FireSettingsChangedEvent();
             } 
             catch(XmpSettingsException ex) 
