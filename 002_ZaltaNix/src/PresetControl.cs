@@ -1421,7 +1421,8 @@ namespace ZaltaNix
             // The file's method is read before loading, so the item is checked only when it
             // matches this control's method.
             int fileMethod = XmpSettings.DetermineXmpFileMethod(GetXmpFileName(menuItem));
-            LoadXmpSettings(GetXmpFileName(menuItem));
+            if(!LoadXmpSettings(GetXmpFileName(menuItem)))
+                return;
             if(fileMethod == method)
             {
                 mnuMain.Text = menuItem.Text;
