@@ -1109,7 +1109,7 @@ namespace ZaltaNix
             {
                 bool found = false;
                 fileName = fileName.Substring(RegistryAccess.XmpSettingsPath.Length);
-                fileName = fileName.Substring(0, fileName.IndexOf("."));
+                fileName = fileName.Substring(0, fileName.LastIndexOf("."));
                 foreach (ToolStripItem item in mnuMain.DropDownItems)
                 {
                     if (item.Text == fileName && (item is ToolStripMenuItem)) 
