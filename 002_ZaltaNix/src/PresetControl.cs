@@ -1027,9 +1027,9 @@ namespace ZaltaNix
         }
 		
         /// <summary>
-        /// Save errors are shown in a message box and not passed to the caller.
+        /// Save errors are shown in a message box, and false tells the caller nothing was saved.
         /// </summary>
-        private void SaveXmpSettings(string xmpFileName) 
+        private bool SaveXmpSettings(string xmpFileName) 
         {
             try 
             {
@@ -1039,7 +1039,9 @@ namespace ZaltaNix
             {
                 // Error while saving file
                 MessageBox.Show(string.Format("The following error occured while saving settings file:\n{0}", ex.Message));
+                return false;
             }
+            return true;
         }
         #endregion
 
@@ -1177,7 +1179,11 @@ namespace ZaltaNix
                   
                 MiscUtils.TraceMsg("Settings file choosen is {0}, proceeding with saving...", xmpFileName);
 
-                SaveXmpSettings(xmpFileName);
+                if (!SaveXmpSettings(xmpFileName))
+                {
+                    FireSettingsSavingCancelledEvent();
+                    return;
+                }
                 MiscUtils.TraceMsg("Done SaveXmpSettings, dump is:\n{0}", CurrentSetting.GetDebugDump());
                 
                 // The path is dropped from the XmpSettings cache before the menu is rebuilt and
