@@ -32,7 +32,7 @@ namespace ZaltaNix
         {
             get 
             { 
-                return btnStop.Visible; 
+                return allowCancel; 
             }
             set
             {
