@@ -92,17 +92,21 @@ namespace ZaltaNix
             this.bottomMargin = this.btnStop.Top - this.jauge.Bottom;
         }
 
+        bool showBar = true;
         public bool ShowBar
         {
             get
             {
-                return jauge.Visible;
+                return showBar;
             }
             set
             {
                 this.jauge.Visible = value;
-                // Adds or removes the bar height on every set, even when the value is unchanged,
-                // so repeating false shrinks the control twice.
+                // Adds or removes the bar height only when the value changes, tracked by showBar
+                // rather than jauge.Visible, so repeating false shrinks the control once.
+                if (value == this.showBar)
+                    return;
+                this.showBar = value;
                 this.Height = this.Height + jauge.Height * (value ? 1 : -1);
             }
         }
@@ -211,7 +215,7 @@ namespace ZaltaNix
         {
             base.OnSizeChanged(e);
             // When the bar is hidden, the button moves up by the bar height into its place.
-            this.btnStop.Top = jauge.Bottom + bottomMargin - (jauge.Visible ? 0 : jauge.Height);
+            this.btnStop.Top = jauge.Bottom + bottomMargin - (showBar ? 0 : jauge.Height);
         }
 
         void LabelTextChanged(object sender, EventArgs e)
