@@ -74,7 +74,8 @@ namespace ZaltaNix
         public event EventHandler StopButtonClicked;
         public event MethodInvoker ProgressDone;
 
-        int bottomMargin;
+        // -1 until the constructor has read the designer gap.
+        int bottomMargin = -1;
 
 		public ProgressControl()
 		{
@@ -214,8 +215,10 @@ namespace ZaltaNix
         protected override void OnSizeChanged(EventArgs e)
         {
             base.OnSizeChanged(e);
-            // When the bar is hidden, the button moves up by the bar height into its place.
-            this.btnStop.Top = jauge.Bottom + bottomMargin - (showBar ? 0 : jauge.Height);
+            // When the bar is hidden, the button moves up by the bar height into its place. The
+            // resize of InitializeComponent, before the gap is read, leaves the button where it is.
+            if (bottomMargin >= 0)
+                this.btnStop.Top = jauge.Bottom + bottomMargin - (showBar ? 0 : jauge.Height);
         }
 
         void LabelTextChanged(object sender, EventArgs e)
