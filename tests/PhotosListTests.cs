@@ -59,6 +59,14 @@ public class PhotosListTests : IDisposable
         Application.DoEvents();
     }
 
+    /// <summary>One notch of the mouse wheel, down for a negative delta, as its window message brings it.</summary>
+    private static void Wheel(Control control, int delta)
+    {
+        typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(control, new object[] { Message.Create(control.Handle, 0x20A, (IntPtr)(delta << 16), IntPtr.Zero) });
+        Application.DoEvents();
+    }
+
     /// <summary>
     /// Runs action and gives the text of the message box that it shows (closed at once), or null.
     /// </summary>
@@ -142,9 +150,18 @@ public class PhotosListTests : IDisposable
         Assert.Equal(3, changes);
         Assert.Equal("Uncheck a photo to leave it out of the merge.", note.Text);
 
+        // The wheel turned on down past the last row stops there.
+        for (int i = 0; i < 4; i++)
+            Wheel(grid, -120);
+        Assert.Equal(2, grid.FirstDisplayedScrollingRowIndex);
+
         // Another set loads while a lower row is the current cell.
         Assert.Equal(ESourceChooserFormCase.PreProcessForm, list.LoadPhotos(new[] { jpegs.Jpeg("one.jpg", 60, 40, 89, 250, 1, false) }));
         Assert.Equal(1, grid.Rows.Count);
+        // A row selected while the grid has no current cell keeps no visible selection.
+        grid.CurrentCell = null;
+        grid.Rows[0].Selected = true;
+        Assert.Empty(grid.SelectedCells);
     }
 
     [Fact]
@@ -271,6 +288,8 @@ public class PhotosListTests : IDisposable
         Assert.Equal("The temperature must be a number between 2000 and 50000.", leave("warm"));
         Assert.True(refused);
         Assert.Equal("warm", temperature.Text);
+        // Digits beyond what an int holds are refused the same way.
+        Assert.Equal("The temperature must be a number between 2000 and 50000.", leave("99999999999"));
     }
 
     [Fact]
@@ -300,5 +319,11 @@ public class PhotosListTests : IDisposable
         Assert.Equal(hidden, check.ToggleExposureOptions(false));
         Assert.Equal(-hidden, check.ToggleExposureOptions(true));
         Assert.Equal(height, check.Height);
+
+        // Ctrl with the wheel is held back from the report only, not from the program's other windows.
+        Message onReport = Message.Create(report.Handle, 0x20A, (IntPtr)((120 << 16) | 8), IntPtr.Zero);
+        Message elsewhere = Message.Create(form.Handle, 0x20A, (IntPtr)((120 << 16) | 8), IntPtr.Zero);
+        Assert.True(check.PreFilterMessage(ref onReport));
+        Assert.False(check.PreFilterMessage(ref elsewhere));
     }
 }

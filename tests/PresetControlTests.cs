@@ -259,6 +259,7 @@ public class PresetControlTests : IDisposable
         string painterly = Path.Combine(RegistryAccess.BuiltinSettingsPath, "DetailsEnhancerPainterly.xmp");
         Assert.True(control.CurrentSetting.EqualsFile(painterly));
         Assert.Equal("Painterly", control.SelectedItemText);
+        Assert.Equal("Painterly", control.PresetName);
         Assert.Equal(new[] { "before Normal", "changed" }, log);
 
         log.Clear();
@@ -266,6 +267,19 @@ public class PresetControlTests : IDisposable
         Entry(control, "Grunge").PerformClick();
         Assert.True(control.CurrentSetting.EqualsFile(painterly));
         Assert.Equal(new[] { "before Normal" }, log);
+    }
+
+    [Fact]
+    public void PreviousIsTheOneCheckedWhenDeleteIsHidden()
+    {
+        PresetControl control = new PresetControl();
+        control.AllowDelete = false;
+        Show(control);
+        Entry(control, "Previous settings").PerformClick();
+        Assert.Equal("Previous settings", control.SelectedItemText);
+        Assert.Equal("Previous settings", control.PresetName);
+        Entry(control, "Grunge").PerformClick();
+        Assert.Equal("Grunge", control.PresetName);
     }
 
     [Fact]

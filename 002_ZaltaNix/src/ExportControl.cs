@@ -162,9 +162,10 @@ namespace ZaltaNix
                         AddProgramItemToMenu(item);
                         continue;
                     }
-                    // The default viewer goes in as its display string, not an ApplicationItem.
-                    // ExportProgram and SaveProgramsList rely on that to recognise it.
-                    AddProgramItemToMenu(item.ApplicationName);
+                    // The default viewer goes in as its localized display string, not an
+                    // ApplicationItem. ExportProgram and SaveProgramsList rely on that to
+                    // recognise it.
+                    AddProgramItemToMenu(LocalText.TextExportDefaultProgram);
                 }
             }
             else
@@ -463,6 +464,11 @@ namespace ZaltaNix
 				// Saved at once, so the new program survives even if the control is never loaded
 				// again.
 				SaveProgramsList();
+            }
+            else
+            {
+                // Cancelled: the program chosen before is selected again.
+                cbxPrograms.SelectedIndex = RegistryAccess.ExportProgramsIndex;
             }
         }
 

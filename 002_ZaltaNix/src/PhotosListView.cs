@@ -59,7 +59,7 @@ namespace ZaltaNix
 
         public event EventHandler CheckStateChanged;
 
-        private string initInfoLabelText1, initInfoLabelText2;
+        private string initInfoLabelText1, initInfoLabelText2, initNoDetectionText, initIfExposDifferText;
         private Color initInfoLabelColor1;
 
         private System.ComponentModel.IContainer components;
@@ -110,6 +110,8 @@ namespace ZaltaNix
             initGridTop = dgrImages.Top;
             initInfoLabelText1 = lblnfoCheckedPhotos1.Text;
             initInfoLabelText2 = lblnfoCheckedPhotos2.Text;
+            initNoDetectionText = lblNoDetection.Text;
+            initIfExposDifferText = lblIfExposDiffer.Text;
             dgrImages.VisibleChanged += new System.EventHandler(this.dgrImages_VisibleChanged);
             dgrImages.CurrentCellDirtyStateChanged += new System.EventHandler(this.HandleDirtyStateChanged);
             // Mono's grid never raises CurrentCellDirtyStateChanged: there a click on a check box runs the handler.
@@ -133,7 +135,7 @@ namespace ZaltaNix
             {
                 this.dgrImages.FirstDisplayedScrollingRowIndex -= 1;
             }
-            else if (e.Delta < 0)
+            else if (e.Delta < 0 && this.dgrImages.FirstDisplayedScrollingRowIndex < this.dgrImages.Rows.Count - 1)
             {
                 this.dgrImages.FirstDisplayedScrollingRowIndex += 1;
             }
@@ -166,8 +168,9 @@ namespace ZaltaNix
 
         private void HandleGridSelectionChanged(object sender, EventArgs e)
         {
-            // Cells outside the EV column never keep a visible selection.
-            if (dgrImages.CurrentCell.OwningColumn != dgcolEV)
+            // Cells outside the EV column never keep a visible selection, nor does a grid without a
+            // current cell.
+            if (dgrImages.CurrentCell == null || dgrImages.CurrentCell.OwningColumn != dgcolEV)
                 dgrImages.ClearSelection();
         }
 
@@ -894,9 +897,10 @@ namespace ZaltaNix
                 else
                     numberOfPhotos = LocalText.TextNumberWords.Split(new char[] { ':' })[maxCountSameEVs];
 
-                // The label's current text serves as the format string and is replaced by the
-                // result.
-                lblNoDetection.Text = string.Format(lblNoDetection.Text, numberOfPhotos);
+                // The label's text from the constructor serves as the format string, so a later
+                // load formats it afresh.
+                lblIfExposDiffer.Text = initIfExposDifferText;
+                lblNoDetection.Text = string.Format(initNoDetectionText, numberOfPhotos);
             }
         }
 

@@ -418,16 +418,17 @@ namespace ZaltaNix
         }
 
         /// <summary>
-        /// Reads the master list, not the drop-down clones. Custom gives null, not its text.
+        /// Reads the drop-down clones, which CheckOnly checks, not the master list. Custom gives
+        /// null, not its text.
         /// </summary>
         public string PresetName
         {
             get
             {
-                foreach (ToolStripMenuItem item in this.mnuPreset.Items)
+                foreach (ToolStripItem item in mnuMain.DropDownItems)
                 {
-                    if (item.Checked)
-                        return item == mnuItmCustom ? null : item.Text;
+                    if ((item is ToolStripMenuItem) && ((ToolStripMenuItem)item).Checked)
+                        return item.Text == mnuItmCustom.Text ? null : item.Text;
                 }
                 return null;
             }
@@ -1026,9 +1027,9 @@ namespace ZaltaNix
         }
 		
         /// <summary>
-        /// Save errors are shown in a message box and not passed to the caller.
+        /// Save errors are shown in a message box, and false tells the caller nothing was saved.
         /// </summary>
-        private void SaveXmpSettings(string xmpFileName) 
+        private bool SaveXmpSettings(string xmpFileName) 
         {
             try 
             {
@@ -1038,7 +1039,9 @@ namespace ZaltaNix
             {
                 // Error while saving file
                 MessageBox.Show(string.Format("The following error occured while saving settings file:\n{0}", ex.Message));
+                return false;
             }
+            return true;
         }
         #endregion
 
@@ -1108,7 +1111,7 @@ namespace ZaltaNix
             {
                 bool found = false;
                 fileName = fileName.Substring(RegistryAccess.XmpSettingsPath.Length);
-                fileName = fileName.Substring(0, fileName.IndexOf("."));
+                fileName = fileName.Substring(0, fileName.LastIndexOf("."));
                 foreach (ToolStripItem item in mnuMain.DropDownItems)
                 {
                     if (item.Text == fileName && (item is ToolStripMenuItem)) 
@@ -1176,7 +1179,11 @@ namespace ZaltaNix
                   
                 MiscUtils.TraceMsg("Settings file choosen is {0}, proceeding with saving...", xmpFileName);
 
-                SaveXmpSettings(xmpFileName);
+                if (!SaveXmpSettings(xmpFileName))
+                {
+                    FireSettingsSavingCancelledEvent();
+                    return;
+                }
                 MiscUtils.TraceMsg("Done SaveXmpSettings, dump is:\n{0}", CurrentSetting.GetDebugDump());
                 
                 // The path is dropped from the XmpSettings cache before the menu is rebuilt and
@@ -1273,10 +1280,9 @@ namespace ZaltaNix
                     return;
 
                 settingsList.SetSticky();
-                // Index 4 of the drop-down holds Previous only when the Save, Load and Delete
-                // items and a visible separator come before it, in the order InitializeComponent
-                // gives mnuPreset.
-                CheckOnly((ToolStripMenuItem) mnuMain.DropDownItems[4]); // It's the Previous menuitem only non-disabled
+                // The sender is the Previous item clicked, wherever hidden items put it in the
+                // drop-down.
+                CheckOnly((ToolStripMenuItem) sender);
                 FireSettingsChangedEvent();
             } 
             catch(XmpSettingsException ex) 
@@ -1421,7 +1427,8 @@ namespace ZaltaNix
             // The file's method is read before loading, so the item is checked only when it
             // matches this control's method.
             int fileMethod = XmpSettings.DetermineXmpFileMethod(GetXmpFileName(menuItem));
-            LoadXmpSettings(GetXmpFileName(menuItem));
+            if(!LoadXmpSettings(GetXmpFileName(menuItem)))
+                return;
             if(fileMethod == method)
             {
                 mnuMain.Text = menuItem.Text;

@@ -32,7 +32,7 @@ namespace ZaltaNix
         {
             get 
             { 
-                return btnStop.Visible; 
+                return allowCancel; 
             }
             set
             {
@@ -74,7 +74,8 @@ namespace ZaltaNix
         public event EventHandler StopButtonClicked;
         public event MethodInvoker ProgressDone;
 
-        int bottomMargin;
+        // -1 until the constructor has read the designer gap.
+        int bottomMargin = -1;
 
 		public ProgressControl()
 		{
@@ -92,17 +93,21 @@ namespace ZaltaNix
             this.bottomMargin = this.btnStop.Top - this.jauge.Bottom;
         }
 
+        bool showBar = true;
         public bool ShowBar
         {
             get
             {
-                return jauge.Visible;
+                return showBar;
             }
             set
             {
                 this.jauge.Visible = value;
-                // Adds or removes the bar height on every set, even when the value is unchanged,
-                // so repeating false shrinks the control twice.
+                // Adds or removes the bar height only when the value changes, tracked by showBar
+                // rather than jauge.Visible, so repeating false shrinks the control once.
+                if (value == this.showBar)
+                    return;
+                this.showBar = value;
                 this.Height = this.Height + jauge.Height * (value ? 1 : -1);
             }
         }
@@ -210,8 +215,10 @@ namespace ZaltaNix
         protected override void OnSizeChanged(EventArgs e)
         {
             base.OnSizeChanged(e);
-            // When the bar is hidden, the button moves up by the bar height into its place.
-            this.btnStop.Top = jauge.Bottom + bottomMargin - (jauge.Visible ? 0 : jauge.Height);
+            // When the bar is hidden, the button moves up by the bar height into its place. The
+            // resize of InitializeComponent, before the gap is read, leaves the button where it is.
+            if (bottomMargin >= 0)
+                this.btnStop.Top = jauge.Bottom + bottomMargin - (showBar ? 0 : jauge.Height);
         }
 
         void LabelTextChanged(object sender, EventArgs e)
