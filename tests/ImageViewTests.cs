@@ -123,6 +123,20 @@ public class ImageViewTests : IDisposable
     }
 
     [Fact]
+    public void AnEditedAreaOfAPhotoLargerThanTheScreenIsShown()
+    {
+        DisplayableImageControl view = Show(new DisplayableImageControl { Size = new Size(120, 90) });
+        Size screen = Screen.PrimaryScreen.Bounds.Size;
+        PhotoImage photo = Photo(screen.Width + 100, screen.Height + 100, (x, y) => Color.FromArgb(x % 256, y % 256, 77));
+        view.SetPhotoImage(photo);
+        view.SetPhotoImage(photo, new Rectangle(0, 0, photo.Width, 200));
+        Assert.Equal(new Point(10, 20), PhotoPixelAt(view, 10, 20));
+        view.DrawingMode = DisplayableImageControl.EDrawingMode.DrawDIB;
+        view.SetPhotoImage(photo, new Rectangle(0, 0, photo.Width, 200));
+        Assert.Equal(new Point(10, 20), PhotoPixelAt(view, 10, 20));
+    }
+
+    [Fact]
     public void OverlaysAreDrawnOverThePhotoWhereTheirPhotoPixelsAre()
     {
         DisplayableImageControl view = Show(new DisplayableImageControl { Size = new Size(120, 90) });

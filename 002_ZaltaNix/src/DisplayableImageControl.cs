@@ -913,7 +913,8 @@ namespace ZaltaNix
             else
             {
                 // In Standard mode the buffer is window-sized and filled during painting. The
-                // forceRefresh below makes the next paint convert it in full.
+                // forceRefresh below makes the next paint convert it in full, so an update area
+                // needs no conversion here.
                 if (updateArea == Rectangle.Empty)
                 {
                     DeleteDibDrawableBitmap();
@@ -923,8 +924,6 @@ namespace ZaltaNix
                         CreateWindowSizedDibDrawableBitmap();
                     }
                 }
-                else
-                    UpdateDibDrawableBitmap(updateArea);
             }
 
 			forceRefresh = true;
