@@ -92,6 +92,8 @@ public class ImageViewTests : IDisposable
     public void ViewShowsThePhotoZoomsFitsPansAndSwitchesDrawingModesWithTheKeys()
     {
         DisplayableImageControl view = Show(new DisplayableImageControl { Size = new Size(120, 90) });
+        Send(view, WM_KEYDOWN, (int)Keys.D2);   // the mode keys on an empty view
+        Send(view, WM_KEYDOWN, (int)Keys.D1);
         view.SetPhotoImage(Photo(240, 180));
         Assert.Equal(new Point(10, 20), PhotoPixelAt(view, 10, 20));
 

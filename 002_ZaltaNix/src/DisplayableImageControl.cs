@@ -979,7 +979,11 @@ namespace ZaltaNix
 					else
 					{
                         DeleteDibDrawableBitmap();
-                        CreateWindowSizedDibDrawableBitmap();
+
+                        if (this.photoImage != null)
+                        {
+                            CreateWindowSizedDibDrawableBitmap();
+                        }
                     }
 
 					forceRefresh = true;
