@@ -114,6 +114,9 @@ public class ImageViewTests : IDisposable
         Assert.Equal(1, moved);
         Assert.Equal(new Point(50, 40), PhotoPixelAt(view, 0, 0));
         Assert.Equal(new Point(169, 129), PhotoPixelAt(view, 119, 89));
+        view.SetZoomAndImagePosition(1, 60, 30);            // painted at once, as Screen2Pixel shows
+        Assert.Equal(new Point(60, 30), view.Screen2Pixel(Point.Empty));
+        view.SetNewImagePosition(50, 40);
 
         foreach (Keys key in new[] { Keys.D2, Keys.D3, Keys.D1 })
         {

@@ -465,12 +465,15 @@ namespace ZaltaNix
                 return;
             }
 
-            // The position is compared before it is assigned. The event fires after SetZoom has
-            // repainted at the new position.
+            // The position is compared before it is assigned. The event fires after the repaint
+            // at the new position, which SetZoom skips when the factor stays.
             bool fireImagePositionChangedEvent = (this.x != x || this.y != y);
 
             this.x = x;
             this.y = y;
+
+            if (fireImagePositionChangedEvent && Math.Abs(this.factor - factor) < .001)
+                Refresh();
 
             SetZoom(factor);
             
