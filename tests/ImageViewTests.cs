@@ -264,6 +264,17 @@ public class ImageViewTests : IDisposable
         Assert.Equal(1, changes);
         view.SetPhotoImage(original);
         Assert.Equal(new Point(0, 0), PhotoPixelAt(view, 0, 0));
+
+        // A smaller photo is centred; a rectangle drawn from right of it leftwards past its left
+        // edge is clipped to no width, and cropping to it changes nothing.
+        crop.StopCropMode();
+        view.SetPhotoImage(Photo(120, 90));
+        crop.StartCropMode();
+        crop.SetRatio(0);
+        Drag(view, 200, 60, 20, 100);
+        crop.DoCrop(view.Photo, true);
+        Assert.False(crop.IsCropped);
+        Assert.Equal(new Size(120, 90), view.Photo.Size);
     }
 
     [Fact]

@@ -464,8 +464,8 @@ namespace ZaltaNix {
             if (rect.Y + rect.Height > curImage.Height) {
                 rect.Height = Math.Max(0, curImage.Height - rect.Y);
             }
-            // No-op when both sides are 0 or the rectangle covers the whole image.
-            if (rect.Width == 0 && rect.Height == 0 || (rect.Width == curImage.Width && rect.Height == curImage.Height)) {
+            // No-op when either side is 0 or the rectangle covers the whole image.
+            if (rect.Width == 0 || rect.Height == 0 || (rect.Width == curImage.Width && rect.Height == curImage.Height)) {
                 return;
             }
 
