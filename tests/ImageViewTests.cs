@@ -316,6 +316,15 @@ public class ImageViewTests : IDisposable
         histogram.Values = values;
         using (Bitmap shown = SkinnedControlTests.Draw(histogram))
             Assert.Equal(Color.White.ToArgb(), shown.GetPixel(192, 0).ToArgb());
+
+        // A limit raised after the values draws the bins kept; a view shorter than the ticks
+        // draws no bars.
+        histogram.ValuesLimit = 300;
+        using (Bitmap shown = SkinnedControlTests.Draw(histogram))
+            Assert.Equal(Color.White.ToArgb(), shown.GetPixel(192, 0).ToArgb());
+        histogram.Height = 20;
+        using (Bitmap shown = SkinnedControlTests.Draw(histogram))
+            Assert.Equal(Color.Navy.ToArgb(), shown.GetPixel(60, 2).ToArgb());
     }
 
     [Fact]

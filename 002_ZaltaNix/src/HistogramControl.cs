@@ -254,22 +254,27 @@ namespace ZaltaNix
                 float xCoeff = wide / values.Length;
 
 
-			    Bitmap bmp2 = new Bitmap((int)(limit*xCoeff), (int)high);
-			    Graphics gr2 = Graphics.FromImage(bmp2);
+                // A control too narrow, or too short for the band under the bars, has no room
+                // for them.
+                if ((int)(limit*xCoeff) > 0 && (int)high > 0)
+                {
+				    Bitmap bmp2 = new Bitmap((int)(limit*xCoeff), (int)high);
+				    Graphics gr2 = Graphics.FromImage(bmp2);
 
-				for (int i = 0; i < limit; i++)
-				{
-					int actY = (int)values[i];
-					if (actY == 0)
-						gr2.FillRectangle(rectBrush, i*xCoeff, (high-1), (float)Math.Ceiling(GraphicsUtils.DpiRatioX), 1);
-					else
-                        gr2.FillRectangle(rectBrush, i * xCoeff, (float)(high - 2 - actY * coeff), (float)Math.Ceiling(GraphicsUtils.DpiRatioX), (float)(2 + actY * coeff));
-				}
+					for (int i = 0; i < limit && i < values.Length; i++)
+					{
+						int actY = (int)values[i];
+						if (actY == 0)
+							gr2.FillRectangle(rectBrush, i*xCoeff, (high-1), (float)Math.Ceiling(GraphicsUtils.DpiRatioX), 1);
+						else
+                            gr2.FillRectangle(rectBrush, i * xCoeff, (float)(high - 2 - actY * coeff), (float)Math.Ceiling(GraphicsUtils.DpiRatioX), (float)(2 + actY * coeff));
+					}
 
-                gr2.Dispose();
+                    gr2.Dispose();
 
-                Rectangle destRect = new Rectangle(0, 0, bmp2.Width, (int)high);
-                gr.DrawImage(bmp2, destRect, 0, 0, bmp2.Width, high, GraphicsUnit.Pixel);
+                    Rectangle destRect = new Rectangle(0, 0, bmp2.Width, (int)high);
+                    gr.DrawImage(bmp2, destRect, 0, 0, bmp2.Width, high, GraphicsUnit.Pixel);
+                }
 
                 if (imageValues != null)
                 {
