@@ -220,6 +220,7 @@ public class ImageViewTests : IDisposable
         view.AllowDragging = true;
         List<TouchPanEventArgs> reported = new List<TouchPanEventArgs>();
         view.ImageAbsoluteTouchPan += (sender, e) => reported.Add(e);
+        view.TouchPanBehaviour = ScrollableDisplayableImageControl.TouchPanBehaviourType.Scroll;
 
         // A one-finger pan from (60, 50) to (40, 30), as TouchSupport reports Windows' WM_GESTURE.
         object touch = typeof(DisplayableImageControl).GetField("touchSupport", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);

@@ -308,9 +308,10 @@ namespace ZaltaNix
                 touchPanBehaviour = value;
                 if (value == TouchPanBehaviourType.MouseDrag)
                 {
-                    // Removing a handler that isn't subscribed does nothing, so switching modes is
-                    // safe from either state.
+                    // Removing a handler that isn't subscribed does nothing, so switching modes, or
+                    // setting the mode it has, is safe from either state.
                     TouchPanned -= new TouchPanEventHandler(ScrollFromTouchPan);
+                    TouchPanned -= new TouchPanEventHandler(SimulateMouseDragFromTouchPan);
                     TouchPanned += new TouchPanEventHandler(SimulateMouseDragFromTouchPan);
                     // A simulated mouse drag has to end when the finger lifts, so inertia is
                     // turned off in this mode.
@@ -319,6 +320,7 @@ namespace ZaltaNix
                 else
                 {
                     TouchPanned -= new TouchPanEventHandler(SimulateMouseDragFromTouchPan);
+                    TouchPanned -= new TouchPanEventHandler(ScrollFromTouchPan);
                     TouchPanned += new TouchPanEventHandler(ScrollFromTouchPan);
                     AllowPanInertia = true;
                 }
