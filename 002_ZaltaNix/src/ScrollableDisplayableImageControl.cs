@@ -794,6 +794,11 @@ namespace ZaltaNix
                     dragging = true;
                 }
             }
+            // A gesture ending outside that area still ends the drag.
+            else if (args.GestureFinished)
+            {
+                dragging = false;
+            }
         }
 
         void SimulateMouseDragFromTouchPan(object sender, TouchPanEventArgs args)
