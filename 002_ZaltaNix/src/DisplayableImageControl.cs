@@ -1537,6 +1537,7 @@ namespace ZaltaNix
                                 g2.FillRectangle(backgroundBrush, imageDrawRect.Left, imageDrawRect.Top, imageDrawRect.Width, y);
                                 g2.FillRectangle(backgroundBrush, imageDrawRect.Left, dstHeight + imageDrawRect.Top + y, imageDrawRect.Width, imageDrawRect.Height - dstHeight - y);
                             }
+                            backgroundBrush.Dispose();
 
                             // In the DIB modes, imageBounds and the border are refreshed only when
                             // the image leaves a margin.
@@ -1763,6 +1764,7 @@ namespace ZaltaNix
                         g.FillRectangle(backgroundBrush2, imageDrawRect.Left, imageDrawRect.Top, imageDrawRect.Width, screenImageOffsetTop);
                         g.FillRectangle(backgroundBrush2, imageDrawRect.Left, imageDrawRect.Height - screenImageOffsetTop - 1, imageDrawRect.Width, screenImageOffsetTop + 1);
                     }
+                    backgroundBrush2.Dispose();
 
                     // imageBounds assumes equal margins on both sides, as centring produces. A
                     // drawing width of 800 with offset 100 gives a bound 600 wide.
@@ -1787,8 +1789,9 @@ namespace ZaltaNix
                         {
                             // Draws a 5-pixel square in the point colour, centred on the point,
                             // with a black frame from -3 to +3 around it.
-                            g.FillRectangle(new SolidBrush(X.Color), sPt.X - 2, sPt.Y - 2, 5, 5);
-                            g.DrawRectangle(new Pen(Color.Black), sPt.X - 3, sPt.Y - 3, 6, 6);
+                            using (SolidBrush brush = new SolidBrush(X.Color))
+                                g.FillRectangle(brush, sPt.X - 2, sPt.Y - 2, 5, 5);
+                            g.DrawRectangle(Pens.Black, sPt.X - 3, sPt.Y - 3, 6, 6);
                         }
                     }
                 }
@@ -1832,6 +1835,7 @@ namespace ZaltaNix
                             // corner. Above 192, which is 0.75 of 256, the pen is black; otherwise
                             // it is white.
                             int lum = colorFinder.GetLuminanceAtPoint(new Point(cropRect.Left + borderWidth, cropRect.Top + borderWidth));
+                            colorFinder.Dispose();
 
                             Color borderColor = Color.White;
                             if (lum > 256 * 0.75)

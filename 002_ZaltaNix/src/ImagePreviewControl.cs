@@ -79,7 +79,8 @@ namespace ZaltaNix
             if (validImage)
             {
                 Graphics gr = Graphics.FromImage(previewBitmap);
-                gr.FillRectangle(new SolidBrush(BackColor), 0, 0, Width, Height);
+                using (SolidBrush backBrush = new SolidBrush(BackColor))
+                    gr.FillRectangle(backBrush, 0, 0, Width, Height);
                 // The preview is drawn at its own size into the fixed 120x120 bitmap, so anything
                 // larger is cut off.
                 gr.DrawImage(
@@ -108,7 +109,8 @@ namespace ZaltaNix
             }
             else
             {
-                e.Graphics.FillRectangle(new SolidBrush(BackColor), 0, 0, Width, Height);
+                using (SolidBrush backBrush = new SolidBrush(BackColor))
+                    e.Graphics.FillRectangle(backBrush, 0, 0, Width, Height);
             }
         }
 		
@@ -121,6 +123,9 @@ namespace ZaltaNix
                 imagePreviewer.Dispose();
                 imagePreviewer = null;
             }
+
+            if (disposing)
+                previewBitmap.Dispose();
 		}
 		// ------------------------------ END OVERRIDES -------------------------------
 	}
