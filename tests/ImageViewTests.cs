@@ -275,13 +275,13 @@ public class ImageViewTests : IDisposable
         view.SetPhotoImage(original);
         Assert.Equal(new Point(0, 0), PhotoPixelAt(view, 0, 0));
 
-        // A smaller photo is centred; a rectangle drawn from right of it leftwards past its left
-        // edge is clipped to no width, and cropping to it changes nothing.
+        // A smaller photo is centred; a rectangle drawn from left of it outwards is clipped to
+        // no width, and cropping to it changes nothing.
         crop.StopCropMode();
         view.SetPhotoImage(Photo(120, 90));
         crop.StartCropMode();
         crop.SetRatio(0);
-        Drag(view, 200, 60, 20, 100);
+        Drag(view, 40, 60, 10, 100);
         crop.DoCrop(view.Photo, true);
         Assert.False(crop.IsCropped);
         Assert.Equal(new Size(120, 90), view.Photo.Size);
