@@ -92,6 +92,8 @@ public class ImageViewTests : IDisposable
     public void ViewShowsThePhotoZoomsFitsPansAndSwitchesDrawingModesWithTheKeys()
     {
         DisplayableImageControl view = Show(new DisplayableImageControl { Size = new Size(120, 90) });
+        Send(view, WM_KEYDOWN, (int)Keys.D2);   // the mode keys on an empty view
+        Send(view, WM_KEYDOWN, (int)Keys.D1);
         view.SetPhotoImage(Photo(240, 180));
         Assert.Equal(new Point(10, 20), PhotoPixelAt(view, 10, 20));
 
@@ -112,6 +114,9 @@ public class ImageViewTests : IDisposable
         Assert.Equal(1, moved);
         Assert.Equal(new Point(50, 40), PhotoPixelAt(view, 0, 0));
         Assert.Equal(new Point(169, 129), PhotoPixelAt(view, 119, 89));
+        view.SetZoomAndImagePosition(1, 60, 30);            // painted at once, as Screen2Pixel shows
+        Assert.Equal(new Point(60, 30), view.Screen2Pixel(Point.Empty));
+        view.SetNewImagePosition(50, 40);
 
         foreach (Keys key in new[] { Keys.D2, Keys.D3, Keys.D1 })
         {
@@ -120,6 +125,20 @@ public class ImageViewTests : IDisposable
             Assert.Equal(new Point(50, 40), PhotoPixelAt(view, 0, 0));
             Assert.Equal(new Point(169, 129), PhotoPixelAt(view, 119, 89));
         }
+    }
+
+    [Fact]
+    public void AnEditedAreaOfAPhotoLargerThanTheScreenIsShown()
+    {
+        DisplayableImageControl view = Show(new DisplayableImageControl { Size = new Size(120, 90) });
+        Size screen = Screen.PrimaryScreen.Bounds.Size;
+        PhotoImage photo = Photo(screen.Width + 100, screen.Height + 100, (x, y) => Color.FromArgb(x % 256, y % 256, 77));
+        view.SetPhotoImage(photo);
+        view.SetPhotoImage(photo, new Rectangle(0, 0, photo.Width, 200));
+        Assert.Equal(new Point(10, 20), PhotoPixelAt(view, 10, 20));
+        view.DrawingMode = DisplayableImageControl.EDrawingMode.DrawDIB;
+        view.SetPhotoImage(photo, new Rectangle(0, 0, photo.Width, 200));
+        Assert.Equal(new Point(10, 20), PhotoPixelAt(view, 10, 20));
     }
 
     [Fact]
@@ -201,6 +220,7 @@ public class ImageViewTests : IDisposable
         view.AllowDragging = true;
         List<TouchPanEventArgs> reported = new List<TouchPanEventArgs>();
         view.ImageAbsoluteTouchPan += (sender, e) => reported.Add(e);
+        view.TouchPanBehaviour = ScrollableDisplayableImageControl.TouchPanBehaviourType.Scroll;
 
         // A one-finger pan from (60, 50) to (40, 30), as TouchSupport reports Windows' WM_GESTURE.
         object touch = typeof(DisplayableImageControl).GetField("touchSupport", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
@@ -210,6 +230,15 @@ public class ImageViewTests : IDisposable
         Assert.Equal(new Point(20, 20), PhotoPixelAt(view, 0, 0));
         Assert.Equal(new Point(40, 30), Assert.Single(reported).NewPosition);
         Assert.Equal(new Point(-20, -20), reported[0].Offset);
+
+        // A gesture that ends over the scroll bars leaves no drag behind: the pointer moves
+        // without moving the photo, and the bars still do.
+        pan(view, new TouchPanEventArgs(new Point(50, 40), new Point(-10, -10), false, false));
+        pan(view, new TouchPanEventArgs(new Point(134, 104), new Point(0, 0), false, true));
+        Send(view, WM_MOUSEMOVE, 0, 20, 20);
+        Assert.Equal(new[] { 30, 30 }, new[] { view.HorizontalScrollbar.Value, view.VerticalScrollbar.Value });
+        view.HorizontalScrollbar.Value = 0;
+        Assert.Equal(new Point(0, 30), PhotoPixelAt(view, 0, 0));
     }
 
     [Fact]
@@ -245,6 +274,17 @@ public class ImageViewTests : IDisposable
         Assert.Equal(1, changes);
         view.SetPhotoImage(original);
         Assert.Equal(new Point(0, 0), PhotoPixelAt(view, 0, 0));
+
+        // A smaller photo is centred; a rectangle drawn from left of it outwards is clipped to
+        // no width, and cropping to it changes nothing.
+        crop.StopCropMode();
+        view.SetPhotoImage(Photo(120, 90));
+        crop.StartCropMode();
+        crop.SetRatio(0);
+        Drag(view, 40, 60, 10, 100);
+        crop.DoCrop(view.Photo, true);
+        Assert.False(crop.IsCropped);
+        Assert.Equal(new Size(120, 90), view.Photo.Size);
     }
 
     [Fact]
@@ -286,6 +326,15 @@ public class ImageViewTests : IDisposable
         histogram.Values = values;
         using (Bitmap shown = SkinnedControlTests.Draw(histogram))
             Assert.Equal(Color.White.ToArgb(), shown.GetPixel(192, 0).ToArgb());
+
+        // A limit raised after the values draws the bins kept; a view shorter than the ticks
+        // draws no bars.
+        histogram.ValuesLimit = 300;
+        using (Bitmap shown = SkinnedControlTests.Draw(histogram))
+            Assert.Equal(Color.White.ToArgb(), shown.GetPixel(192, 0).ToArgb());
+        histogram.Height = 20;
+        using (Bitmap shown = SkinnedControlTests.Draw(histogram))
+            Assert.Equal(Color.Navy.ToArgb(), shown.GetPixel(60, 2).ToArgb());
     }
 
     [Fact]
