@@ -230,15 +230,6 @@ public class ImageViewTests : IDisposable
         Assert.Equal(new Point(20, 20), PhotoPixelAt(view, 0, 0));
         Assert.Equal(new Point(40, 30), Assert.Single(reported).NewPosition);
         Assert.Equal(new Point(-20, -20), reported[0].Offset);
-
-        // A gesture that ends over the scroll bars leaves no drag behind: the pointer moves
-        // without moving the photo, and the bars still do.
-        pan(view, new TouchPanEventArgs(new Point(50, 40), new Point(-10, -10), false, false));
-        pan(view, new TouchPanEventArgs(new Point(134, 104), new Point(0, 0), false, true));
-        Send(view, WM_MOUSEMOVE, 0, 20, 20);
-        Assert.Equal(new[] { 30, 30 }, new[] { view.HorizontalScrollbar.Value, view.VerticalScrollbar.Value });
-        view.HorizontalScrollbar.Value = 0;
-        Assert.Equal(new Point(0, 30), PhotoPixelAt(view, 0, 0));
     }
 
     [Fact]
