@@ -45,12 +45,11 @@ public class BasicControlsTests
             form.Show();
             typed.Focus();
             Application.DoEvents();
-            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
             Action<string> type = keys =>
             {
                 typed.SelectAll();
                 foreach (char ch in keys)
-                    wndProc.Invoke(typed, new object[] { Message.Create(typed.Handle, 0x102, (IntPtr)ch, IntPtr.Zero) });
+                    ImageViewTests.Send(typed, 0x102, ch);   // WM_CHAR
             };
             type("-25");
             Assert.Equal(-25, typed.Value);

@@ -74,7 +74,7 @@ public class ImageViewTests : IDisposable
         }
     }
 
-    static void Send(Control c, int msg, int wParam, int x = 0, int y = 0)
+    internal static void Send(Control c, int msg, int wParam, int x = 0, int y = 0)
     {
         wndProc.Invoke(c, new object[] { Message.Create(c.Handle, msg, (IntPtr)wParam, (IntPtr)((y << 16) | (x & 0xFFFF))) });
         Application.DoEvents();

@@ -59,14 +59,6 @@ public class PhotosListTests : IDisposable
         Application.DoEvents();
     }
 
-    /// <summary>One notch of the mouse wheel, down for a negative delta, as its window message brings it.</summary>
-    private static void Wheel(Control control, int delta)
-    {
-        typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(control, new object[] { Message.Create(control.Handle, 0x20A, (IntPtr)(delta << 16), IntPtr.Zero) });
-        Application.DoEvents();
-    }
-
     /// <summary>
     /// Runs action and gives the text of the message box that it shows (closed at once), or null.
     /// </summary>
@@ -152,7 +144,7 @@ public class PhotosListTests : IDisposable
 
         // The wheel turned on down past the last row stops there.
         for (int i = 0; i < 4; i++)
-            Wheel(grid, -120);
+            ImageViewTests.Send(grid, 0x20A, -120 << 16);   // WM_MOUSEWHEEL, one notch down
         Assert.Equal(2, grid.FirstDisplayedScrollingRowIndex);
 
         // Another set loads while a lower row is the current cell.
