@@ -1053,10 +1053,10 @@ namespace ZaltaNix
             // make 40 bytes, while the class is 44. The unmanaged block below is still allocated
             // at the full 44.
             bitMapInfo.biSize = Marshal.SizeOf(typeof(BITMAPINFO)) - Marshal.SizeOf(typeof(int));
-            bitMapInfo.biWidth = (int)photoImage.Width;
+            bitMapInfo.biWidth = photoImage.Width;
             // A positive height makes this a bottom-up DIB, with row 0 of the buffer at the bottom
             // of the picture. StretchDIB mode compensates for this when it picks its source row.
-            bitMapInfo.biHeight = (int)photoImage.Height;
+            bitMapInfo.biHeight = photoImage.Height;
             bitMapInfo.biPlanes = 1;
             bitMapInfo.biBitCount = 24;
             bitMapInfo.biCompression = 0;
