@@ -263,11 +263,11 @@ namespace ZaltaNix
 
 					for (int i = 0; i < limit && i < values.Length; i++)
 					{
-						int actY = (int)values[i];
+						int actY = values[i];
 						if (actY == 0)
 							gr2.FillRectangle(rectBrush, i*xCoeff, (high-1), (float)Math.Ceiling(GraphicsUtils.DpiRatioX), 1);
 						else
-                            gr2.FillRectangle(rectBrush, i * xCoeff, (float)(high - 2 - actY * coeff), (float)Math.Ceiling(GraphicsUtils.DpiRatioX), (float)(2 + actY * coeff));
+                            gr2.FillRectangle(rectBrush, i * xCoeff, high - 2 - actY * coeff, (float)Math.Ceiling(GraphicsUtils.DpiRatioX), 2 + actY * coeff);
 					}
 
                     gr2.Dispose();
