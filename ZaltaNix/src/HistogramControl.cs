@@ -169,11 +169,11 @@ namespace ZaltaNix
 
             if (values != null)
             {
-                foreach (int dd in values)
+                foreach (int binValue in values)
                 {
-                    f = ((float)dd) / grArea;
-                    if (dd > maxValue && f < 0.02)
-                        maxValue = dd;
+                    f = ((float)binValue) / grArea;
+                    if (binValue > maxValue && f < 0.02)
+                        maxValue = binValue;
                 }
             }
         }
@@ -184,10 +184,10 @@ namespace ZaltaNix
 
             if (values != null)
             {
-                foreach (int dd in values)
+                foreach (int binValue in values)
                 {
-                    if (dd > maxValue)
-                        maxValue = dd;
+                    if (binValue > maxValue)
+                        maxValue = binValue;
                 }
             }
         }
@@ -281,11 +281,11 @@ namespace ZaltaNix
                     // Ticks are spaced wide / count and the first sits one spacing in, e.g. width
                     // 200 with 4 values gives ticks at 50, 100, 150 and 199. The last label is
                     // right-aligned and shifted 1 px so it stays inside.
-                    float valOrl = wide / ImageValues.Length;
+                    float tickSpacing = wide / ImageValues.Length;
 
                     float startY = high;
 
-                    float x = valOrl;
+                    float x = tickSpacing;
 
                     StringFormat stringFormat = new StringFormat();
                     stringFormat.Alignment = StringAlignment.Center;
@@ -302,7 +302,7 @@ namespace ZaltaNix
                             x, startY, x, startY + LineBitsLength);
                         gr.DrawString(string.Format("{0:G4}", ImageValues[i]), this.Font, new SolidBrush(ForeColor), x, startY + LineBitsLength, stringFormat);
 
-                        x += valOrl;
+                        x += tickSpacing;
                     }
 
                     
