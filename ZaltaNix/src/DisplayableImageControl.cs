@@ -771,20 +771,20 @@ namespace ZaltaNix
         {
             try
             {
-                Pen smallDashedPen = new Pen(Color.FromArgb(0xdd, 0xdd, 0xdd), 2);
+                Pen ghostingPen = new Pen(Color.FromArgb(0xdd, 0xdd, 0xdd), 2);
                 {
                     foreach (GhostingRectangle rect in boxes)
                     {
                         GraphicsPath ghostingRect = rect.GhostingRect;
 
-                        smallDashedPen.DashStyle = DashStyle.Solid;
+                        ghostingPen.DashStyle = DashStyle.Solid;
                         // Paths are kept in image pixels and converted on each paint, so they
                         // follow zoom and scroll.
-                        g.DrawPath(smallDashedPen, PixelPath2Screen(ghostingRect));
+                        g.DrawPath(ghostingPen, PixelPath2Screen(ghostingRect));
                     }
                 }
 
-                smallDashedPen.Dispose();
+                ghostingPen.Dispose();
             }
             catch (Exception err)
             {
@@ -1780,16 +1780,16 @@ namespace ZaltaNix
                 {
                     // The loop runs over a copy of the list. Markers up to 6 pixels outside the
                     // area are still drawn, so a partly visible one is not cut off.
-                    foreach (var X in HighlightPoints)
+                    foreach (var highlight in HighlightPoints)
                     {
-                        var sPt = Pixel2Screen(X.Point);
+                        var sPt = Pixel2Screen(highlight.Point);
 
                         if (sPt.X + 6 >= 0 && sPt.Y + 6 >= 0
                             && sPt.X - 6 < imageDrawRect.Width && sPt.Y - 6 < imageDrawRect.Height)
                         {
                             // Draws a 5-pixel square in the point colour, centred on the point,
                             // with a black frame from -3 to +3 around it.
-                            using (SolidBrush brush = new SolidBrush(X.Color))
+                            using (SolidBrush brush = new SolidBrush(highlight.Color))
                                 g.FillRectangle(brush, sPt.X - 2, sPt.Y - 2, 5, 5);
                             g.DrawRectangle(Pens.Black, sPt.X - 3, sPt.Y - 3, 6, 6);
                         }
@@ -1953,20 +1953,20 @@ namespace ZaltaNix
                         Color pathColor = selectedPathColor;
                         PMControlUtils.ColorFinder colorFinder = new PMControlUtils.ColorFinder(this);
 
-                        float avg = 0.0f;
+                        float lumSum = 0.0f;
                         foreach (PointF point in screenPath.PathData.Points)
                         {
                             int lum = colorFinder.GetLuminanceAtPoint(Point.Ceiling(point));
 
                             lums[index++] = lum;
 
-                            avg += lum;
+                            lumSum += lum;
                         }
                         colorFinder.Dispose();
 
                         if (index > 0)
                         {
-                            if (avg / index > 256 * 0.75)
+                            if (lumSum / index > 256 * 0.75)
                                 pathColor = Color.Black;
                             else
                                 pathColor = Color.White;
