@@ -1995,8 +1995,7 @@ namespace ZaltaNix
                     // one pixel outside the bitmap.
                     Rectangle bounds = new Rectangle(OverlayPosition, OverlayBitmap.Size);
                     bounds.Inflate(new Size(1, 1));
-                    Pen whitePen = Pens.White;
-                    g.DrawRectangle(whitePen, bounds);
+                    g.DrawRectangle(Pens.White, bounds);
 
                     g.DrawImage(OverlayBitmap, OverlayPosition);
                 }
