@@ -45,8 +45,8 @@ namespace ZaltaNix {
         public bool CanCrop { get { return (cropRect != Rectangle.Empty) && inCropMode && !inDragMode; } }
         public bool CanUndo { get { return (IsCropped); } }
 
-        public CropController(DisplayableImageControl ctrl2Control) {
-            this.ctrlImage = ctrl2Control;
+        public CropController(DisplayableImageControl imageControl) {
+            this.ctrlImage = imageControl;
             this.CropRectangle = System.Drawing.Rectangle.Empty;
             this.CropRectangleImageUnits = System.Drawing.Rectangle.Empty;
         }
