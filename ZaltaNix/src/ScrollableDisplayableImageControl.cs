@@ -1345,23 +1345,23 @@ namespace ZaltaNix
             private const int WM_MOUSEMOVE = 0x0200;
             private const int WM_MOUSEWHEEL = 0x020A;
 
-            private Control parent;
+            private Control control;
 
             public MouseMessageFilter(Control ctrl)
             {
-                this.parent = ctrl;
+                this.control = ctrl;
             }
 
             public bool PreFilterMessage(ref Message m)
             {
                 // A control not yet placed on a parent never takes messages.
-                if (parent == null || parent.Parent == null)
+                if (control == null || control.Parent == null)
                 {
                     return false;
                 }
 
                 // A hidden parent or a disabled control lets every message pass through untouched.
-                if (parent.Parent.Visible == false || parent.Enabled == false)
+                if (control.Parent.Visible == false || control.Enabled == false)
                 {
                     return false;
                 }
@@ -1370,16 +1370,16 @@ namespace ZaltaNix
                 {
                     // Only messages whose window under the cursor is this control's own handle are
                     // taken.
-                    if (parent.Handle == NativeMethods.GetWindowUnderCursor())
+                    if (control.Handle == NativeMethods.GetWindowUnderCursor())
                     {
                         // LParam holds the cursor position in screen coordinates: x in the low
                         // word, y in the high word.
                         int xmouse = m.LParam.ToInt32() & 0xFFFF;
                         int ymouse = m.LParam.ToInt32() >> 16;
 
-                        Point screenPoint = parent.PointToScreen(Point.Empty);
+                        Point screenPoint = control.PointToScreen(Point.Empty);
                         if (xmouse >= screenPoint.X && ymouse >= screenPoint.Y &&
-                            xmouse <= screenPoint.X + parent.Width && ymouse <= screenPoint.Y + parent.Height)
+                            xmouse <= screenPoint.X + control.Width && ymouse <= screenPoint.Y + control.Height)
                         {
                             int delta;
                             // The wheel delta is the signed high word of WParam. On a 64-bit
@@ -1394,7 +1394,7 @@ namespace ZaltaNix
                             MouseEventArgs me = new MouseEventArgs(MouseButtons.None, 0, xmouse, ymouse, delta);
                             // Returning true removes the message from dispatch, so a handled wheel
                             // event isn't also processed by the focused control.
-                            return ((ScrollableDisplayableImageControl)parent).RaiseMouseWheelEvent(me);
+                            return ((ScrollableDisplayableImageControl)control).RaiseMouseWheelEvent(me);
                         }
                     }
                 }
