@@ -331,7 +331,7 @@ namespace ZaltaNix
         {
             get
             {
-                return this as DisplayableImageControl;
+                return this;
             }
         }
 
