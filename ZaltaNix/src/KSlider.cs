@@ -1181,8 +1181,7 @@ namespace ZaltaNix
 			{
 				// For plain arrows, Shift and Control the base answer is inverted. When the base
 				// declines such a key it is claimed here, so the arrows move the slider.
-				bool invertedBaseVal = !baseBool;
-				return invertedBaseVal;
+				return !baseBool;
 			}
 			else
 				return baseBool;
