@@ -1685,10 +1685,10 @@ namespace ZaltaNix
 		private static void ControlGotFocus(object sender, EventArgs e)
 		{
 			// declare variable of type kSlider to represent potentially incoming context object
-			KSlider lastEditableSlider = sender as KSlider; // may be null
+			KSlider focusedSlider = sender as KSlider; // may be null
 
 			// A focus change to anything but a slider clears the pending value-box hand-off.
-			if( lastEditableSlider == null )
+			if( focusedSlider == null )
 				lastEditedSlider = null;
 
 			// When focus moves from one slider's value box to a different slider, that slider
@@ -1696,9 +1696,9 @@ namespace ZaltaNix
 			if (lastEditedSlider != null)
 			{
 				// slider context
-				if (lastEditedSlider != lastEditableSlider)
+				if (lastEditedSlider != focusedSlider)
 				{
-				    lastEditableSlider.EditValue();
+				    focusedSlider.EditValue();
 				}
 			}
 			lastEditedSlider = null;
