@@ -96,8 +96,7 @@ namespace ZaltaNix {
             // lets later resizes through.
             if (eventsCounter++ == 0 && resizeEvent) return;
             
-            Point p = new Point (pnlOuter.AutoScrollPosition.X, pnlOuter.AutoScrollPosition.Y);
-            prevScroll = p;
+            prevScroll = new Point (pnlOuter.AutoScrollPosition.X, pnlOuter.AutoScrollPosition.Y);
 
             scrollVertical.Minimum = 0;
             scrollVertical.Maximum = pnlInner.Height;
