@@ -13,7 +13,7 @@ namespace ZaltaNix {
         public override void Initialize(IComponent comp) {
 
             base.Initialize(comp);
-            BatchPresetControl BatchPresetCtrl = (BatchPresetControl)(object)comp;
+            BatchPresetControl BatchPresetCtrl = (BatchPresetControl)comp;
             EnableDesignMode(BatchPresetCtrl.ComboBoxFilterPresets, "ComboBoxFilterPresets");
             EnableDesignMode(BatchPresetCtrl.ComboBoxPresetsList, "ComboBoxPresets");
             EnableDesignMode(BatchPresetCtrl.LabelFilterPresets, "LabelFilterPresets");
