@@ -1056,22 +1056,22 @@ namespace ZaltaNix
 
                     // Artistic
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)7,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Painterly,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsShortList, LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)8,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Painterly2,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)9,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Painterly3,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)10,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Painterly4,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
@@ -1080,12 +1080,12 @@ namespace ZaltaNix
                         new string[]{LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsExposureFusion}),
 
                     new ToneMappingSettings(EToneMappingMethod.ContrastOptimizer, 
-                        (ToneMappingSettings.EContrastOptimizerBuiltinPreset)1,
+                        ToneMappingSettings.EContrastOptimizerBuiltinPreset.Vibrant,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsShortList, LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsContrastOptimizer}),
                 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)17,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Enhanced,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsShortList, LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
@@ -1093,12 +1093,12 @@ namespace ZaltaNix
 
                     // Realistic
                     new ToneMappingSettings(EToneMappingMethod.ContrastOptimizer, 
-                        (ToneMappingSettings.EContrastOptimizerBuiltinPreset)2,
+                        ToneMappingSettings.EContrastOptimizerBuiltinPreset.Enhanced,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsContrastOptimizer}),
                 
                     new ToneMappingSettings(EToneMappingMethod.ToneBalancer, 
-                        (ToneMappingSettings.EToneBalancerBuiltinPreset)0,
+                        ToneMappingSettings.EToneBalancerBuiltinPreset.Realistic,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsShortList, LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsToneBalancer}),
 
@@ -1111,27 +1111,27 @@ namespace ZaltaNix
                         new string[]{LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsArchitecture, LocalText.TextBuiltinPresetsExposureFusion}),
 
                     new ToneMappingSettings(EToneMappingMethod.ContrastOptimizer, 
-                        (ToneMappingSettings.EContrastOptimizerBuiltinPreset)3,
+                        ToneMappingSettings.EContrastOptimizerBuiltinPreset.Interior,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsArchitecture, LocalText.TextBuiltinPresetsContrastOptimizer}),
 
                     new ToneMappingSettings(EToneMappingMethod.ToneBalancer, 
-                        (ToneMappingSettings.EToneBalancerBuiltinPreset)1,
+                        ToneMappingSettings.EToneBalancerBuiltinPreset.Interior,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsArchitecture, LocalText.TextBuiltinPresetsToneBalancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.ToneCompressor, 
-                        (ToneMappingSettings.EToneCompressorBuiltinPreset)0,
+                        ToneMappingSettings.EToneCompressorBuiltinPreset.Deep,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsShortList, LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsToneCompressor}),
 
                     new ToneMappingSettings(EToneMappingMethod.ToneBalancer, 
-                        (ToneMappingSettings.EToneBalancerBuiltinPreset)2,
+                        ToneMappingSettings.EToneBalancerBuiltinPreset.Vibrant,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsToneBalancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)11,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Surreal,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsShortList, LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
@@ -1140,42 +1140,42 @@ namespace ZaltaNix
                         new string[]{LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsExposureFusion}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)12,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Grunge,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsShortList, LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)13,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Grunge2,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)14,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Creative,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsShortList, LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)15,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Creative2,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)16,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Creative3,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.ContrastOptimizer, 
-                        (ToneMappingSettings.EContrastOptimizerBuiltinPreset)0,
+                        ToneMappingSettings.EContrastOptimizerBuiltinPreset.Natural,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsShortList, LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsContrastOptimizer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)2,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Soft2,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)3,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Soft3,
                          EHdrDocumentType.LdrToneMap,
                        new string[]{LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
@@ -1184,17 +1184,17 @@ namespace ZaltaNix
                         new string[]{LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsExposureFusion}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)4,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Smooth,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsShortList, LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)5,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Smooth2,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)6,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.Smooth3,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsArchitecture, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
@@ -1202,32 +1202,32 @@ namespace ZaltaNix
 
                     // black and white
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)18,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.BlackAndWhite,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsShortList, LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsBlackAndWhite, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)19,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.BlackAndWhite2,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsBlackAndWhite, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
                     new ToneMappingSettings(EToneMappingMethod.ContrastOptimizer, 
-                        (ToneMappingSettings.EContrastOptimizerBuiltinPreset)4,
+                        ToneMappingSettings.EContrastOptimizerBuiltinPreset.Monochrome,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsBlackAndWhite, LocalText.TextBuiltinPresetsContrastOptimizer}),
 
                     new ToneMappingSettings(EToneMappingMethod.ToneBalancer, 
-                        (ToneMappingSettings.EToneBalancerBuiltinPreset)3,
+                        ToneMappingSettings.EToneBalancerBuiltinPreset.Monochrome,
                          EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsBlackAndWhite, LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsToneBalancer}),
                                          
                      new ToneMappingSettings(EToneMappingMethod.ToneCompressor, 
-                        (ToneMappingSettings.EToneCompressorBuiltinPreset)1,
+                        ToneMappingSettings.EToneCompressorBuiltinPreset.Monochrome,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsRealistic, LocalText.TextBuiltinPresetsBlackAndWhite, LocalText.TextBuiltinPresetsToneCompressor}),
 
                     new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, 
-                        (ToneMappingSettings.EDetailsEnhancerBuiltinPreset)20,
+                        ToneMappingSettings.EDetailsEnhancerBuiltinPreset.MonochromeArtistic,
                         EHdrDocumentType.LdrToneMap,
                         new string[]{LocalText.TextBuiltinPresetsArtistic, LocalText.TextBuiltinPresetsBlackAndWhite, LocalText.TextBuiltinPresetsDetailsEnhancer}),
 
