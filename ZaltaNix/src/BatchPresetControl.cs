@@ -582,7 +582,7 @@ namespace ZaltaNix
 
 								// Method numbers of 10 and above are left out when only single
 								// files are processed.
-								if (!(singleFile && methodNumber >= 10))
+								if (!(singleFile && methodNumber >= (int)EBlendingType.ExposureFusion))
 								{
 									// This strips everything from the last dot onward:
 									// "My.Preset.xmp" gives "My.Preset". A name with no dot would
@@ -805,11 +805,11 @@ namespace ZaltaNix
 					// method numbers instead of being parsed as XMP.
 					if (RegistryAccess.LastSettingsUsed == LocalText.TextTxtAve)
 					{
-						item.ProcessingMethod = 14;
+						item.ProcessingMethod = (int)EBlendingType.FUSION_NATURAL_SUBTLE;
 					}
 					else if (RegistryAccess.LastSettingsUsed == LocalText.TextPresetThumbnailsFusionAuto)
 					{
-						item.ProcessingMethod = 12;
+						item.ProcessingMethod = (int)EBlendingType.FUSION_REALISTIC_STRONG;
 					}
 					else
 					{
