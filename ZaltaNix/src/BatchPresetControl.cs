@@ -611,9 +611,9 @@ namespace ZaltaNix
 				}
 
 				// get the subdirs
-				foreach (DirectoryInfo fileInfo in thisPath.GetDirectories())
+				foreach (DirectoryInfo subDir in thisPath.GetDirectories())
 				{
-					PresetComboMenuItem submenu = new PresetComboMenuItem(fileInfo.Name);
+					PresetComboMenuItem submenu = new PresetComboMenuItem(subDir.Name);
 
 					// Only the top level recurses, so presets are read at most one folder deep. At
 					// level 1 the submenu built for a deeper folder stays empty and is dropped
@@ -625,7 +625,7 @@ namespace ZaltaNix
 							searchPath += "\\";
 						}
 
-						PresetComboMenuItem[] xmpFiles = GetPresetsFiles(searchPath + fileInfo.Name + "\\", level + 1, addToComboBox, preserveHierarchy);
+						PresetComboMenuItem[] xmpFiles = GetPresetsFiles(searchPath + subDir.Name + "\\", level + 1, addToComboBox, preserveHierarchy);
 
 						if (xmpFiles != null && xmpFiles.Length > 0)
 						{
@@ -635,12 +635,12 @@ namespace ZaltaNix
 							// that yielded presets are listed.
 							if (!this.addedCustomCategories & addToComboBox)
 							{
-								this.cbxFilterPresets.Items.Add(fileInfo.Name);
+								this.cbxFilterPresets.Items.Add(subDir.Name);
 							}
 
 							// This check comes after the category is added, so every folder still
 							// appears in the filter even when a different folder is selected.
-							if (!(cbxFilterPresets.SelectedIndex < nrCategories || fileInfo.Name == cbxFilterPresets.Text))
+							if (!(cbxFilterPresets.SelectedIndex < nrCategories || subDir.Name == cbxFilterPresets.Text))
 							{
 								continue;
 							}
@@ -651,7 +651,7 @@ namespace ZaltaNix
 								{
 									item.Click += new EventHandler(PresetSettingClick);
 								}
-								item.Category = fileInfo.Name;
+								item.Category = subDir.Name;
 
 								// Items are flattened into the top list when a folder category is
 								// selected or the hierarchy is not kept. Otherwise they are
