@@ -1381,11 +1381,11 @@ namespace ZaltaNix
                     {
                         // The copy is reset to defaults so it can be compared with the original
                         // setting.
-                        XmpSettings i_settings = setting.GetCopy();
+                        XmpSettings settingsCopy = setting.GetCopy();
                         if(isDefaultItem)
                         {
-                            i_settings.SetDefault();
-                            if (i_settings.Equals(setting))
+                            settingsCopy.SetDefault();
+                            if (settingsCopy.Equals(setting))
                             {
                                 CheckOnly((ToolStripMenuItem)item);
                                 return true;
@@ -1395,7 +1395,7 @@ namespace ZaltaNix
                         {
                             if (i.DropDownItems.Count == 0)
                             {
-                                if (i_settings.EqualsFile(GetXmpFileName(i)))
+                                if (settingsCopy.EqualsFile(GetXmpFileName(i)))
                                 {
                                     CheckOnly((ToolStripMenuItem)item);
                                     return true;
@@ -1405,7 +1405,7 @@ namespace ZaltaNix
                             {
                                 foreach (PresetComboMenuItem submenu in i.DropDownItems)
                                 {
-                                    if (i_settings.EqualsFile(GetXmpFileName(submenu)))
+                                    if (settingsCopy.EqualsFile(GetXmpFileName(submenu)))
                                     {
                                         CheckOnly(submenu);
                                         return true;
