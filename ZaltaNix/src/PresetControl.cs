@@ -311,7 +311,6 @@ namespace ZaltaNix
                 
                 this.method = method;
                 ebType = method;
-                this.method = method;                
                 InitializeComponent();
                 
                 mnuPreset.TabStop = false;
