@@ -841,8 +841,6 @@ namespace ZaltaNix
 						// alphabetize the first level of xmlFiles
 						Array.Sort(menuItems, (item1, item2) => item1.Text.CompareTo(item2.Text));
 
-						GetItemIndex(this.mnuSep1);
-
 						int insertionIndex = 0;
 
 						foreach (PresetComboMenuItem item in menuItems)
