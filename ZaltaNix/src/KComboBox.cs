@@ -328,8 +328,8 @@ namespace ZaltaNix
 				{
 					g.FillRectangle(boxColor, e.Bounds);
 
-					object fnt = Items[e.Index];
-					string txt = fnt.ToString();
+					object item = Items[e.Index];
+					string txt = item.ToString();
 					// An item whose text is "-" is drawn as a line and never highlighted.
 					bool isSeparator = txt == "-";
 					bool isHilited = isSelected && isFocused && !isSeparator;
@@ -366,10 +366,10 @@ namespace ZaltaNix
 						textColor = isLightSkin ? QuarevelConstants.ColorForeLight3 : QuarevelConstants.ColorForeLight3;
 					}
 
-					if (fnt is MenuItem)
+					if (item is MenuItem)
 					{
-						MenuItem mi = fnt as MenuItem;
-						if ((fnt as MenuItem).Checked)
+						MenuItem mi = item as MenuItem;
+						if (mi.Checked)
 						{
 							Size imgCheckNewSize = new Size((int)(imgCheckSize.Width * GraphicsUtils.DpiRatioX), (int)(imgCheckSize.Height * GraphicsUtils.DpiRatioX));
 							// Centres the mark within the 15px check column and vertically within
@@ -521,9 +521,9 @@ namespace ZaltaNix
 		{
 			if (SelectedIndex >= 0 && Items != null && Items.Count > SelectedIndex && Items[SelectedIndex] is MenuItem)
 			{
-				MenuItem url = Items[SelectedIndex] as MenuItem;
-				if (url.Enabled)
-					url.PerformClick();
+				MenuItem menuItem = Items[SelectedIndex] as MenuItem;
+				if (menuItem.Enabled)
+					menuItem.PerformClick();
 				else
 					selectionValid = false;
 
