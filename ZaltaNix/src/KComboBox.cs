@@ -185,8 +185,6 @@ namespace ZaltaNix
 				if (images != null)
 					return;
 
-				IsDark();
-
 				bool isSmall = CustomControlSize == ECustomControlSize.SmallHighlighted;
 				string image_name = isSmall ? "ComboBoxSmall" : "ComboBox";
 				string image_name_glyph = isSmall ? "ComboGlyphSmall" : "ComboGlyph";
@@ -428,7 +426,6 @@ namespace ZaltaNix
 				chosenMainImages = imagesDisabled;
 
 			Rectangle rect = DisplayRectangle;
-			_ = RectangleListAndText;
 
 			Bitmap back = ControlImages.BuildJoinedControl(chosenMainImages, rect.Size, false);
 
