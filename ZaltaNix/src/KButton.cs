@@ -599,7 +599,7 @@ namespace ZaltaNix
             ControlType == ECustomControlType.kButtonWorkflow || 
             ControlType == ECustomControlType.kButtonWorkflowProcessDark)
 				    ?
-          (Brush)new SolidBrush(this.ForeColor)
+          new SolidBrush(this.ForeColor)
             :
 				  ControlImages.DefaultFontBrush)
 				  :
