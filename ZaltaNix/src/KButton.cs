@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using System.Resources;
 using System.Reflection;
 
 
@@ -222,8 +221,6 @@ namespace ZaltaNix
 		public KButton()
       : base()
 		{
-        ResourceManager rm = new ResourceManager("ZaltaNix.ControlImages", this.GetType().Assembly); 
-			
         SetStyle(ControlStyles.SupportsTransparentBackColor, true);
         if (RegistryAccess.IsXpOrLower)
         {
