@@ -127,8 +127,7 @@ namespace ZaltaNix
                 this.imagesDisabled = ControlImages.SliceImage(ControlImages.GetImage(skinID, true, 1, hStatesSize), imageSliceMargins);
                 return;
             }
-            Bitmap origImage2 = ControlImages.GetImage(skinID);
-            this.images = ControlImages.SliceImage(origImage2, imageSliceMargins);
+            this.images = ControlImages.SliceImage(ControlImages.GetImage(skinID), imageSliceMargins);
         }
 
 		protected override void OnPaintBackground(PaintEventArgs pevent)
