@@ -599,7 +599,7 @@ namespace ZaltaNix
 
                 //coordinates for center 
 
-                Brush b1 = !titleIsBright ? new SolidBrush(QuarevelConstants.ColorBackPanelLight) : Brushes.Black;
+                Brush textBrush = !titleIsBright ? new SolidBrush(QuarevelConstants.ColorBackPanelLight) : Brushes.Black;
 
                 if (CenterTabs)
                 {
@@ -619,7 +619,7 @@ namespace ZaltaNix
                             // Text wider than the image is shifted left by half the excess to stay
                             // centred, e.g. text 120 and image 100 move it 10 left.
                             int txtNegativeWProtectedW = widthTxtMax - bmSl.Width;
-                            g.DrawString(name, ft, b1,
+                            g.DrawString(name, ft, textBrush,
 
                                 new RectangleF(
                                     x - (txtNegativeWProtectedW > 0 ? txtNegativeWProtectedW/2 : 0), bmSl.Height - szMeasuredTxt.Height - 4,
@@ -634,7 +634,7 @@ namespace ZaltaNix
                             g.DrawString(
                                 name,
                                 ft,
-                                b1,
+                                textBrush,
                                 new RectangleF(x + tabSpacing.Width + (bmSl.Width - widthTxtWithIcon) / 2 + iconSize.Width + 9, y + hDiffYCompToCorner,
                                     widthTxtMax, sz.Height),
                                 frm);
@@ -648,7 +648,7 @@ namespace ZaltaNix
                         g.DrawString(
                             name,
                             ft,
-                            b1,
+                            textBrush,
                             new RectangleF(x + tabSpacing.Width, isVertical ? y + hDiffYCompToCorner : y + tabSpacing.Height, sz.Width, sz.Height),
                             frm);
 
@@ -659,7 +659,7 @@ namespace ZaltaNix
                     g.DrawString(
                         name,
                         ft,
-                        b1,
+                        textBrush,
                         x + tabSpacing.Width,
                         y + tabSpacing.Height,
                         frm);
@@ -707,7 +707,7 @@ namespace ZaltaNix
 
                 // Brushes.Black is shared; only the brush made for a dark form is released.
                 if (!titleIsBright)
-                    b1.Dispose();
+                    textBrush.Dispose();
                 // The pieces are cut anew for each paint, so no other caller gets their face.
                 bmSl.Dispose();
                 foreach (var piece in slices)
