@@ -212,9 +212,9 @@ namespace ZaltaNix
         public void SetScheme()
         {
             Form form = FindForm();
-            bool isDarkBackground = (form == null) ? false : form.BackColor.GetBrightness() > 0.50f;
+            bool isLightBackground = (form == null) ? false : form.BackColor.GetBrightness() > 0.50f;
 
-            Color colorBack = isDarkBackground ?
+            Color colorBack = isLightBackground ?
                         (loadCaseUI > ESourceChooserFormCase.Hdr ? Color.White : Color.FromArgb(246, 246, 246))
                         : QuarevelConstants.ColorBackDarkList,
                 colorFore = SchemeHelper.StandardForeColor;
@@ -223,7 +223,7 @@ namespace ZaltaNix
                 return;
 
             dgrImages.ColumnHeadersDefaultCellStyle.Font = new Font("Tahoma", 7.25F, FontStyle.Bold);
-            if (isDarkBackground)
+            if (isLightBackground)
             {
                 dgrImages.ColumnHeadersDefaultCellStyle.BackColor = QuarevelConstants.ColorBackPanelLight;
                 dgrImages.ColumnHeadersDefaultCellStyle.ForeColor = QuarevelConstants.ColorForeDark;
