@@ -283,13 +283,13 @@ namespace ZaltaNix
             // Layout always assumes between 3 and 5 thumbnails, whatever the actual count.
             int targetThumbCount = (photos.Length < 3) ? 3 :
                 (photos.Length > 5) ? 5 : photos.Length;
-            int gup = (int)((((photos.Length >= 5)) ? 8 : 16) * GraphicsUtils.DpiRatioX);
+            int gap = (int)((((photos.Length >= 5)) ? 8 : 16) * GraphicsUtils.DpiRatioX);
             // Comparisons against Hdr depend on the declaration order of ESourceChooserFormCase.
             int thumbHeight = (loadCaseUI > ESourceChooserFormCase.Hdr) ? 210 : 350;
             thumbHeight = (int)(thumbHeight * GraphicsUtils.DpiRatioX);
             // This is the space left after gaps, shared among the thumbnails. For example, at 100%
             // DPI with 3 photos: (350 - 16 * 4) / 3 = 95. With 5 photos: (350 - 8 * 6) / 5 = 60.
-            int newImageWidth = (thumbHeight - gup * (targetThumbCount + 1)) / (targetThumbCount);
+            int newImageWidth = (thumbHeight - gap * (targetThumbCount + 1)) / (targetThumbCount);
             dgrImages.Height = thumbHeight + ((loadCaseUI > ESourceChooserFormCase.Hdr) ? (int)(24F * GraphicsUtils.DpiRatioX) : 0);
 
             if (exposureInvalidType != EExposureInfo.InfoFine)
@@ -433,7 +433,7 @@ namespace ZaltaNix
             {
                 panelBottom.Visible = pnlInfoCheckedPhotos.Visible = false;
 
-                dgrImages.Height = newImageWidth + gup + 4;
+                dgrImages.Height = newImageWidth + gap + 4;
                 this.Height = dgrImages.Bottom;
             }
             else
@@ -461,7 +461,7 @@ namespace ZaltaNix
 
             float min = evs[0];
             float newGap = 0, totalGap = 0, odd = 0;
-            int tmp = 0, nowSpacing = 0;
+            int spacingIndex = 0, nowSpacing = 0;
 
             // This averages the absolute step between successive estimates. For example, EVs 2, 0,
             // -2 give steps 2 and 2, so allGap is 2.
@@ -473,8 +473,8 @@ namespace ZaltaNix
             }
             float allGap = totalGap / (photos.Length - 1);
 
-            tmp = (int)allGap;
-            newGap = allGap - tmp;
+            spacingIndex = (int)allGap;
+            newGap = allGap - spacingIndex;
             odd = (int)newGap;     
             if ( odd < 0.2)
                 nowSpacing = 0;     
@@ -485,11 +485,11 @@ namespace ZaltaNix
             else if ( odd < 0.8) 
                 nowSpacing = 3;     
             else nowSpacing = 4;
-            if (tmp > 0)
-                tmp = tmp * 4 - 1;
-            tmp = tmp + nowSpacing;
-            if (tmp < 0) tmp = 0;
-            if (tmp > cbxSpacing.Items.Count - 1) tmp = cbxSpacing.Items.Count - 1;
+            if (spacingIndex > 0)
+                spacingIndex = spacingIndex * 4 - 1;
+            spacingIndex = spacingIndex + nowSpacing;
+            if (spacingIndex < 0) spacingIndex = 0;
+            if (spacingIndex > cbxSpacing.Items.Count - 1) spacingIndex = cbxSpacing.Items.Count - 1;
             // Setting SelectedIndex raises SelectedIndexChanged. The flag makes the handler return
             // early, so the EVs just estimated are not overwritten during setup.
             isInitForm = true;
@@ -526,7 +526,7 @@ namespace ZaltaNix
             dgcolOrder = new DataGridViewTextBoxColumn();
             dgcolOrder.DataPropertyName = dgcolOrder.Name = colOrder.ColumnName;
 
-            styleImage = new DataGridViewPreviewImageColumn(newImageWidth, gup);
+            styleImage = new DataGridViewPreviewImageColumn(newImageWidth, gap);
             styleImage.CenterVertically = loadCaseUI > ESourceChooserFormCase.Hdr;
             styleImage.DataPropertyName = styleImage.Name = colImage.ColumnName;
             dgcolCheckBox.SortMode = styleImage.SortMode = dgcolFileName.SortMode =
@@ -785,15 +785,15 @@ namespace ZaltaNix
             // with a trailing zero dropped, so 13/10 gives "1.3".
             if (exifInfo[1] > 0 && exifInfo[0] > 0)
             {
-                int minual = exifInfo[0], manor = exifInfo[1];
-                if (minual < manor)
+                int numerator = exifInfo[0], denominator = exifInfo[1];
+                if (numerator < denominator)
                 {
-                    float valueMinual = ((float)manor / minual);
-                    exposureTime = string.Format("1/{0}", valueMinual.ToString("0"));
+                    float reciprocal = ((float)denominator / numerator);
+                    exposureTime = string.Format("1/{0}", reciprocal.ToString("0"));
                 }
                 else
                 {
-                    float t = ((float)minual / manor);
+                    float t = ((float)numerator / denominator);
                     float tfrag = t - (int)Math.Floor(t);
                     if (tfrag > 0)
                     {
