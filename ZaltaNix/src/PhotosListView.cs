@@ -459,7 +459,7 @@ namespace ZaltaNix
                 dt.Rows[imageNumber][colOrder] = t;
             }
 
-            float min = evs[0];
+            float previousEV = evs[0];
             float newGap = 0, totalGap = 0, odd = 0;
             int spacingIndex = 0, nowSpacing = 0;
 
@@ -467,8 +467,8 @@ namespace ZaltaNix
             // -2 give steps 2 and 2, so allGap is 2.
             for (int t = 1; t < photos.Length; t++)
             {
-                newGap = evs[t] - min; if (newGap < 0) newGap = -newGap;
-                min = evs[t];
+                newGap = evs[t] - previousEV; if (newGap < 0) newGap = -newGap;
+                previousEV = evs[t];
                 totalGap = totalGap + newGap;
             }
             float allGap = totalGap / (photos.Length - 1);
@@ -600,15 +600,15 @@ namespace ZaltaNix
             // character. The two leading spaces count towards the width.
             string dots = "...";
             const int wdif = 10;
-            int imagewidth;
-            imagewidth = dgrImages.Columns[colFileName.ColumnName].Width;
+            int columnWidth;
+            columnWidth = dgrImages.Columns[colFileName.ColumnName].Width;
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 string fname = (dt.Rows[i][colFileName]).ToString(), fname_save = fname;
                 int width = ControlImages.GetTextWidth(dgrImages, fname);
                 string fname_left = fname.Substring(0, fname.Length / 2);
                 string fname_right = fname.Substring(fname.Length / 2);
-                while (width > imagewidth - wdif && fname_left.Length > 1 && fname_right.Length > 1)
+                while (width > columnWidth - wdif && fname_left.Length > 1 && fname_right.Length > 1)
                 {
                     fname_left = fname_left.Substring(0, fname_left.Length - 1);
                     fname_right = fname_right.Substring(1);
