@@ -7,18 +7,18 @@ namespace ZaltaNix
 {
     /// <summary>
     /// A grid column that draws each row's thumbnail (a Bitmap value) scaled into a box
-    /// imageWidth high and as wide as the column, keeping its proportions, centred across the
+    /// imageHeight high and as wide as the column, keeping its proportions, centred across the
     /// column; rows are MinimumHeight high so that a gap separates the thumbnails.
     /// </summary>
     public class DataGridViewPreviewImageColumn : DataGridViewColumn
     {
-        private int imageWidth;
+        private int imageHeight;
         private int gap;
 
-        public DataGridViewPreviewImageColumn(int imageWidth, int gap)
+        public DataGridViewPreviewImageColumn(int imageHeight, int gap)
             : base(new DataGridViewPreviewImageCell())
         {
-            this.imageWidth = imageWidth;
+            this.imageHeight = imageHeight;
             this.gap = gap;
         }
 
@@ -33,12 +33,12 @@ namespace ZaltaNix
         /// </summary>
         public int MinimumHeight
         {
-            get { return imageWidth + gap; }
+            get { return imageHeight + gap; }
         }
 
-        internal int ImageWidth
+        internal int ImageHeight
         {
-            get { return imageWidth; }
+            get { return imageHeight; }
         }
 
         internal int Gap
@@ -74,7 +74,7 @@ namespace ZaltaNix
 
                 // Fit the thumbnail into the column's width and the image height: a wide photo
                 // 120x80 in a 95 high, 142 wide box becomes 142x95 or less, never stretched.
-                float scale = Math.Min((float)cellBounds.Width / image.Width, (float)column.ImageWidth / image.Height);
+                float scale = Math.Min((float)cellBounds.Width / image.Width, (float)column.ImageHeight / image.Height);
                 int width = (int)(image.Width * scale);
                 int height = (int)(image.Height * scale);
                 int left = cellBounds.Left + (cellBounds.Width - width) / 2;

@@ -289,7 +289,7 @@ namespace ZaltaNix
             thumbHeight = (int)(thumbHeight * GraphicsUtils.DpiRatioX);
             // This is the space left after gaps, shared among the thumbnails. For example, at 100%
             // DPI with 3 photos: (350 - 16 * 4) / 3 = 95. With 5 photos: (350 - 8 * 6) / 5 = 60.
-            int newImageWidth = (thumbHeight - gap * (targetThumbCount + 1)) / (targetThumbCount);
+            int newImageHeight = (thumbHeight - gap * (targetThumbCount + 1)) / (targetThumbCount);
             dgrImages.Height = thumbHeight + ((loadCaseUI > ESourceChooserFormCase.Hdr) ? (int)(24F * GraphicsUtils.DpiRatioX) : 0);
 
             if (exposureInvalidType != EExposureInfo.InfoFine)
@@ -328,8 +328,8 @@ namespace ZaltaNix
 
                 int photoSizeUI = (int)(150F * GraphicsUtils.DpiRatioX);
                 int maxImageWidth = (int)(160F * GraphicsUtils.DpiRatioX);
-                int possibleWidth = (photo.Width * newImageWidth / photo.Height);
-                maxMinWidth = photo.IsHorizontal ? possibleWidth : newImageWidth;
+                int possibleWidth = (photo.Width * newImageHeight / photo.Height);
+                maxMinWidth = photo.IsHorizontal ? possibleWidth : newImageHeight;
                 maxMinWidth += isSingle ? 20 : 0;
 
                 bool hasImage = false;
@@ -366,8 +366,8 @@ namespace ZaltaNix
                         }
                         else if (photo.IsRaw)
                         {
-                            possibleWidth = (target.Width * newImageWidth / target.Height);
-                            maxMinWidth = photo.IsHorizontal ? possibleWidth : newImageWidth;
+                            possibleWidth = (target.Width * newImageHeight / target.Height);
+                            maxMinWidth = photo.IsHorizontal ? possibleWidth : newImageHeight;
                             maxMinWidth += isSingle ? 20 : 0;
                         }
 
@@ -386,11 +386,11 @@ namespace ZaltaNix
                                     // keep Size consistent with it.
                                     target.Size = new Size(target.Height, target.Width);
                                 }
-                            // newImageWidth can only shrink to the smallest DPI-scaled thumbnail
+                            // newImageHeight can only shrink to the smallest DPI-scaled thumbnail
                             // height. That final value sizes the preview column and the
                             // single-photo grid height.
-                            if ((int)(target.Height * GraphicsUtils.DpiRatioX) < newImageWidth)
-                                newImageWidth = (int)(target.Height * GraphicsUtils.DpiRatioX);
+                            if ((int)(target.Height * GraphicsUtils.DpiRatioX) < newImageHeight)
+                                newImageHeight = (int)(target.Height * GraphicsUtils.DpiRatioX);
 
                             Size sizeUI = target.GetPreviewSize(maxImageWidth, photoSizeUI);
                             if (sizeUI != target.Size)
@@ -433,7 +433,7 @@ namespace ZaltaNix
             {
                 panelBottom.Visible = pnlInfoCheckedPhotos.Visible = false;
 
-                dgrImages.Height = newImageWidth + gap + 4;
+                dgrImages.Height = newImageHeight + gap + 4;
                 this.Height = dgrImages.Bottom;
             }
             else
@@ -526,7 +526,7 @@ namespace ZaltaNix
             dgcolOrder = new DataGridViewTextBoxColumn();
             dgcolOrder.DataPropertyName = dgcolOrder.Name = colOrder.ColumnName;
 
-            styleImage = new DataGridViewPreviewImageColumn(newImageWidth, gap);
+            styleImage = new DataGridViewPreviewImageColumn(newImageHeight, gap);
             styleImage.CenterVertically = loadCaseUI > ESourceChooserFormCase.Hdr;
             styleImage.DataPropertyName = styleImage.Name = colImage.ColumnName;
             dgcolCheckBox.SortMode = styleImage.SortMode = dgcolFileName.SortMode =
