@@ -261,7 +261,7 @@ namespace ZaltaNix
                 // CantOpenImageException is left for the caller to handle. Any other error is
                 // shown here and NoCase is returned.
                 if (ex is Quarevel.Misc.Exceptions.CantOpenImageException)
-                    throw ex as Quarevel.Misc.Exceptions.CantOpenImageException;
+                    throw ex;
 
                 MessageBox.Show(LocalText.TextMsgErrLoad + ex.Message);
                 return ESourceChooserFormCase.NoCase;
