@@ -68,9 +68,9 @@ namespace ZaltaNix {
                 if (chld is System.Windows.Forms.ScrollableControl) {
                     return chld;
                 } else if (chld.HasChildren) {
-                    var temp = GetScrollableControl(chld);
-                    if (temp != null) {
-                        return temp;
+                    var found = GetScrollableControl(chld);
+                    if (found != null) {
+                        return found;
                     }
                 }
             }
