@@ -326,8 +326,7 @@ namespace ZaltaNix
                 {
                     foreach(ApplicationItem item in curList)
                     {                                
-                        ApplicationItem appItem = item as ApplicationItem;
-                        arrayToReturn[--atot] = appItem;
+                        arrayToReturn[--atot] = item;
                     }
                 }
             }
