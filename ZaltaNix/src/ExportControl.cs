@@ -247,7 +247,7 @@ namespace ZaltaNix
         {
             // installed programs
             int j;
-            int atot  =0;
+            int appCount  =0;
 
             ArrayList[] appListByType = new ArrayList[knownPrograms.Length];
             ApplicationItem[] arrayToReturn;
@@ -287,7 +287,7 @@ namespace ZaltaNix
                                     }
 
 
-                                    bool inDirectory = true;
+                                    bool isNewFolder = true;
                                     // check if already added
                                     if (appListByType[j] == null)
                                     {
@@ -296,19 +296,19 @@ namespace ZaltaNix
                                     }
                                     else
                                     {
-                                        foreach (ApplicationItem item2 in appListByType[j])
+                                        foreach (ApplicationItem addedItem in appListByType[j])
                                         {
-                                            if (Path.GetDirectoryName(item2.FileName) + "\\" == folder)
+                                            if (Path.GetDirectoryName(addedItem.FileName) + "\\" == folder)
                                             {
-                                                inDirectory = false;
+                                                isNewFolder = false;
                                                 break;
                                             }
                                         }
                                     }
-                                    if (inDirectory)
+                                    if (isNewFolder)
                                     {
                                         appListByType[j].Add(item);
-                                        atot++;
+                                        appCount++;
                                     }
                                     break;
                                 }
@@ -317,7 +317,7 @@ namespace ZaltaNix
                     }
                 }
             }
-			arrayToReturn = new ApplicationItem[atot];
+			arrayToReturn = new ApplicationItem[appCount];
 
             // now add them to a common list, sorted by type
 			foreach(ArrayList curList in appListByType)
@@ -326,7 +326,7 @@ namespace ZaltaNix
                 {
                     foreach(ApplicationItem item in curList)
                     {                                
-                        arrayToReturn[--atot] = item;
+                        arrayToReturn[--appCount] = item;
                     }
                 }
             }
@@ -370,18 +370,18 @@ namespace ZaltaNix
                         if (exeName != null && exeName.Length > 0)
                         {
                             // avoid passing items twice: if app exe already in the list ignore
-                            bool isAppInTheList = true;
+                            bool isNewApp = true;
                             string appFileName = exeName[0].FullName;
 
                             foreach (ApplicationItem storedAppItem in list)
                             {
                                 if (storedAppItem.FileName == appFileName)
                                 {
-                                    isAppInTheList = false;
+                                    isNewApp = false;
                                     break;
                                 }
                             }
-                            if (isAppInTheList)
+                            if (isNewApp)
                             {
                                 // now all is created, hook up
                                 ApplicationItem newElem = new ApplicationItem(appFileName, Path.GetFileName(curDir));
