@@ -225,11 +225,11 @@ namespace ZaltaNix
         {
             // Line count is estimated as preferred width over control width, rounded up, times one
             // line height. For example, 450 px of text in 200 px gives 3 lines of 13 px = 39.
-            int preferRepaint = (int)Math.Ceiling((float)lblDetails.PreferredWidth / (float)Width) * lblDetails.PreferredHeight;
-            int heightChange = preferRepaint - lblDetails.Height;
+            int preferredHeight = (int)Math.Ceiling((float)lblDetails.PreferredWidth / (float)Width) * lblDetails.PreferredHeight;
+            int heightChange = preferredHeight - lblDetails.Height;
             if (heightChange != 0)
             {
-                lblDetails.Height = preferRepaint;
+                lblDetails.Height = preferredHeight;
                 Height += heightChange;
                 // for separate case: Status bar is hidden and progress bar shows preview progress 
                 //                    and there are at least 2 lines of text in status bar
