@@ -94,7 +94,7 @@ namespace ZaltaNix.ToneMapping
             // Maps slider 0..100 to clip 0..10 as 10 * (s/100)^p. DETAILS_ENHANCER uses p = 1, so
             // the mapping is linear. Example: s = 50, p = 1.58 gives 0.5^1.58 ≈ 0.334, so the
             // result is about 3.34. A negative s with a non-integer p yields NaN.
-            return 10f * (float)Math.Pow((double)sliderValue / 100.0, this.Method == EToneMappingMethod.DETAILS_ENHANCER ? 1.0 : (double)clipNumber);
+            return 10f * (float)Math.Pow((double)sliderValue / 100.0, this.Method == EToneMappingMethod.DETAILS_ENHANCER ? 1.0 : clipNumber);
         }
         
         /// <summary>
@@ -126,7 +126,7 @@ namespace ZaltaNix.ToneMapping
             float reverse = 1.0f / this.ClipPowerOf2;
             // Inverse of GetFloatClippedValue for the same Method. Example: 3.34 with p = 1.58
             // gives back about 50.
-            return 100f * (float)Math.Pow(clippedValue / 10f, this.Method == EToneMappingMethod.DETAILS_ENHANCER ? 1.0 : (double)reverse);
+            return 100f * (float)Math.Pow(clippedValue / 10f, this.Method == EToneMappingMethod.DETAILS_ENHANCER ? 1.0 : reverse);
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace ZaltaNix.ToneMapping
         {
             // Gamma is 2^((50 - s) / 50) because GammaMultiplier is ln2 / 50. Slider 0 gives
             // "2.00", 50 gives "1.00" and 100 gives "0.50".
-            return string.Format("{0:f2}", Math.Exp((ZaltaNix.ToneMapping.ToneMappingControl.GammaMax - sliderValue) * ZaltaNix.ToneMapping.ToneMappingControl.GammaMultiplier));
+            return string.Format("{0:f2}", Math.Exp((GammaMax - sliderValue) * GammaMultiplier));
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace ZaltaNix.ToneMapping
             // Inverse of GetGammaValue. Example: 2 gives 0 and 0.5 gives 100. A gamma of zero
             // gives +Infinity and a negative gamma gives NaN, because Math.Log returns -Infinity
             // and NaN for those.
-            return GammaMax - (float)Math.Log(gammaValue) / ZaltaNix.ToneMapping.ToneMappingControl.GammaMultiplier;
+            return GammaMax - (float)Math.Log(gammaValue) / GammaMultiplier;
         }
         #endregion
 
