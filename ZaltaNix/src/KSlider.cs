@@ -531,7 +531,7 @@ namespace ZaltaNix
                 spacing_between_text_and_slider = value;
             }
         }
-        #region SertificEvent
+        #region Events
         public event SliderValueHandler SliderValueChanged;
 		
 		public event SliderValueHandler SliderValueChanging;
@@ -1659,7 +1659,7 @@ namespace ZaltaNix
         {
             Refresh();
         }
-        #region TabKonom
+        #region Focus changes
         /// <summary>
         /// Set when a slider's value box loses focus, and read by the next focus change in
         /// ControlGotFocus.
